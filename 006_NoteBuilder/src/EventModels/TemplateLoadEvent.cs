@@ -1,0 +1,6 @@
+namespace NoteBuilder.EventModels;
+
+/// <summary>
+/// Payload-free message; only its type matters to subscribers.
+/// </summary>
+public class TemplateLoadEvent;

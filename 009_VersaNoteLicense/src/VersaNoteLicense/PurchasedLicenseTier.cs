@@ -1,0 +1,16 @@
+namespace VersaNoteLicense
+{
+    /// <summary>
+    /// Tiers are declared lowest first, so Trial takes the default value 0 and an unset tier reads
+    /// as Trial.
+    /// </summary>
+    public enum PurchasedLicenseTier
+    {
+        Trial,
+        Personal,
+        Professional,
+        Enterprise
+    }
+
+  
+}
