@@ -211,14 +211,14 @@ namespace VersaNoteAPI
 
         public static NoteTypes_e GetNoteTypeByID(AllDwgNotes _allDwgNotes, string noteID)
         {
-            NoteTypes_e noteType = NoteTypes_e.ERROR;
+            NoteTypes_e noteType = NoteTypes_e.Unknown;
             var note = GetNoteFromDwgData(_allDwgNotes, noteID);
             if (note != null)
             {
                 try
                 {
                     // Matching ignores case. A missing or unknown type name leaves the result as
-                    // ERROR.
+                    // Unknown.
                     noteType = (NoteTypes_e)Enum.Parse(typeof(NoteTypes_e), note.NoteType, ignoreCase: true);
                 }
                 catch (Exception)

@@ -322,7 +322,7 @@ namespace VersaNoteAPI
         /// <returns></returns>
         public NoteTypes_e GetNoteTypeByID(string noteID)
         {
-            NoteTypes_e noteType = NoteTypes_e.ERROR;
+            NoteTypes_e noteType = NoteTypes_e.Unknown;
             var note = GetNoteFromDwgData(noteID);
             if (note != null)
             {
@@ -558,7 +558,7 @@ namespace VersaNoteAPI
                             ToBeStandardized = curDrawingNote.ToBeStandardized,
                         };
 
-                        if (curDrawingNote.NoteType == NoteTypes_e.GTOL)
+                        if (curDrawingNote.NoteType == NoteTypes_e.GTol)
                         {
                             dwgNote.GTolInfo = new GTolInfo()
                             {
@@ -608,17 +608,17 @@ namespace VersaNoteAPI
         {
             TextSegment[] textSegments = new TextSegment[3];
             TextSegment segText = new TextSegment();
-            segText.SegmentType = SegmentTypes_e.TEXT.ToString();
+            segText.SegmentType = SegmentTypes_e.Static.ToString();
             segText.SegmentValue = drawingNote.Seg1Text;
             textSegments[0] = segText;
 
             TextSegment segField = new TextSegment();
-            segField.SegmentType = SegmentTypes_e.FIELD.ToString();
+            segField.SegmentType = SegmentTypes_e.Field.ToString();
             segField.SegmentValue = drawingNote.Field1Value;
             textSegments[1] = segField;
 
             TextSegment tSeg = new TextSegment();
-            tSeg.SegmentType = SegmentTypes_e.TEXT.ToString();
+            tSeg.SegmentType = SegmentTypes_e.Static.ToString();
             textSegments[2] = tSeg;
 
             return textSegments;

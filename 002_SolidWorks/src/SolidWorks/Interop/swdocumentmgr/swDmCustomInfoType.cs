@@ -6,7 +6,6 @@ namespace SolidWorks.Interop.swdocumentmgr
     /// Numeric values mirror the Document Manager COM type library and must not be renumbered.
     /// </summary>
     [Guid("453E6E97-6541-404F-95A1-9DD3E30B3296")]
-    [TypeIdentifier("4F55C30F-4CFD-49E9-A1A2-00C161EF4395", "SolidWorks.Interop.swdocumentmgr.SwDmCustomInfoType")]
     public enum SwDmCustomInfoType
     {
         swDmCustomInfoUnknown = 0,

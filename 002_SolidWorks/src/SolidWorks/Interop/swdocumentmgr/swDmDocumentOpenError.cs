@@ -6,7 +6,6 @@ namespace SolidWorks.Interop.swdocumentmgr
     /// The constructor treats any value other than None as a failed open.
     /// </summary>
     [Guid("B3373D34-0D7B-4E3B-8458-A84D54ECF47C")]
-    [TypeIdentifier("4F55C30F-4CFD-49E9-A1A2-00C161EF4395", "SolidWorks.Interop.swdocumentmgr.SwDmDocumentOpenError")]
     public enum SwDmDocumentOpenError
     {
         swDmDocumentOpenErrorNone = 0,

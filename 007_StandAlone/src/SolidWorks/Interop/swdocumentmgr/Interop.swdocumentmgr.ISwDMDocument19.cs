@@ -10,7 +10,6 @@ namespace SolidWorks.Interop.swdocumentmgr
     [ComImport]
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     [Guid("4E06C136-843C-49DA-AEDA-9C60F29C7805")]
-    [TypeIdentifier]
     public interface ISwDMDocument19 : ISwDMDocument18
     {
         [MethodImpl(MethodImplOptions.InternalCall)]

@@ -7,7 +7,6 @@ namespace SolidWorks.Interop.swdocumentmgr
     /// Numeric values are fixed by the COM library and must not be renumbered.
     /// </summary>
     [Guid("EB215E1E-D9FD-47E6-A9E3-4E4C52D3A34D")]
-    [TypeIdentifier("4F55C30F-4CFD-49E9-A1A2-00C161EF4395", "SolidWorks.Interop.swdocumentmgr.SwDmDocumentSaveError")]
     public enum SwDmDocumentSaveError
     {
         /// <summary>

@@ -4,7 +4,6 @@ using System.Runtime.InteropServices;
 namespace SolidWorks.Interop.swdocumentmgr
 {
     [Guid("DFE025C8-3F62-4EBF-9DD9-7CE27AF2D2A9")]
-    [TypeIdentifier("4F55C30F-4CFD-49E9-A1A2-00C161EF4395", "SolidWorks.Interop.swdocumentmgr.SwDmPreviewError")]
     public enum SwDmPreviewError
     {
         /// <summary>
