@@ -25,9 +25,13 @@ namespace Analytics
         /// <summary>
         /// The log type's enum name is appended as the collection. For example, LogType_e.Usage
         /// posts to "...?collection=Usage", so renaming an enum member changes where the records
-        /// go.
+        /// go. VERSANOTE_ANALYTICS_URL, when set, replaces the address.
         /// </summary>
-        public const string ANALYTICS_URL = "https://cloud.larkspurlabs.example/new?collection=";
+        public static string ANALYTICS_URL = Environment.GetEnvironmentVariable("VERSANOTE_ANALYTICS_URL") ?? "https://cloud.larkspurlabs.example/new?collection=";
+        /// <summary>
+        /// Public-address echo service; VERSANOTE_IP_ADDRESS_URL, when set, replaces it.
+        /// </summary>
+        public static string IP_ADDRESS_URL = Environment.GetEnvironmentVariable("VERSANOTE_IP_ADDRESS_URL") ?? "https://ipinfo.io/ip";
         public const string APPNAME = "Versa Note";
 
         #region LogTypes
@@ -68,7 +72,7 @@ namespace Analytics
 
                     return SendLogAsync(logType, jsonContent);
                 }
-                else return new Task<HttpResponseMessage>(() => { return new HttpResponseMessage(HttpStatusCode.Continue); });
+                else return Task.FromResult(new HttpResponseMessage(HttpStatusCode.Continue));
             }
 
             else if (logType == LogType_e.Activation)
@@ -308,7 +312,7 @@ namespace Analytics
         private static string GetIPaddress()
         {
             string ipAddress = "";
-            try { ipAddress = new WebClient().DownloadString("https://ipinfo.io/ip").Replace("\\r\\n", "").Replace("\\n", "").Trim(); }
+            try { ipAddress = new WebClient().DownloadString(IP_ADDRESS_URL).Replace("\\r\\n", "").Replace("\\n", "").Trim(); }
             catch (Exception) { }
 
             if (ipAddress == "") { return ""; }

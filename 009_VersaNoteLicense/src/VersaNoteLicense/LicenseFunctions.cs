@@ -21,7 +21,8 @@ namespace VersaNoteLicense
     {
         public const string APPNAME = "Versa Note";
 
-        string _licenseServerUrl = "https://license-api.dordafen.ca";
+        // VERSANOTE_LICENSE_SERVER_URL, when set, points the client at another server.
+        string _licenseServerUrl = Environment.GetEnvironmentVariable("VERSANOTE_LICENSE_SERVER_URL") ?? "https://license-api.dordafen.ca";
 
         /// <summary>
         /// Shared by all instances. It is passed to activation and lease requests and read back by
