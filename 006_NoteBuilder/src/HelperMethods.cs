@@ -1,6 +1,3 @@
-using DocumentFormat.OpenXml;
-using DocumentFormat.OpenXml.Packaging;
-using DocumentFormat.OpenXml.Spreadsheet;
 using DrawingNotes.Notes;
 using DrawingNotesXML;
 using ExceLTemplate;
@@ -225,9 +222,9 @@ namespace NoteBuilder
                 var currentVersion = VersionChecker.FindInstalledVersion(APPNAME);
                 var latestVersion = await VersionChecker.GetLatestVersion();
 
-                int useCount = Analytics.UsageInfo.GetUsageCounter(UsageInfo.UsageType_e.TemplateLoaded, APPNAME);
-                useCount += Analytics.UsageInfo.GetUsageCounter(UsageInfo.UsageType_e.MacroLaunch, APPNAME);
-                useCount += Analytics.UsageInfo.GetUsageCounter(UsageInfo.UsageType_e.EditorLaunch, APPNAME);
+                int useCount = Analytics.UsageInfo.GetUsageCounter(UsageInfo.UsageType_e.Purch, APPNAME);
+                useCount += Analytics.UsageInfo.GetUsageCounter(UsageInfo.UsageType_e.Trial, APPNAME);
+                useCount += Analytics.UsageInfo.GetUsageCounter(UsageInfo.UsageType_e.NoLicense, APPNAME);
 
                 // An empty latest version means the lookup failed. Nothing is shown, even for a
                 // manual check.
@@ -433,7 +430,7 @@ namespace NoteBuilder
                     newNote.CharacterCasing = characterCasing;
                     // The GTol fields are read only when the type says GeoTol and the info block
                     // exists. A GeoTol note without the block loads as plain text.
-                    if (note.NoteType == NoteTypes_e.GeoTol.ToString() && note.GTolInfo != null)
+                    if (note.NoteType == NoteTypes_e.GTol.ToString() && note.GTolInfo != null)
                     {
                         newNote.GTolVis = Visibility.Visible;
                         newNote.Tolerance = note.GTolInfo.Tolerance.ToString();
@@ -529,7 +526,7 @@ namespace NoteBuilder
                     // then marks as assigned only the categories found in that row.
                     newNote.CategoryIDs = categoryIds;
 
-                    if (noteTypeString == NoteTypes_e.GeoTol.ToString())
+                    if (noteTypeString == NoteTypes_e.GTol.ToString())
                     {
                         newNote.GTolVis = Visibility.Visible;
                     }
@@ -674,7 +671,7 @@ namespace NoteBuilder
                             if (segment == null)
                                 break;
 
-                            if (segment.SegmentType != SegmentTypes_e.Text.ToString())
+                            if (segment.SegmentType != SegmentTypes_e.Static.ToString())
                             {
                                 break;
                             }
@@ -698,7 +695,7 @@ namespace NoteBuilder
                             if (segment == null)
                                 break;
 
-                            if (segment.SegmentType != SegmentTypes_e.Text.ToString())
+                            if (segment.SegmentType != SegmentTypes_e.Static.ToString())
                             {
                                 break;
                             }
@@ -723,7 +720,7 @@ namespace NoteBuilder
                             if (segment == null)
                                 break;
 
-                            if (segment.SegmentType != SegmentTypes_e.Text.ToString())
+                            if (segment.SegmentType != SegmentTypes_e.Static.ToString())
                             {
                                 break;
                             }
@@ -1328,11 +1325,11 @@ namespace NoteBuilder
 
                 // The tier decides the marker stored in TemlateXID. Only FULL_PREMIUM also writes
                 // the purchase key into LockLicense.
-                if (licenseTier == PurchasedLicenseTier.LIMITED)
+                if (licenseTier == PurchasedLicenseTier.Enterprise)
                 {
                     xml = "n69ff0";
                 }
-                if (licenseTier == PurchasedLicenseTier.FULL_PREMIUM)
+                if (licenseTier == PurchasedLicenseTier.Personal)
                 {
                     xml = "bt78y94";
                     keyString = VersaNoteLicenseManager.GetLicenseKeys().PurchKey;
@@ -1402,7 +1399,7 @@ namespace NoteBuilder
                 newNote.SubNote = note.SubNote;
                 newNote.Deleted = note.IsDeleted;
                 newNote.NoteID = note.NoteId;
-                newNote.NoteType = NoteTypes_e.Mixed.ToString();
+                newNote.NoteType = NoteTypes_e.Standard.ToString();
 
                 if (note.Categories != null)
                 {
@@ -1428,12 +1425,12 @@ namespace NoteBuilder
                 {
                     textSegments[0] = new TextSegment();
                     textSegments[0].SegmentValue = note.Seg1Value.Replace(EditorViewModel.NOTE_PLACEHOLDER, "");
-                    textSegments[0].SegmentType = SegmentTypes_e.Text.ToString();
+                    textSegments[0].SegmentType = SegmentTypes_e.Static.ToString();
                 }
                 if (note.GTolVis == Visibility.Visible)
                 {
                     newNote.GTolInfo = new GTolInfo();
-                    newNote.NoteType = NoteTypes_e.GeoTol.ToString();
+                    newNote.NoteType = NoteTypes_e.GTol.ToString();
                     newNote.GTolInfo.Tolerance = note.Tolerance;
                     newNote.GTolInfo.Datum1 = note.Datum1;
                     newNote.GTolInfo.Datum2 = note.Datum2;
@@ -1476,7 +1473,7 @@ namespace NoteBuilder
 
                     // A text slot is created after every field that is present, so the next field
                     // always lands on an odd index.
-                    textSegments[2] = new TextSegment() { SegmentType = SegmentTypes_e.Text.ToString() };
+                    textSegments[2] = new TextSegment() { SegmentType = SegmentTypes_e.Static.ToString() };
                     if (note.Seg3Value != null && note.Seg3Value != "")
                     {
                         textSegments[2].SegmentValue = note.Seg3Value.Replace(EditorViewModel.NOTE_PLACEHOLDER, "");
@@ -1502,7 +1499,7 @@ namespace NoteBuilder
                         continue;
                     }
 
-                    textSegments[4] = new TextSegment() { SegmentType = SegmentTypes_e.Text.ToString() };
+                    textSegments[4] = new TextSegment() { SegmentType = SegmentTypes_e.Static.ToString() };
                     if (note.Seg5Value != null && note.Seg5Value != "")
                     {
                         textSegments[4].SegmentValue = note.Seg5Value.Replace(EditorViewModel.NOTE_PLACEHOLDER, "");
@@ -1529,7 +1526,7 @@ namespace NoteBuilder
                     }
 
 
-                    textSegments[6] = new TextSegment() { SegmentType = SegmentTypes_e.Text.ToString() };
+                    textSegments[6] = new TextSegment() { SegmentType = SegmentTypes_e.Static.ToString() };
                     if (note.Seg7Value != null && note.Seg7Value != "")
                     {
                         textSegments[6].SegmentValue = note.Seg7Value.Replace(EditorViewModel.NOTE_PLACEHOLDER, "");
@@ -1555,7 +1552,7 @@ namespace NoteBuilder
                         continue;
                     }
 
-                    textSegments[8] = new TextSegment() { SegmentType = SegmentTypes_e.Text.ToString() };
+                    textSegments[8] = new TextSegment() { SegmentType = SegmentTypes_e.Static.ToString() };
                     if (note.Seg9Value != null && note.Seg9Value != "")
                     {
                         textSegments[8].SegmentValue = note.Seg9Value.Replace(EditorViewModel.NOTE_PLACEHOLDER, "");

@@ -2,7 +2,6 @@ using Analytics;
 using CheckVersion;
 using Caliburn.Micro;
 using DrawingNotesXML;
-using MahApps.Metro.Controls.Dialogs;
 using Notification.Wpf;
 using NoteBuilder.EventModels;
 using NoteBuilder.Models;
@@ -511,7 +510,7 @@ namespace NoteBuilder.ViewModels
                         NotesColumns notesColumns = null;
                         // Switch the note's column visibilities to the Restore layout before it is
                         // added to the recycle-bin list.
-                        HelperMethods.RefreshNoteModelVisibilities(ref noteCopy, ref notesColumns, DisplayMode_e.Restore);
+                        HelperMethods.RefreshNoteModelVisibilities(ref noteCopy, ref notesColumns, DisplayMode_e.Restore, false);
                         _restoreViewModel.ImportedNotes.Add(noteCopy);
                         // The restore view model is rebuilt around the list that now holds the
                         // removed note, so the Restore tab shows it straight away.
@@ -972,7 +971,7 @@ namespace NoteBuilder.ViewModels
                    areaName: "WindowArea",
                    onClick: showToastEvent.OnClickAction);
 
-            return null;
+            return Task.CompletedTask;
         }
 
         public Task HandleAsync(ConfirmDestroyEvent message, CancellationToken cancellationToken)
@@ -1014,7 +1013,7 @@ namespace NoteBuilder.ViewModels
                 _qrViewModel.SWCustomProps.AddRange(_swCustomProps);
                 _qrViewModel.SetQRSelections();
             }
-            else if (message.SourceModel == AddModifyPropsEvent.SourceModel_e.Category)//refresh custom prop lists in editor, settings and QR tabs
+            else if (message.SourceModel == AddModifyPropsEvent.SourceModel_e.Categories)//refresh custom prop lists in editor, settings and QR tabs
             {
                 _swCustomProps = _categoriesViewModel.SWCustomProps;
                 EditorViewModel.SWCustomProps = _swCustomProps;
@@ -1151,7 +1150,7 @@ namespace NoteBuilder.ViewModels
             {
                 _settingsViewModel.ShowSpinner = true;
             }
-            VersaNoteLicenseInfo licenseInfo = await _licenseManager.ReleaseLeaseAsync(_versaNoteLicenseInfo);
+            var licenseInfo = await _licenseManager.ReleaseLeaseAsync(_versaNoteLicenseInfo);
             // Save is disabled only when the lease release reports success.
             if (licenseInfo.success)//license released successfully, disable save button
             {
@@ -1188,7 +1187,7 @@ namespace NoteBuilder.ViewModels
             HttpResponseMessage response = null;
             try
             {
-                 response = await VersaNoteAnalytics.LogEventAsync(LogType_e.ApplicationLaunch,userEmail, appVersion);
+                 response = await VersaNoteAnalytics.LogEventAsync(LogType_e.Usage,userEmail, appVersion);
             }
             catch(Exception e) { }
 
@@ -1207,7 +1206,7 @@ namespace NoteBuilder.ViewModels
         {
             try
             {
-                LicenseType_e licenseType = LicenseType_e.Personal;
+                LicenseType_e licenseType = LicenseType_e.Fixed;
                 string adminLicenseFilePath = "";
                 string customerId = "";
                 bool preferAdmin = false;
@@ -1219,7 +1218,7 @@ namespace NoteBuilder.ViewModels
                 {
                     if (settingsViewModel.FloatingLicense)
                     {
-                        licenseType = LicenseType_e.Admin_Floating;
+                        licenseType = LicenseType_e.Floating;
                     }
                     customerId = settingsViewModel.CustomerId;
                     adminLicenseFilePath = settingsViewModel.AdminLicenseFilePath;
@@ -1229,16 +1228,16 @@ namespace NoteBuilder.ViewModels
                 {
                     if (_template.FixedLicense == false)
                     {
-                        licenseType = LicenseType_e.Admin_Floating;
+                        licenseType = LicenseType_e.Floating;
                     }
                     customerId = _template.CustomerId;
-                    adminLicenseFilePath = HelperMethods.GetRegValue("AdminLicenseFile");
-                    preferAdmin = HelperMethods.GetBoolRegValue("PreferAdmin");
+                    adminLicenseFilePath = HelperMethods.GetRegValue("AdminLicenseFile", true);
+                    preferAdmin = HelperMethods.GetBoolRegValue("PreferAdmin", true);
                 }
 
                 LicenseKeys licenseKeys = VersaNoteLicenseManager.GetLicenseKeys();
 
-                if (licenseType == LicenseType_e.Personal)
+                if (licenseType == LicenseType_e.Fixed)
                 {
                     // Personal licensing starts from the local license file. The purchase key is
                     // consulted only when one is stored.
@@ -1415,7 +1414,7 @@ namespace NoteBuilder.ViewModels
 
                     // The license icons and message on the Settings tab describe only the personal
                     // license, so floating results do not touch them.
-                    if (_settingsViewModel != null && licenseType == LicenseType_e.Personal)
+                    if (_settingsViewModel != null && licenseType == LicenseType_e.Fixed)
                     {
                         _settingsViewModel.ValidLicenseIcon = Visibility.Hidden;
                         _settingsViewModel.InvalidLicenseIcon = Visibility.Visible;
@@ -1424,7 +1423,7 @@ namespace NoteBuilder.ViewModels
                 }
                 else
                 {
-                    if (_settingsViewModel != null && licenseType == LicenseType_e.Personal)
+                    if (_settingsViewModel != null && licenseType == LicenseType_e.Fixed)
                     {
                         _settingsViewModel.ValidLicenseIcon = Visibility.Visible;
                         _settingsViewModel.InvalidLicenseIcon = Visibility.Hidden;
@@ -1702,12 +1701,12 @@ namespace NoteBuilder.ViewModels
 
             //get Purchased license status before merging
             bool isPersonal = false;
-            // The note limit is applied only when the tier is Premium. When it applies and the
+            // The note limit is applied only when the tier is Personal. When it applies and the
             // editor already holds noteLimit notes, a matched note is not restored and only a
             // message is set.
             int noteLimit = versaNoteLicenseInfo.PurchasedLicenseInfo.NoteLimit;
 
-            if(versaNoteLicenseInfo.PurchasedLicenseInfo.PurchasedLicenseTier == PurchasedLicenseTier.Premium)
+            if(versaNoteLicenseInfo.PurchasedLicenseInfo.PurchasedLicenseTier == PurchasedLicenseTier.Personal)
             {
                 isPersonal = true;
             }

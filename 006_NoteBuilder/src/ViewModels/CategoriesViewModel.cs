@@ -1,5 +1,6 @@
 namespace NoteBuilder.ViewModels
 {
+    using Caliburn.Micro;
     using DrawingNotesXML;
     using Enums;
     using NoteBuilder.EventModels;
@@ -238,9 +239,9 @@ namespace NoteBuilder.ViewModels
             // throw.
             if (SelectedCategoryText != null & SelectedCategoryText != "")
             {
-                // Only the Basic tier is capped; for example, with a CategoryLimit of 10, the add
+                // Only the Personal tier is capped; for example, with a CategoryLimit of 10, the add
                 // is refused when the list already has 10 or more categories.
-                if (_versaNoteLicenseInfo.PurchasedLicenseInfo.PurchasedLicenseTier == VersaNoteLicense.PurchasedLicenseTier.Basic &&
+                if (_versaNoteLicenseInfo.PurchasedLicenseInfo.PurchasedLicenseTier == VersaNoteLicense.PurchasedLicenseTier.Personal &&
                     Categories.Count >= _versaNoteLicenseInfo.PurchasedLicenseInfo.CategoryLimit)
                 {
                     _events.PublishOnUIThreadAsync(new ShowFlyoutEvent("You have reached the maximum category limit for your license.", ""));

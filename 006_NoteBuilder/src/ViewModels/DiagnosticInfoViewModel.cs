@@ -1,5 +1,6 @@
 namespace NoteBuilder.ViewModels
 {
+    using Caliburn.Micro;
     using NoteBuilder.EventModels;
     using System;
     using System.Net.Http;
@@ -149,7 +150,7 @@ namespace NoteBuilder.ViewModels
                 sr.Close();
             }
             var response = await Analytics.VersaNoteAnalytics.LogEventAsync(
-                Analytics.LogType_e.Error,
+                Analytics.LogType_e.Diagnostics,
                 this.EmailAddress,
                 ver,
                 this.IssueDetails,

@@ -3,7 +3,6 @@ using NoteBuilder.Models;
 using Enums;
 using System;
 using System.Windows;
-using NoteBuilder.DataServices;
 using System.Windows.Input;
 using NoteBuilder.EventModels;
 

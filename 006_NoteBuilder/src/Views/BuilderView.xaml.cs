@@ -39,6 +39,7 @@ namespace NoteBuilder.Views
             ControlzEx.Theming.ThemeManager.Current.ChangeTheme(Application.Current, theme + ".Steel");
 
             Closing += MetroWindow_Closing;
+            Loaded += (s, e) => ((BuilderViewModel)DataContext).FormLoadedCommand.Execute(null);
 
             NotesTourRunner(FeatureTour.GetNavigator());
         }
@@ -166,7 +167,7 @@ namespace NoteBuilder.Views
             // complete either way.
             if (doContinue == true)
             {
-                TourStarter.ContinueIntroTour();
+                TourStarter.ContinueIntroTour(null);
             }
             TourStarter.SetTourComplete("AdminNotesTour1B");
         }
@@ -213,7 +214,7 @@ namespace NoteBuilder.Views
             {
                 e.Cancel = true;
                 // Must set this first before showing the flyout
-                model._confirmationType = Enums.ConfirmationType_e.CloseWindow;
+                model._confirmationType = Enums.ConfirmationType_e.CloseApp;
                 model.ShowFlyout("Would you like to save the changes to the template?", true);
             }
             

@@ -22,6 +22,7 @@ namespace NoteBuilder.Views
             // opens.
             InitializeComponent();
             this.FieldItemTextBox.Focus();
+            Loaded += (s, e) => ((FieldEditorViewModel)DataContext).FormLoadedCommand.Execute(null);
         }
 
         public BindableCollection<string> ItemList

@@ -91,7 +91,7 @@ namespace ThinkSharp.FeatureTouring.Touring
             // The first write for this user creates the "Tour" subkey under the product key.
             if (tourKey == null)
             {
-                rKey = rKey.OpenSubKey(@"SOFTWARE\DordaFen\Versa Note", true);
+                rKey = rKey.CreateSubKey(@"SOFTWARE\DordaFen\Versa Note", true);
                 tourKey = rKey.CreateSubKey(TOUR_KEY, true);
             }
 
@@ -142,7 +142,7 @@ namespace ThinkSharp.FeatureTouring.Touring
 
             if (tourKey == null)
             {
-                rKey = rKey.OpenSubKey(@"SOFTWARE\DordaFen\Versa Note", true);
+                rKey = rKey.CreateSubKey(@"SOFTWARE\DordaFen\Versa Note", true);
                 tourKey = rKey.CreateSubKey(TOUR_KEY, true);
             }
 

@@ -1,0 +1,18 @@
+// Stand-in for MahApps.Metro: the host of a window's flyouts, overlaid on the window content.
+using System.Windows.Controls;
+
+namespace MahApps.Metro.Controls
+{
+    public class FlyoutsControl : ItemsControl
+    {
+        public FlyoutsControl()
+        {
+            ItemsPanel = new ItemsPanelTemplate(new System.Windows.FrameworkElementFactory(typeof(Grid)));
+        }
+    }
+
+    // 007's name for the same flyout host.
+    public class FlyoutsContainer : FlyoutsControl
+    {
+    }
+}
