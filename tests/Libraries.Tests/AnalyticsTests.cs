@@ -34,13 +34,15 @@ namespace Libraries.Tests
             Registry.CurrentUser.CreateSubKey(VendorKey + app).Close();
             try
             {
-                foreach (UsageInfo.UsageType_e type in new[] { UsageInfo.UsageType_e.Trial, UsageInfo.UsageType_e.Trial, UsageInfo.UsageType_e.Purch, UsageInfo.UsageType_e.NoLicense })
+                foreach (UsageInfo.UsageType_e type in new[] { UsageInfo.UsageType_e.Trial, UsageInfo.UsageType_e.Trial, UsageInfo.UsageType_e.Purch, UsageInfo.UsageType_e.NoLicense, UsageInfo.UsageType_e.GlobalNew })
                     UsageInfo.IncrementUsageCounter(type, app);
                 UsageInfo.StoreLastLoadTime("850", app);
 
                 UsageCounters counters = UsageInfo.GetAllUsageCounters(app);
                 Assert.Equal(new[] { 2, 1, 0 }, new[] { counters.TrialCounter, counters.PurchasedCounter, counters.AdminCounter });
                 Assert.Equal(1, UsageInfo.GetUsageCounter(UsageInfo.UsageType_e.NoLicense, app));
+                // The add-in's own counters are kept apart by name.
+                Assert.Equal(new[] { 1, 0 }, new[] { UsageInfo.GetUsageCounter(UsageInfo.UsageType_e.GlobalNew, app), UsageInfo.GetUsageCounter(UsageInfo.UsageType_e.LicenseError, app) });
                 Assert.Equal("850 ms", UsageInfo.GetLastLoadTime(app));
                 Assert.InRange(UsageInfo.GetLastTrialRunDate(app), DateTime.Now.AddMinutes(-5), DateTime.Now);
                 // Creating the diagnostics key stamps the report date, so no report is due yet.

@@ -94,6 +94,9 @@ namespace Analytics
                     case UsageType_e.NoLicense:
                         keyName = NO_LICENSE_COUNTER_KEY;
                         break;
+                    default:
+                        keyName = usageType.ToString();
+                        break;
                 }
 
                 RegistryKey localKey = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry64);
@@ -197,6 +200,9 @@ namespace Analytics
                         break;
                     case UsageType_e.NoLicense:
                         keyName = NO_LICENSE_COUNTER_KEY;
+                        break;
+                    default:
+                        keyName = usageType.ToString();
                         break;
                 }
 
@@ -341,7 +347,13 @@ namespace Analytics
             Admin,
             NoLicense,
             Purch,
-            Trial
+            Trial,
+            // Named by the add-in (update check, licence errors); each is counted under its own name.
+            GlobalNew,
+            GlobalCopy,
+            GlobalMigrate,
+            LicenseError,
+            LicenseKeyInformationUpdated
         }
     }
 }

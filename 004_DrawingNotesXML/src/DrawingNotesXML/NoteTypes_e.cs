@@ -14,6 +14,15 @@ namespace DrawingNotesXML
     NewColumn = 3,
     Standard = 4,
     Unknown = 5,
-    Blank = 0
+    Blank = 0,
+    // Types the add-in names that have no other member here.
+    DATUM = 6,
+    Flag = 7,
+    Revision = 8,
+    Note = 9,
+    PropLinked = 10,
+    Table = 11,
+    BOM_TABLE_ITEMS = 12,
+    Macro = 13
   }
 }

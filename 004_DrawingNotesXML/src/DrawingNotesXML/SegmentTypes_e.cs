@@ -6,6 +6,8 @@ namespace DrawingNotesXML
   public enum SegmentTypes_e
   {
     Static = 0,
-    Field = 1
+    Field = 1,
+    // A fixed-value text segment, named by the add-in's editor.
+    FIXED = 2
   }
 }
