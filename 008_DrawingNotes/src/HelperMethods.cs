@@ -155,7 +155,7 @@ namespace DrawingNotes
                         if (transferMode)
                         {
                             if (dwgNote.NoteType == DrawingNotesXML.NoteTypes_e.DATUM.ToString()
-                                    || dwgNote.NoteType == DrawingNotesXML.NoteTypes_e.GTOL.ToString()
+                                    || dwgNote.NoteType == DrawingNotesXML.NoteTypes_e.GTol.ToString()
                                     || dwgNote.BomLinkItems != null) // pattern note (DATUM)
                             {
                                 if (!dwgNote.SubNote)
@@ -215,7 +215,7 @@ namespace DrawingNotes
 
                         // GTolInfo is read only for GTOL notes and must not be null for them. In
                         // transfer mode GTOL notes are skipped before this point.
-                        if (dwgNote.NoteType == DrawingNotesXML.NoteTypes_e.GTOL.ToString())
+                        if (dwgNote.NoteType == DrawingNotesXML.NoteTypes_e.GTol.ToString())
                         {
                             tableSource.GTolInfo = new DrawingNotes.Notes.Structures.GTolInfo()
                             {
@@ -407,10 +407,10 @@ namespace DrawingNotes
             try
             {
                 Microsoft.Win32.RegistryKey baseRegKey = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.CurrentUser, Microsoft.Win32.RegistryView.Registry64);
-                string subKey = @"SOFTWARE\CAD Innovations\Versa Note";
+                string subKey = @"SOFTWARE\DordaFen\Versa Note";
                 if (admin)
                 {
-                    subKey = @"SOFTWARE\CAD Innovations\Versa Note\Admin";
+                    subKey = @"SOFTWARE\DordaFen\Versa Note\Admin";
                 }
 
                 baseRegKey = baseRegKey.OpenSubKey(subKey);
@@ -429,7 +429,7 @@ namespace DrawingNotes
             try
             {
                 Microsoft.Win32.RegistryKey baseRegKey = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.CurrentUser, Microsoft.Win32.RegistryView.Registry64);
-                string subKey = @"SOFTWARE\CAD Innovations\Versa Note";
+                string subKey = @"SOFTWARE\DordaFen\Versa Note";
                 // CreateSubKey opens the key if it exists and creates it if not, so the first
                 // write works on a clean profile.
                 baseRegKey = baseRegKey.CreateSubKey(subKey);
@@ -445,7 +445,7 @@ namespace DrawingNotes
             try
             {
                 Microsoft.Win32.RegistryKey baseRegKey = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.CurrentUser, Microsoft.Win32.RegistryView.Registry64);
-                string subKey = @"SOFTWARE\CAD Innovations\Versa Note";
+                string subKey = @"SOFTWARE\DordaFen\Versa Note";
                 baseRegKey = baseRegKey.CreateSubKey(subKey);
                 baseRegKey.SetValue(regKey, regValue, Microsoft.Win32.RegistryValueKind.String);
             }
@@ -584,8 +584,8 @@ namespace DrawingNotes
                 selectedTheme = Notes.Enums.Theme_e.Dark;
             }
             // store selected items in user settings
-            Properties.Settings.Default.SelectedTheme = selectedTheme.ToString();
-            Properties.Settings.Default.Save();
+            Settings.Default.SelectedTheme = selectedTheme.ToString();
+            Settings.Default.Save();
 
             return selectedTheme;
         }
@@ -898,7 +898,7 @@ namespace DrawingNotes
                         noteValue = System.Text.RegularExpressions.Regex.Replace(noteValue, label, "", System.Text.RegularExpressions.RegexOptions.IgnoreCase).Trim();
                         
                         // add the custom property
-                        CustomPropertyManager swDocCustomProp = swDwg.Extension[""];
+                        CustomPropertyManager swDocCustomProp = swDwg.Extension.CustomPropertyManager[""];
                         // add to the top model only - not named drawings
                         swDocCustomProp.Add3($"VN_{label.Replace(":", "").Trim()}_Sheet{sheetNum}", (int)swCustomInfoType_e.swCustomInfoText, noteValue, (int)swCustomPropertyAddOption_e.swCustomPropertyDeleteAndAdd);
                     }
@@ -924,7 +924,7 @@ namespace DrawingNotes
             Microsoft.Win32.RegistryKey localKeyFirst = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.CurrentUser, Microsoft.Win32.RegistryView.Registry64);
             
             // Opened writable, although this method only reads.
-            Microsoft.Win32.RegistryKey appKey = localKeyFirst.OpenSubKey(@"SOFTWARE\CAD Innovations\Versa Note", true);
+            Microsoft.Win32.RegistryKey appKey = localKeyFirst.OpenSubKey(@"SOFTWARE\DordaFen\Versa Note", true);
             if (appKey == null)
             {
                 return false;
@@ -947,11 +947,11 @@ namespace DrawingNotes
         {
             Microsoft.Win32.RegistryKey localKeyFirst = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.CurrentUser, Microsoft.Win32.RegistryView.Registry64);
             
-            Microsoft.Win32.RegistryKey appKey = localKeyFirst.OpenSubKey(@"SOFTWARE\CAD Innovations\Versa Note",true);
+            Microsoft.Win32.RegistryKey appKey = localKeyFirst.OpenSubKey(@"SOFTWARE\DordaFen\Versa Note",true);
             if (appKey == null)
             {
                 // does not exist create subkey
-                appKey = localKeyFirst.CreateSubKey(@"SOFTWARE\CAD Innovations\Versa Note", true);
+                appKey = localKeyFirst.CreateSubKey(@"SOFTWARE\DordaFen\Versa Note", true);
             }
             // Stored as 0 or 1, which is the form IsLocalToastDisabled reads back.
             appKey.SetValue(TOAST_LOCAL, Convert.ToInt32(value));

@@ -1,3 +1,4 @@
+extern alias NoteBuilder;
 using System;
 using System.CodeDom;
 using System.Collections.ObjectModel;
@@ -15,7 +16,7 @@ using DrawingNotesXML;
 using MahApps.Metro.Controls;
 using SolidWorks.Interop.sldworks;
 using ThinkSharp.FeatureTouring.Models;
-using ThinkSharp.FeatureTouring.Touring;
+using TourStarter = NoteBuilder::ThinkSharp.FeatureTouring.Touring.TourStarter;
 
 namespace DrawingNotes
 {

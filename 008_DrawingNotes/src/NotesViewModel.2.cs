@@ -38,11 +38,11 @@ namespace DrawingNotes
             {
                 foreach (var docNote in sheetNotes.DwgNote)
                 {
-                    if (docNote.NoteType != NoteTypes_e.COLUMN_BREAK.ToString())
+                    if (docNote.NoteType != NoteTypes_e.NewColumn.ToString())
                     {
                         checkBoxList.Add(docNote.NoteID, false);
                     }
-                    if (docNote.NoteType == NoteTypes_e.COLUMN_BREAK.ToString())
+                    if (docNote.NoteType == NoteTypes_e.NewColumn.ToString())
                     {
                         var indexOffset = 0;
                         // indexOffset is the position in Notes of the note being checked, counted
@@ -78,7 +78,7 @@ namespace DrawingNotes
                                     }
                                 }
 
-                                if (docNote.NoteType == NoteTypes_e.COLUMN_BREAK.ToString())
+                                if (docNote.NoteType == NoteTypes_e.NewColumn.ToString())
                                 {
                                     // missingCatNotes keeps each break from being inserted twice.
                                     if (!missingCatNotes.Contains(docNote.NoteID))
@@ -87,7 +87,7 @@ namespace DrawingNotes
                                         {
                                             var colSep = new NoteModel(iSwApp, _keepDeletedNotes, null);
                                             colSep.NoteId = docNote.NoteID;
-                                            colSep.NoteType = NoteTypes_e.COLUMN_BREAK;
+                                            colSep.NoteType = NoteTypes_e.NewColumn;
                                             colSep.Seg1Value = docNote.TextSegment[0].SegmentValue;
                                             missingCatNotes.Add(docNote.NoteID);
                                             // Each earlier insert shifts later items down by one,
@@ -108,7 +108,7 @@ namespace DrawingNotes
                             indexOffset++;
                         }
                     }
-                    if (docNote.NoteType != NoteTypes_e.COLUMN_BREAK.ToString())
+                    if (docNote.NoteType != NoteTypes_e.NewColumn.ToString())
                     {
                         i++;
                     }
@@ -156,7 +156,7 @@ namespace DrawingNotes
                 }
                 catch { }
 
-                if (templateNote.NoteType == NoteTypes_e.GTOL.ToString())
+                if (templateNote.NoteType == NoteTypes_e.GTol.ToString())
                 {
                     noteModel.GTolVis = Visibility.Visible;
                     noteModel.Datum1 = templateNote.GTolInfo.Datum1;
@@ -267,7 +267,7 @@ namespace DrawingNotes
                 }
                 catch { }
 
-                if (dwgNote.NoteType == NoteTypes_e.GTOL.ToString())
+                if (dwgNote.NoteType == NoteTypes_e.GTol.ToString())
                 {
                     noteModel.GTolVis = Visibility.Visible;
                     // Live tolerance and datums are read from the document by note ID. The stored
@@ -411,7 +411,7 @@ namespace DrawingNotes
                     noteModel.Seg1Value += " " + segment.SegmentValue;
                     if (!_preserveNumbering)
                     {
-                        noteModel.NoteType = NoteTypes_e.CUSTOM;
+                        noteModel.NoteType = NoteTypes_e.Custom;
                         noteModel.DisableCheckbox = true;
                         noteModel.Checked = true;
                     }
@@ -424,7 +424,7 @@ namespace DrawingNotes
                 for (int index = 0; index < segmentCount; index++)
                 {
                     //set segment type in case template doesn't have for some reason
-                    var segmentType = SegmentTypes_e.STANDARD.ToString();
+                    var segmentType = SegmentTypes_e.Static.ToString();
                     TextSegment dwgSegment = null;
                     if (segments.Count >= (index + 1))
                     {

@@ -372,7 +372,7 @@ namespace DrawingNotes
                     {
                         // Continuation table markers are always included, even when unchecked,
                         // because they split the table.
-                        if (note.Checked == true || note.PreserveNumber == true || note.IsDeletedCustom == true|| note.NoteType == DrawingNotesXML.NoteTypes_e.ContTable)
+                        if (note.Checked == true || note.PreserveNumber == true || note.IsDeletedCustom == true|| note.NoteType == DrawingNotesXML.NoteTypes_e.NewColumn)
                         {
 
                             table.NoteType = note.NoteType;
@@ -385,7 +385,7 @@ namespace DrawingNotes
                             // There are nine segment slots. Slot 0 holds the leading text, odd
                             // slots hold links and the other even slots hold text between them.
                             DrawingNotesXML.TextSegment[] seg = new DrawingNotesXML.TextSegment[9];
-                            seg[0] = new DrawingNotesXML.TextSegment() { SegmentValue = System.Convert.ToString(note.Seg1Value), SegmentType = DrawingNotesXML.SegmentTypes_e.Text.ToString() };
+                            seg[0] = new DrawingNotesXML.TextSegment() { SegmentValue = System.Convert.ToString(note.Seg1Value), SegmentType = DrawingNotesXML.SegmentTypes_e.Static.ToString() };
                             DrawingNotesXML.GTolInfo gtolData = new DrawingNotesXML.GTolInfo();
                             table.Text += seg[0].SegmentValue;
                             if (note.NoteType == DrawingNotesXML.NoteTypes_e.Custom)
@@ -419,7 +419,7 @@ namespace DrawingNotes
 
                                 if (note.Seg2Value != null)
                                 {
-                                    seg[1] = new DrawingNotesXML.TextSegment() { Editable = note.Seg2UserEdit, Optional = note.Seg2Optional, SegmentType = DrawingNotesXML.SegmentTypes_e.Link.ToString() };
+                                    seg[1] = new DrawingNotesXML.TextSegment() { Editable = note.Seg2UserEdit, Optional = note.Seg2Optional, SegmentType = DrawingNotesXML.SegmentTypes_e.Field.ToString() };
                                     string segVal = note.Seg2Value;
                                     string dwgSegVal = note.Seg2Value;
                                     // The stored segment value is trimmed, but the drawing text is
@@ -433,12 +433,12 @@ namespace DrawingNotes
                                 }
                                 if (note.Seg3Value != null)
                                 {
-                                    seg[2] = new DrawingNotesXML.TextSegment() { SegmentValue = note.Seg3Value.Trim(), SegmentType = DrawingNotesXML.SegmentTypes_e.Text.ToString() };
+                                    seg[2] = new DrawingNotesXML.TextSegment() { SegmentValue = note.Seg3Value.Trim(), SegmentType = DrawingNotesXML.SegmentTypes_e.Static.ToString() };
                                     table.Text += " " + note.Seg3Value;
                                 }
                                 if (note.Seg4Value != null)
                                 {
-                                    seg[3] = new DrawingNotesXML.TextSegment() { Editable = note.Seg4UserEdit, Optional = note.Seg4Optional, SegmentType = DrawingNotesXML.SegmentTypes_e.Link.ToString() };
+                                    seg[3] = new DrawingNotesXML.TextSegment() { Editable = note.Seg4UserEdit, Optional = note.Seg4Optional, SegmentType = DrawingNotesXML.SegmentTypes_e.Field.ToString() };
                                     string segVal = note.Seg4Value;
                                     string dwgSegVal = note.Seg4Value;
                                     segVal = note.Seg4Value.Trim();
@@ -451,17 +451,17 @@ namespace DrawingNotes
                                     // link stays at its fixed slot when the XML is read back.
                                     if (seg[2] == null)
                                     {
-                                        seg[2] = new DrawingNotesXML.TextSegment() { SegmentValue = "", SegmentType = DrawingNotesXML.SegmentTypes_e.Text.ToString() };
+                                        seg[2] = new DrawingNotesXML.TextSegment() { SegmentValue = "", SegmentType = DrawingNotesXML.SegmentTypes_e.Static.ToString() };
                                     }
                                 }
                                 if (note.Seg5Value != null)
                                 {
-                                    seg[4] = new DrawingNotesXML.TextSegment() { SegmentValue = note.Seg5Value.Trim(), SegmentType = DrawingNotesXML.SegmentTypes_e.Text.ToString() };
+                                    seg[4] = new DrawingNotesXML.TextSegment() { SegmentValue = note.Seg5Value.Trim(), SegmentType = DrawingNotesXML.SegmentTypes_e.Static.ToString() };
                                     table.Text += " " + note.Seg5Value;
                                 }
                                 if (note.Seg6Value != null)
                                 {
-                                    seg[5] = new DrawingNotesXML.TextSegment() { Editable = note.Seg6UserEdit, Optional = note.Seg6Optional, SegmentType = DrawingNotesXML.SegmentTypes_e.Link.ToString() };
+                                    seg[5] = new DrawingNotesXML.TextSegment() { Editable = note.Seg6UserEdit, Optional = note.Seg6Optional, SegmentType = DrawingNotesXML.SegmentTypes_e.Field.ToString() };
                                     string segVal = note.Seg6Value;
                                     string dwgSegVal = note.Seg6Value;
                                     segVal = note.Seg6Value.Trim();
@@ -472,17 +472,17 @@ namespace DrawingNotes
                                     table.Text += " " + dwgSegVal;
                                     if (seg[4] == null)
                                     {
-                                        seg[4] = new DrawingNotesXML.TextSegment() { SegmentValue = "", SegmentType = DrawingNotesXML.SegmentTypes_e.Text.ToString() };
+                                        seg[4] = new DrawingNotesXML.TextSegment() { SegmentValue = "", SegmentType = DrawingNotesXML.SegmentTypes_e.Static.ToString() };
                                     }
                                 }
                                 if (note.Seg7Value != null)
                                 {
-                                    seg[6] = new DrawingNotesXML.TextSegment() { SegmentValue = note.Seg7Value.Trim(), SegmentType = DrawingNotesXML.SegmentTypes_e.Text.ToString() };
+                                    seg[6] = new DrawingNotesXML.TextSegment() { SegmentValue = note.Seg7Value.Trim(), SegmentType = DrawingNotesXML.SegmentTypes_e.Static.ToString() };
                                     table.Text += " " + note.Seg7Value;
                                 }
                                 if (note.Seg8Value != null)
                                 {
-                                    seg[7] = new DrawingNotesXML.TextSegment() { Editable = note.Seg8UserEdit, Optional = note.Seg8Optional, SegmentType = DrawingNotesXML.SegmentTypes_e.Link.ToString() };
+                                    seg[7] = new DrawingNotesXML.TextSegment() { Editable = note.Seg8UserEdit, Optional = note.Seg8Optional, SegmentType = DrawingNotesXML.SegmentTypes_e.Field.ToString() };
                                     string segVal = note.Seg8Value;
                                     string dwgSegVal = note.Seg8Value;
                                     segVal = note.Seg8Value.Trim();
@@ -493,12 +493,12 @@ namespace DrawingNotes
                                     table.Text += " " + dwgSegVal;
                                     if (seg[6] == null)
                                     {
-                                        seg[6] = new DrawingNotesXML.TextSegment() { SegmentValue = "", SegmentType = DrawingNotesXML.SegmentTypes_e.Text.ToString() };
+                                        seg[6] = new DrawingNotesXML.TextSegment() { SegmentValue = "", SegmentType = DrawingNotesXML.SegmentTypes_e.Static.ToString() };
                                     }
                                 }
                                 if (note.Seg9Value != null)
                                 {
-                                    seg[8] = new DrawingNotesXML.TextSegment() { SegmentValue = note.Seg9Value.Trim(), SegmentType = DrawingNotesXML.SegmentTypes_e.Text.ToString() };
+                                    seg[8] = new DrawingNotesXML.TextSegment() { SegmentValue = note.Seg9Value.Trim(), SegmentType = DrawingNotesXML.SegmentTypes_e.Static.ToString() };
                                     table.Text += " " + note.Seg9Value;
                                 }
                             }
@@ -583,7 +583,7 @@ namespace DrawingNotes
                 // A continuation marker in last place would start an empty table. Both lists are
                 // trimmed together so they stay aligned, which holds because a marker is added to
                 // both unless it is a deleted custom note.
-                if(noteTableSourceData[noteTableSourceData.Count - 1].NoteType == DrawingNotesXML.NoteTypes_e.ContTable)
+                if(noteTableSourceData[noteTableSourceData.Count - 1].NoteType == DrawingNotesXML.NoteTypes_e.NewColumn)
                 {
                     noteTableSourceData.RemoveAt(noteTableSourceData.Count - 1);
                     newDwgNotes.RemoveAt(newDwgNotes.Count - 1);

@@ -1,4 +1,3 @@
-using DrawingNotes.HelperControls;
 using System;
 using System.Collections.Generic;
 using System.Windows;
@@ -11,10 +10,9 @@ using SolidWorks.Interop.swconst;
 using System.ComponentModel;
 using Serilog;
 using DrawingNotes.Models;
-using DrawingNotes.Dialogs;
-using notificationWPF.Core;
 using System.Runtime.InteropServices;
 using DrawingNotes.SWxMethods;
+using Note = DrawingNotesXML.Note;
 
 namespace DrawingNotes
 {
@@ -59,7 +57,7 @@ namespace DrawingNotes
             // only by the clearNotes pass at the end of the loop.
             foreach (NoteModel note in Notes)
             {
-                if (note.NoteType == DrawingNotesXML.NoteTypes_e.Table || note.NoteType == DrawingNotesXML.NoteTypes_e.StandardNote)
+                if (note.NoteType == DrawingNotesXML.NoteTypes_e.Table || note.NoteType == DrawingNotesXML.NoteTypes_e.Standard)
                 {
                     //Reset the category match flag on each note
                     note.CategoryMatch = false;
@@ -142,7 +140,7 @@ namespace DrawingNotes
 
                     // Scaled tolerance text is refreshed only on sheets without saved notes, so
                     // tolerances already on the drawing are not overwritten.
-                    if (note.NoteType == DrawingNotesXML.NoteTypes_e.StandardNote && !drawingContains3rdPartyNotes)
+                    if (note.NoteType == DrawingNotesXML.NoteTypes_e.Standard && !drawingContains3rdPartyNotes)
                     {
                         // The scale info comes from the first assigned category in collection
                         // order, not necessarily the primary one. With none assigned, null is
@@ -166,7 +164,7 @@ namespace DrawingNotes
                 // keep whatever match was computed above.
                 if (clearNotes)
                 {
-                    if (note.NoteType == NoteTypes_e.StandardText || note.NoteType == NoteTypes_e.CustomText)
+                    if (note.NoteType == NoteTypes_e.Standard || note.NoteType == NoteTypes_e.Custom)
                     {
                         note.CategoryMatch = false;
                     }
@@ -571,7 +569,7 @@ namespace DrawingNotes
                     foreach (var savedDwgNote in sheetNotes.DwgNote)
                     {
                         if (savedDwgNote.NoteType == DrawingNotesXML.NoteTypes_e.Table.ToString()
-                            || savedDwgNote.NoteType == DrawingNotesXML.NoteTypes_e.StandardNote.ToString())
+                            || savedDwgNote.NoteType == DrawingNotesXML.NoteTypes_e.Standard.ToString())
                         {
                             // This loop reads templateNotes with no null check, so a template with
                             // saved notes but no Note array would fail here.
@@ -608,7 +606,7 @@ namespace DrawingNotes
                             continue;
                         }
 
-                        if (savedDwgNote.NoteType == DrawingNotesXML.NoteTypes_e.StandardText.ToString())
+                        if (savedDwgNote.NoteType == DrawingNotesXML.NoteTypes_e.Standard.ToString())
                         {
                             // A saved standard-text note is rebuilt entirely from drawing data. A
                             // note that was deleted as custom comes back unchecked.
@@ -619,7 +617,7 @@ namespace DrawingNotes
                                 Seg1Value = savedDwgNote.TextSegment[0].SegmentValue,
                                 Seg1Vis = Visibility.Visible,
                                 IsDeletedCustom = savedDwgNote.IsDeletedCustom,
-                                NoteType = DrawingNotesXML.NoteTypes_e.StandardText,
+                                NoteType = DrawingNotesXML.NoteTypes_e.Standard,
                                 Checked = !savedDwgNote.IsDeletedCustom,
                                 FlagNote = savedDwgNote.FlagNote,
                                 LinkNote = savedDwgNote.LinkNote,
@@ -703,13 +701,13 @@ namespace DrawingNotes
                             initNoteOrder++;
                         }
 
-                        else if (savedDwgNote.NoteType == DrawingNotesXML.NoteTypes_e.CustomText.ToString())
+                        else if (savedDwgNote.NoteType == DrawingNotesXML.NoteTypes_e.Custom.ToString())
                         {
                             NoteModel newCustomNote = new NoteModel(iSwApp, _keepDeletedNotes, this)
                             {
                                 InitNoteOrder = initNoteOrder,
                                 NoteId = savedDwgNote.NoteID,
-                                NoteType = DrawingNotesXML.NoteTypes_e.CustomText,
+                                NoteType = DrawingNotesXML.NoteTypes_e.Custom,
                                 Seg1Value = savedDwgNote.TextSegment[0].SegmentValue
                             };
 
@@ -841,7 +839,7 @@ namespace DrawingNotes
                         if (!noteIDlist.Contains(note.NoteID))
                         {
                             // Custom text notes are not restored in the non-ordered branch.
-                            if (note.NoteType != DrawingNotesXML.NoteTypes_e.CustomText.ToString())
+                            if (note.NoteType != DrawingNotesXML.NoteTypes_e.Custom.ToString())
                             {
                                 NoteModel newDwgNote = new NoteModel(iSwApp, _keepDeletedNotes, this)
                                 {
@@ -862,13 +860,13 @@ namespace DrawingNotes
                                 {
                                     newDwgNote.NoteType = DrawingNotesXML.NoteTypes_e.Table;
                                 }
-                                else if (note.NoteType == DrawingNotesXML.NoteTypes_e.StandardNote.ToString())
+                                else if (note.NoteType == DrawingNotesXML.NoteTypes_e.Standard.ToString())
                                 {
-                                    newDwgNote.NoteType = DrawingNotesXML.NoteTypes_e.StandardNote;
+                                    newDwgNote.NoteType = DrawingNotesXML.NoteTypes_e.Standard;
                                 }
-                                else if (note.NoteType == DrawingNotesXML.NoteTypes_e.StandardText.ToString())
+                                else if (note.NoteType == DrawingNotesXML.NoteTypes_e.Standard.ToString())
                                 {
-                                    newDwgNote.NoteType = DrawingNotesXML.NoteTypes_e.StandardText;
+                                    newDwgNote.NoteType = DrawingNotesXML.NoteTypes_e.Standard;
 
                                     if (note.BomLinkItems != null)
                                     {

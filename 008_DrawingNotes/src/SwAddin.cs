@@ -1678,9 +1678,14 @@ namespace DrawingNotes
             string userEmail = VersaNoteLicenseManager.GetUserEmail();
             if (userEmail == "" || userEmail == null)
             {
-                PromptUserEmail promptUserEmail = new PromptUserEmail();
-                promptUserEmail.ShowDialog();
-                userEmail = promptUserEmail.EmailTextbox.Text;
+                // This runs on a pool thread (ClickOpenNotes); the prompt is a window, so it is
+                // shown on the thread of the CreateTrial window.
+                _createTrialView.Dispatcher.Invoke(() =>
+                {
+                    PromptUserEmail promptUserEmail = new PromptUserEmail();
+                    promptUserEmail.ShowDialog();
+                    userEmail = promptUserEmail.EmailTextbox.Text;
+                });
 
                 if (userEmail == "" || userEmail == null)
                 {
@@ -1702,11 +1707,15 @@ namespace DrawingNotes
         {
             _createTrialView.Close();
 
-            // Failure is reported only when no trial is active and a title was supplied. Otherwise
-            // the licence is marked valid and the editor opens.
-            if (!VersaNoteLicenseInfo.ActiveTrial && VersaNoteLicenseInfo.NotifyTitle != "" && VersaNoteLicenseInfo.NotifyTitle != null)
+            // Without an active trial the request failed (a failed or cancelled request returns an
+            // empty result), and the editor stays locked; the failure is shown when a title was
+            // supplied. Otherwise the licence is marked valid and the editor opens.
+            if (!VersaNoteLicenseInfo.ActiveTrial)
             {
-                HelperMethods.ShowToast(VersaNoteLicenseInfo.NotifyTitle, VersaNoteLicenseInfo.NotifyMessage, NotificationType.Error, false, false, null, false, 4);
+                if (VersaNoteLicenseInfo.NotifyTitle != "" && VersaNoteLicenseInfo.NotifyTitle != null)
+                {
+                    HelperMethods.ShowToast(VersaNoteLicenseInfo.NotifyTitle, VersaNoteLicenseInfo.NotifyMessage, NotificationType.Error, false, false, null, false, 4);
+                }
                 return;
             }
 

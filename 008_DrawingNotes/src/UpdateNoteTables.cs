@@ -15,9 +15,9 @@ using SolidWorks.Interop.swdocumentmgr;
 using System.Windows;
 using SolidWorks.Interop.swconst;
 using DrawingNotes.Notes.Structures;
+using Note = SolidWorks.Interop.sldworks.Note;
+using GTolInfo = DrawingNotes.Notes.Structures.GTolInfo;
 using System.Diagnostics;
-using LicenseClient.Models;
-using ThinkSharp.FeatureTour;
 
 namespace DrawingNotes
 {
@@ -651,7 +651,7 @@ namespace DrawingNotes
 
         /// <summary>
         /// Builds the display text and table fields for one note. Segment 0 is always used. For
-        /// flag notes, odd segments 1, 3, 5 and 7 are link-resolved using link items 0, 1, 2 and 2,
+        /// flag notes, odd segments 1, 3, 5 and 7 are link-resolved using link items 0, 1, 2 and 3,
         /// and even segments 2, 4, 6 and 8 are appended as plain text with a single space between
         /// segments.
         /// </summary>
@@ -766,13 +766,13 @@ namespace DrawingNotes
                         DrawingNotesXML.LinkItem bomLinkItem = null;
                         if (note.BomLinkItems != null)
                         {
-                            bomLinkItem = note.BomLinkItems[2];
+                            bomLinkItem = note.BomLinkItems[3];
                         }
 
                         DrawingNotesXML.LinkItem propLinkItem = null;
                         if (note.ChildPropLinks != null)
                         {
-                            propLinkItem = note.ChildPropLinks[2];
+                            propLinkItem = note.ChildPropLinks[3];
                         }
 
                         source.Text += " " + LinkMethods.GetDwgTextFromLinkInfo(note.TextSegment[7].SegmentValue, bomLinkItem, propLinkItem);
@@ -804,7 +804,7 @@ namespace DrawingNotes
             Enum.TryParse(note.NoteType, true, out NoteTypes_e noteType);
             source.NoteType = noteType;
 
-            if (noteType == NoteTypes_e.Symbol)
+            if (noteType == NoteTypes_e.GTol)
             {
                 // The tolerance data is copied into a new object keyed by this note's ID.
                 GTolInfo gTolInfo = new GTolInfo()

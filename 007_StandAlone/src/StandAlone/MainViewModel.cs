@@ -75,7 +75,7 @@ namespace StandAlone
         {
             // A missing registry value falls back to the sample template next to the executable.
             TemplatePath = AppSettings.GetRegValue("Template Path");
-            if (TemplatePath == null)
+            if (string.IsNullOrEmpty(TemplatePath))
             {
                 TemplatePath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\Sample_Template.vnt";
             }
@@ -104,8 +104,8 @@ namespace StandAlone
             var licenseKeys = VersaNoteLicenseManager.GetLicenseKeys();
             LicenseKey = licenseKeys.PurchKey;
 
-            // When TemplatePath is empty, _template stays unset, and the license setup below reads
-            // from it.
+            // When the template file cannot be read, _template stays unset, and the license setup
+            // below reads from it.
             if (TemplatePath != null && TemplatePath != "")
             {
                 _template = NoteDeserializer.ReadXMLTemplate(TemplatePath);
@@ -490,7 +490,7 @@ namespace StandAlone
             var filePath = DrawingNotes.HelperMethods.BrowseTemplatePath();
             if (filePath != null && filePath != "")
             {
-                DrawingNotes.HelperMethods.SetRegValue("Template Path", filePath);
+                AppSettings.SetRegValue("Template Path", filePath);
                 TemplatePath = filePath;
                 SettingsFlyoutOpen = false;
                 // The check uses the _template already loaded. The newly chosen template is not
@@ -904,7 +904,7 @@ namespace StandAlone
         {
             SolidWorks.Interop.swdocumentmgr.SwDmDocumentOpenError openErr = default;
             // The file is opened for writing through VersaNote, separate from _swDmDoc.
-            var versaNote = new VersaNote(DocMgrLicenseKey, SwFilePath, ref openErr, true);
+            var versaNote = new VersaNoteAPI.VersaNote(DocMgrLicenseKey, SwFilePath, out openErr, true);
 
             if (openErr == SolidWorks.Interop.swdocumentmgr.SwDmDocumentOpenError.swDmDocumentOpenErrorNone)
             {
@@ -913,8 +913,8 @@ namespace StandAlone
                 int sheetIndex = NotesVM.GetPendingIndex(sheetName);
 
                 // Clear notes
-                var xmlString = SWxMethods.ThirdPartyStorage.RemoveSheetNotes(null, sheetIndex, "", ref _xmlNotes, false, null, (SolidWorks.Interop.swdocumentmgr.ISwDMDocument19)_swDmDoc);
-                versaNote.AddDwgNotes(_template.TemplateID, TemplatePath, xmlString);
+                var xmlString = DrawingNotes.SWxMethods.ThirdPartyStorage.RemoveSheetNotes(null, sheetIndex, "", ref _xmlNotes, false, null, (SolidWorks.Interop.swdocumentmgr.ISwDMDocument19)_swDmDoc);
+                versaNote.AddDwgNotes(_template.TemplateID, TemplatePath, xmlString, false, "");
 
                 // Close and save SW file (SwFilePath)
                 versaNote.CloseDoc(true);
@@ -972,7 +972,7 @@ namespace StandAlone
 
             // Save selected note data to file
             SolidWorks.Interop.swdocumentmgr.SwDmDocumentOpenError openErr = default;
-            var versaNote = new VersaNote(DocMgrLicenseKey, SwFilePath, ref openErr, true);
+            var versaNote = new VersaNoteAPI.VersaNote(DocMgrLicenseKey, SwFilePath, out openErr, true);
 
             if (openErr == SolidWorks.Interop.swdocumentmgr.SwDmDocumentOpenError.swDmDocumentOpenErrorNone)
             {
@@ -1074,7 +1074,7 @@ namespace StandAlone
                 {
                     try
                     {
-                        var licenseInfo = await _licenseManager.ValidateLicenseKey(licenseKeys.PurchKey, licenseKeys.TrialKey);
+                        var licenseInfo = await _licenseManager.ValidateLicenseKey(licenseKeys.PurchKey, licenseKeys.TrialKey, true);
                         if (licenseInfo.ResponseSuccess)
                         {
                             _versaNoteLicenseInfo = licenseInfo;
@@ -1210,13 +1210,13 @@ namespace StandAlone
                 Action clickAction = null;
                 NotificationType notificationType = NotificationType.Success;
 
-                // Warning maps to a plain notification, Critical to an error, and any other type
+                // Warning maps to a plain notification, Error to an error, and any other type
                 // to success.
                 if (_versaNoteLicenseInfo.NotifyType == NotifyType.Warning)
                 {
                     notificationType = NotificationType.Notification;
                 }
-                else if (_versaNoteLicenseInfo.NotifyType == NotifyType.Critical)
+                else if (_versaNoteLicenseInfo.NotifyType == NotifyType.Error)
                 {
                     notificationType = NotificationType.Error;
                 }

@@ -64,6 +64,7 @@ namespace StandAlone
             }
 
             Closing += MainWindow_Closing;
+            Loaded += (s, e) => ((MainViewModel)DataContext).FormLoadedCommand.Execute(null);
             
             //open the file sent via command line
             string[] args = Environment.GetCommandLineArgs();
@@ -168,7 +169,7 @@ namespace StandAlone
             if (comboBox.SelectedValue != null)
             {
                 s = comboBox.SelectedValue.ToString();
-                DrawingNotes.HelperMethods.StoreAppearance(s);
+                Properties.Settings.Default.SelectedTheme = s;
                 //Set the accent color change from USER selection only
                 ThemeManager.Current.ChangeTheme(this, s + ".Steel");
             }
@@ -195,11 +196,11 @@ namespace StandAlone
 
                 DrawingNotes.Notes.Enums.PropType type;
                 if (tile.ModelProp == false)
-                    type = DrawingNotes.Notes.Enums.PropType.File;
+                    type = DrawingNotes.Notes.Enums.PropType.PRP;
                 else
-                    type = DrawingNotes.Notes.Enums.PropType.Model;
+                    type = DrawingNotes.Notes.Enums.PropType.PRPSHEET;
 
-                // Appends a token such as $File:"Title" or $Model:"Title", where the prefix comes
+                // Appends a token such as $PRP:"Title" or $PRPSHEET:"Title", where the prefix comes
                 // from whether the entry is a model property.
                 nvm.CustomNoteText = nvm.CustomNoteText + String.Format("${0}:\"{1}\"", type, tile.DisplayText);
 

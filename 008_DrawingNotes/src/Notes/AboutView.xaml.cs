@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Diagnostics;
 
-using LicenseClient;
 using MahApps.Metro.Controls;
 
 namespace DrawingNotes.Notes

@@ -2,7 +2,7 @@ using DrawingNotesXML;
 
 namespace DrawingNotes.Notes
 {
-    public class Enums
+    namespace Enums
     {
 
         public enum ConfirmationType_e
@@ -45,7 +45,7 @@ namespace DrawingNotes.Notes
 
     }
 
-    public class Structures
+    namespace Structures
     {
         public struct GTolInfo
         {

@@ -15,6 +15,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using VersaNote.Interop;
+using Note = VersaNote.Interop.Note;
 
 namespace DrawingNotes.Notes
 {

@@ -2,7 +2,6 @@ using DrawingNotesXML;
 using SolidWorks.Interop.swconst;
 using SolidWorks.Interop.sldworks;
 using Microsoft.Win32;
-using LicenseClient;
 using Serilog;
 
 namespace DrawingNotes.Notes

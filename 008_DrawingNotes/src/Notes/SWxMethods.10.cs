@@ -2,22 +2,11 @@ using SolidWorks.Interop.sldworks;
 using SolidWorks.Interop.swconst;
 using SolidWorksTools;
 using System.Windows.Forms;
-using XMLDataHandling;
-using MahApps.Metro.Controls;
-using MahApps.Metro.Controls.Dialogs;
 using NoteXML;
-using DrawingNotes.Data;
-using DrawingNotes.Utilities;
-using ProductLicensing;
 using Serilog;
-using DrawingNotes.Data.XMLData;
 
 namespace DrawingNotes.Notes
 {
-    public static partial class SWxMethods
-    {
-    }
-
     /// <summary>
     /// A default instance leaves every string field null, not empty.
     /// </summary>

@@ -13,6 +13,8 @@ using System.Windows.Interop;
 using System.Threading;
 using Serilog;
 using System.IO;
+using Note = SolidWorks.Interop.sldworks.Note;
+using Enums = DrawingNotes.Notes.Enums;
 
 
 namespace DrawingNotes.SWxMethods
@@ -830,19 +832,19 @@ namespace DrawingNotes.SWxMethods
             else
             {
                 drgXMLString = DrawingNotesXML.NoteSerializer.SerializeXMLDwgNotes(
-                                                                                   allDwgNotes: allDwgNotes,
-                                                                                   sheetIndex: destSheetIndex,
-                                                                                   categoryID: "",
-                                                                                   childLinkPriority: 0,
-                                                                                   refreshNotesOnly: false,
-                                                                                   imageName: "",
+                                                                                   existingDwgNotes: allDwgNotes,
+                                                                                   sheetNum: destSheetIndex,
+                                                                                   annViewName: "",
+                                                                                   columnCount: 0,
+                                                                                   continueSequence: false,
+                                                                                   continueFromAnnView: "",
                                                                                    templatePath: templatePath,
-                                                                                   childLinkDrawingView: childLinkDrawingView,
+                                                                                   linkedChildDrawingView: childLinkDrawingView,
                                                                                    rowSpacing: rowSpacing,
                                                                                    template: template,
-                                                                                   categories: categories,
-                                                                                   allNotes: allNotes,
-                                                                                   allCustomDrgProps: customDrgProps);
+                                                                                   selectedCategories: categories,
+                                                                                   newDwgNotes: allNotes,
+                                                                                   annViewInfo: customDrgProps);
             }
 
             //Write notes to dictionary

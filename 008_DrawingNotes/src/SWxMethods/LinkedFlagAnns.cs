@@ -5,6 +5,8 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using DrawingNotes.Notes;
+using Note = SolidWorks.Interop.sldworks.Note;
 
 namespace DrawingNotes.SWxMethods
 {

@@ -1,4 +1,5 @@
 using DrawingNotes.Notes.Structures;
+using GTolInfo = DrawingNotes.Notes.Structures.GTolInfo;
 using DrawingNotesXML;
 using SolidWorks.Interop.sldworks;
 using SolidWorks.Interop.swconst;
@@ -6,7 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
-using static HelperMethods;
+using static DrawingNotes.HelperMethods;
 
 namespace DrawingNotes.SWxMethods
 {
@@ -74,7 +75,7 @@ namespace DrawingNotes.SWxMethods
 
       foreach (NoteTableSourceData note in noteText)
       {
-        if(note.NoteType is NoteTypes_e.Column)
+        if(note.NoteType is NoteTypes_e.NewColumn)
         {
           columnCount++;
           if(columnCount == tableColumnIndex)
@@ -406,7 +407,7 @@ namespace DrawingNotes.SWxMethods
       // Add the rows of information
       foreach (NoteTableSourceData theNote in noteText)
       {
-        if(theNote.NoteType is NoteTypes_e.Column)
+        if(theNote.NoteType is NoteTypes_e.NewColumn)
         {
           columnCount++;
           continue;
@@ -473,7 +474,7 @@ namespace DrawingNotes.SWxMethods
           double theHeight = actualRowHeight + rowHeight;
 
           // Special treatment for geometric tolerances
-          if (theNote.NoteType is NoteTypes_e.Tolerance)
+          if (theNote.NoteType is NoteTypes_e.GTol)
           {
             // If the row height is greater than height - 2*verticalgap
             // Make sure to account for it
@@ -790,7 +791,7 @@ namespace DrawingNotes.SWxMethods
 
       // Delete track of notes settings, need to do this even if dwg isn't a quick dwg
       //  since template may be quick dwg. Just assume they are. No harm done
-      ThirdPartyStorage.RemoveSheetNotes(swDoc, sheetIndex, annotationViewName, ref xmlNotes);
+      ThirdPartyStorage.RemoveSheetNotes(swDoc, sheetIndex, annotationViewName, ref xmlNotes, false);
 
       //Remove the note table
       try
@@ -1288,7 +1289,7 @@ namespace DrawingNotes.SWxMethods
         // Catch gtols in a list
         List<GTolInfo> dwgTableGTolInfo = new List<GTolInfo>();
 
-        List<NoteTableSourceData> noteTable = HelperMethods.BuildTableNotes(ref xmlNodes, swDwg, sheetIndex);
+        List<NoteTableSourceData> noteTable = HelperMethods.BuildTableNotes(ref xmlNodes, swDwg, sheetIndex, false);
 
         // Go through the rows and get all the GTols
         int rowIndex = 0;
@@ -1311,7 +1312,7 @@ namespace DrawingNotes.SWxMethods
             rowIndex += 1;
           }
 
-          if (theNote.NoteType is NoteTypes_e.Tolerance)
+          if (theNote.NoteType is NoteTypes_e.GTol)
           {
             // Place gTol objects needed in a list for post processing (need row heights)
             GTolInfo emptyGtol = new GTolInfo();

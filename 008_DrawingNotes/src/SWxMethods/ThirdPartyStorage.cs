@@ -266,7 +266,7 @@ namespace DrawingNotes.SWxMethods
             {
                 // For an open drawing, the current sheet always replaces the sheetIndex argument.
                 // The argument is used only for a Document Manager document.
-                sheetIndex = General.GetCurrentSheetIndex(swDrawing: swDoc);
+                sheetIndex = General.GetCurrentSheetIndex(swDoc: swDoc);
             }
 
             DrawingNotesXML.AllDwgNotes currentDwgNotes = ReadXMLDwgNotes(swDoc, ref xmlNotes, logger: logger, swDmDoc: swDmDoc);
@@ -628,14 +628,14 @@ namespace DrawingNotes.SWxMethods
 
                 List<string> generalDatums = new List<string>();
 
-                var gtolNoteIds = GTol.GetAllGTolNoteIDs(swDwg: swDwg, xmlNotes: allDwgNotes);
+                var gtolNoteIds = GTol.GetAllGTolNoteIDs(swDoc: swDwg, allDwgNotes: allDwgNotes);
                 if (gtolNoteIds != null)
                 {
                     if (gtolNoteIds.Count > 0)
                     {
                         foreach (var id in gtolNoteIds)
                         {
-                            string[] gtolDatums = GTol.GetGtolDatums(swDwg: swDwg, id: id);
+                            string[] gtolDatums = GTol.GetGtolDatums(swDoc: swDwg, noteID: id);
 
                             if (gtolDatums != null)
                             {

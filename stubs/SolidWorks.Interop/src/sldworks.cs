@@ -29,6 +29,7 @@ namespace SolidWorks.Interop.sldworks
         dynamic ActiveDoc { get; }
         dynamic ActivateDoc3(string name, bool useUserPreferences, int option, ref int errors);
         ICommandManager GetCommandManager(int cookie);
+        dynamic CreatePropertyManagerPage(string title, int options, object handler, ref int errors);
         dynamic GetDocuments();
         dynamic GetExportFileData(int fileType);
         dynamic GetFirstDocument();
@@ -385,8 +386,6 @@ namespace SolidWorks.Interop.sldworks
         int AddSpacer2(int position, int menuTBOption);
         int get_CommandID(int index);
     }
-
-    public interface CommandGroup : ICommandGroup { }
 
     public interface CommandTab
     {

@@ -4,6 +4,20 @@ using System;
 
 namespace SolidWorks.Interop.swconst
 {
+    [Flags]
+    public enum swAddControlOptions_e
+    {
+        swControlOptions_Enabled = 1,
+        swControlOptions_Visible = 2
+    }
+
+    [Flags]
+    public enum swAddGroupBoxOptions_e
+    {
+        swGroupBoxOptions_Expanded = 1,
+        swGroupBoxOptions_Visible = 2
+    }
+
     public enum swAnnotationType_e
     {
         swNote,
@@ -60,6 +74,11 @@ namespace SolidWorks.Interop.swconst
         swDelete_Absorbed
     }
 
+    public enum swDestroyNotifyType_e
+    {
+        swDestroyNotifyDestroy
+    }
+
     public enum swDetailingNoteOptions_e
     {
         swDetailingNoteAllNotPartNo
@@ -104,6 +123,29 @@ namespace SolidWorks.Interop.swconst
     {
         swLW_NOPRINT,
         swLW_THIN
+    }
+
+    public enum swPropertyManagerPageCloseReasons_e
+    {
+        swPropertyManagerPageClose_Okay
+    }
+
+    public enum swPropertyManagerPageControlLeftAlign_e
+    {
+        swControlAlign_LeftEdge
+    }
+
+    public enum swPropertyManagerPageControlType_e
+    {
+        swControlType_Listbox,
+        swControlType_Textbox
+    }
+
+    [Flags]
+    public enum swPropertyManagerPageOptions_e
+    {
+        swPropertyManagerOptions_CancelButton = 1,
+        swPropertyManagerOptions_OkayButton = 2
     }
 
     public enum swRebuildOnActivation_e

@@ -1,3 +1,4 @@
+using DrawingNotes;
 using System.Drawing;
 using System.Runtime.CompilerServices;
 

@@ -80,9 +80,7 @@ namespace StandAlone.Tour
 
             if (subKey == null)
             {
-                var key2 = baseKey.OpenSubKey("SOFTWARE\\DordaFen\\Versa Note", true);
-                // Creates the Tour key under the existing parent; the parent key itself is not
-                // created here.
+                var key2 = baseKey.CreateSubKey("SOFTWARE\\DordaFen\\Versa Note", true);
                 subKey = key2.CreateSubKey(TOUR_KEY, true);
             }
 
@@ -115,7 +113,7 @@ namespace StandAlone.Tour
 
             if (subKey == null)
             {
-                var key2 = baseKey.OpenSubKey("SOFTWARE\\DordaFen\\Versa Note", true);
+                var key2 = baseKey.CreateSubKey("SOFTWARE\\DordaFen\\Versa Note", true);
                 subKey = key2.CreateSubKey(TOUR_KEY, true);
             }
 

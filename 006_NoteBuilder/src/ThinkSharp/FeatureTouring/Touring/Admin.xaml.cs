@@ -83,6 +83,16 @@ namespace ThinkSharp.FeatureTouring.Touring
             return tourCompleted;
         }
 
+        /// <summary>
+        /// The drawing-notes editor's tour ends by handing over to this program, which is
+        /// installed beside the editor: the editor window closes and this program starts.
+        /// </summary>
+        public static void CloseEditorAndOpenAdmin(System.Windows.Window editorWindow)
+        {
+            editorWindow.Close();
+            System.Diagnostics.Process.Start(System.Reflection.Assembly.GetExecutingAssembly().Location);
+        }
+
         public static void SetTourComplete(string tourKeyName)
         {
             var rKey = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.CurrentUser, Microsoft.Win32.RegistryView.Registry64);

@@ -1,0 +1,9 @@
+using DrawingNotes;
+
+namespace StandAlone
+{
+    public partial class MainViewModel
+    {
+        private NotesViewModel _notesVM;
+    }
+}
