@@ -222,9 +222,9 @@ namespace NoteBuilder
                 var currentVersion = VersionChecker.FindInstalledVersion(APPNAME);
                 var latestVersion = await VersionChecker.GetLatestVersion();
 
-                int useCount = Analytics.UsageInfo.GetUsageCounter(UsageInfo.UsageType_e.Purch, APPNAME);
-                useCount += Analytics.UsageInfo.GetUsageCounter(UsageInfo.UsageType_e.Trial, APPNAME);
-                useCount += Analytics.UsageInfo.GetUsageCounter(UsageInfo.UsageType_e.NoLicense, APPNAME);
+                int useCount = Analytics.UsageInfo.GetUsageCounter(UsageInfo.UsageType_e.TemplateLoaded, APPNAME);
+                useCount += Analytics.UsageInfo.GetUsageCounter(UsageInfo.UsageType_e.MacroLaunch, APPNAME);
+                useCount += Analytics.UsageInfo.GetUsageCounter(UsageInfo.UsageType_e.EditorLaunch, APPNAME);
 
                 // An empty latest version means the lookup failed. Nothing is shown, even for a
                 // manual check.

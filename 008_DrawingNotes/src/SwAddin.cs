@@ -495,7 +495,7 @@ namespace DrawingNotes
             string flagHint = "Add Linked Note Annotations";
             // Only the hint text depends on the tier. Whether the command can run is decided by
             // FlagEnable.
-            if (VersaNoteLicenseInfo.PurchasedLicenseInfo.PurchasedLicenseTier == PurchasedLicenseTier.Standard)
+            if (VersaNoteLicenseInfo.PurchasedLicenseInfo.PurchasedLicenseTier == PurchasedLicenseTier.Personal)
             {
                 flagHint += "\r\n\r\nThis feature requires a Professional or Enterprise license.";
             }
@@ -749,7 +749,7 @@ namespace DrawingNotes
                     return;
                 }
 
-                if (VersaNoteLicenseInfo.PurchasedLicenseInfo.PurchasedLicenseTier == PurchasedLicenseTier.Standard)
+                if (VersaNoteLicenseInfo.PurchasedLicenseInfo.PurchasedLicenseTier == PurchasedLicenseTier.Personal)
                 {
                     RemovePMP();
                     return;

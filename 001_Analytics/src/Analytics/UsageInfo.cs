@@ -348,12 +348,16 @@ namespace Analytics
             NoLicense,
             Purch,
             Trial,
-            // Named by the add-in (update check, licence errors); each is counted under its own name.
+            // Named by the add-in and the admin program (update checks, licence errors); each is
+            // counted under its own name.
             GlobalNew,
             GlobalCopy,
             GlobalMigrate,
             LicenseError,
-            LicenseKeyInformationUpdated
+            LicenseKeyInformationUpdated,
+            TemplateLoaded,
+            MacroLaunch,
+            EditorLaunch
         }
     }
 }

@@ -11,9 +11,7 @@ namespace VersaNoteLicense
         Professional,
         Enterprise,
         // Named by the admin program's QR gate; no licence feature sets it.
-        MultiSeat,
-        // Named by the add-in's command hints; no licence feature sets it.
-        Standard
+        MultiSeat
     }
 
   
