@@ -1323,7 +1323,7 @@ namespace NoteBuilder
                 string xml = "qf17p86";
                 string keyString = "";
 
-                // The tier decides the marker stored in TemlateXID. Only FULL_PREMIUM also writes
+                // The tier decides the marker stored in TemlateXID. Only Personal also writes
                 // the purchase key into LockLicense.
                 if (licenseTier == PurchasedLicenseTier.Enterprise)
                 {

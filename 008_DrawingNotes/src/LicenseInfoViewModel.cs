@@ -119,7 +119,7 @@ namespace DrawingNotes
                 if (licenseInfo.ResponseSuccess)
                 {
                     _licenseManager.ClearLicenseInfo(ref _swAddin.VersaNoteLicenseInfo);
-                    _swAddin.VersaNoteLicenseInfo.LicenseValid = _swAddin.VersaNoteLicenseInfo.ActiveTrial;
+                    _swAddin.VersaNoteLicenseInfo.LicenseValid &= _swAddin.VersaNoteLicenseInfo.ActiveTrial;
                     LicenseStatus = Notes.AboutViewModel.GetLicenseStatus(_swAddin.VersaNoteLicenseInfo);
                 }
             }

@@ -1163,7 +1163,7 @@ namespace DrawingNotes
 
         private void ExecuteNewColumn(object obj)
         {
-            if (!_multiColumnEnabled || !(_enableEnterpriseFeatures || _enableProfessionalFeatures))
+            if (!_multiColumnEnabled)
             {
                 ShowFlyout("New columns are not available", false, true, NewColumnTip, 3000);
                 return;

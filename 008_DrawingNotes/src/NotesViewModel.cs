@@ -164,7 +164,7 @@ namespace DrawingNotes
                 // keep whatever match was computed above.
                 if (clearNotes)
                 {
-                    if (note.NoteType == NoteTypes_e.Standard || note.NoteType == NoteTypes_e.Custom)
+                    if (note.NoteType == NoteTypes_e.StandardText || note.NoteType == NoteTypes_e.Custom)
                     {
                         note.CategoryMatch = false;
                     }
@@ -606,7 +606,7 @@ namespace DrawingNotes
                             continue;
                         }
 
-                        if (savedDwgNote.NoteType == DrawingNotesXML.NoteTypes_e.Standard.ToString())
+                        if (savedDwgNote.NoteType == DrawingNotesXML.NoteTypes_e.StandardText.ToString())
                         {
                             // A saved standard-text note is rebuilt entirely from drawing data. A
                             // note that was deleted as custom comes back unchecked.
@@ -617,7 +617,7 @@ namespace DrawingNotes
                                 Seg1Value = savedDwgNote.TextSegment[0].SegmentValue,
                                 Seg1Vis = Visibility.Visible,
                                 IsDeletedCustom = savedDwgNote.IsDeletedCustom,
-                                NoteType = DrawingNotesXML.NoteTypes_e.Standard,
+                                NoteType = DrawingNotesXML.NoteTypes_e.StandardText,
                                 Checked = !savedDwgNote.IsDeletedCustom,
                                 FlagNote = savedDwgNote.FlagNote,
                                 LinkNote = savedDwgNote.LinkNote,
@@ -864,9 +864,9 @@ namespace DrawingNotes
                                 {
                                     newDwgNote.NoteType = DrawingNotesXML.NoteTypes_e.Standard;
                                 }
-                                else if (note.NoteType == DrawingNotesXML.NoteTypes_e.Standard.ToString())
+                                else if (note.NoteType == DrawingNotesXML.NoteTypes_e.StandardText.ToString())
                                 {
-                                    newDwgNote.NoteType = DrawingNotesXML.NoteTypes_e.Standard;
+                                    newDwgNote.NoteType = DrawingNotesXML.NoteTypes_e.StandardText;
 
                                     if (note.BomLinkItems != null)
                                     {

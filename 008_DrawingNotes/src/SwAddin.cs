@@ -735,7 +735,7 @@ namespace DrawingNotes
                 notesView.ShowDialog();
 
                 // The property manager page is kept after the editor closes only when it was not
-                // closed with X, linked or flag notes are enabled, the tier is not Standard and
+                // closed with X, linked or flag notes are enabled, the tier is not Personal and
                 // the view is not a 2D annotation view.
                 if (notesViewModel.xButton)
                 {
