@@ -1,4 +1,5 @@
 using Caliburn.Micro;
+using Microsoft.Win32;
 using NoteBuilder.Models;
 using System;
 using System.Linq;
@@ -65,14 +66,24 @@ namespace NoteBuilder.Tests
         public void AdminSettingsAreKeptUnderTheAdminKey()
         {
             string key = "NoteBuilderTest_" + Guid.NewGuid().ToString("N");
+            try
+            {
+                HelperMethods.SetRegValue(key, @"C:\licences\admin.pem", true);
+                HelperMethods.SetRegValue(key + "_Flag", true, true);
 
-            HelperMethods.SetRegValue(key, @"C:\licences\admin.pem", true);
-            HelperMethods.SetRegValue(key + "_Flag", true, true);
-
-            Assert.Equal(@"C:\licences\admin.pem", HelperMethods.GetRegValue(key, true));
-            Assert.True(HelperMethods.GetBoolRegValue(key + "_Flag", true));
-            Assert.Equal("", HelperMethods.GetRegValue(key));
-            Assert.False(HelperMethods.GetBoolRegValue(key + "_Flag"));
+                Assert.Equal(@"C:\licences\admin.pem", HelperMethods.GetRegValue(key, true));
+                Assert.True(HelperMethods.GetBoolRegValue(key + "_Flag", true));
+                Assert.Equal("", HelperMethods.GetRegValue(key));
+                Assert.False(HelperMethods.GetBoolRegValue(key + "_Flag"));
+            }
+            finally
+            {
+                using (RegistryKey admin = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry64).OpenSubKey(@"SOFTWARE\DordaFen\Versa Note\Admin", true))
+                {
+                    admin?.DeleteValue(key, false);
+                    admin?.DeleteValue(key + "_Flag", false);
+                }
+            }
         }
     }
 }

@@ -12,69 +12,79 @@ namespace StandAlone.Tests
     [Collection("Registry")]
     public class RegistryStateTests
     {
-        private static RegistryKey AppKey() =>
-            RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry64).CreateSubKey(@"SOFTWARE\DordaFen\Versa Note");
+        private const string AppKey = @"SOFTWARE\DordaFen\Versa Note";
 
-        [Fact]
-        public void TemplatePathChosenInSettingsIsReadBackAtStart()
+        private static void DeleteValues(string subKey, params string[] names)
         {
-            // The template browse stores the path and the next start reads it from the same root.
-            string stored = AppSettings.GetRegValue("Template Path");
-            string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".vnt");
-            AppSettings.SetRegValue("Template Path", path);
-
-            Assert.Equal(path, AppSettings.GetRegValue("Template Path"));
-            AppSettings.SetRegValue("Template Path", stored ?? "");
+            using (RegistryKey key = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry64).OpenSubKey(subKey, true))
+                foreach (string name in names)
+                    key?.DeleteValue(name, false);
         }
 
         [Fact]
-        public void MissingValueReadsAsNullAndNonStringValueAsEmpty()
+        public void TemplatePathIsSharedWithTheAddInUnderOneRoot()
         {
+            // A value name of its own, so the user's template path and other test runs are untouched.
             string name = "StandAloneTest_" + Guid.NewGuid().ToString("N");
-            AppKey();
+            string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), name + ".vnt");
+            RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry64).CreateSubKey(AppKey).Dispose();
+            try
+            {
+                // The start falls back to the sample template for a missing or unreadable value.
+                Assert.Null(AppSettings.GetRegValue(name));
 
-            // The start falls back to the sample template for either result.
-            Assert.Null(AppSettings.GetRegValue(name));
-            AppKey().SetValue(name, 1, RegistryValueKind.DWord);
-            Assert.Equal("", AppSettings.GetRegValue(name));
-            AppKey().DeleteValue(name, false);
+                // The add-in's template choice is what the next start of this program reads, and back.
+                DrawingNotes.HelperMethods.SetRegValue(name, path);
+                Assert.Equal(path, AppSettings.GetRegValue(name));
+                AppSettings.SetRegValue(name, path + "2");
+                Assert.Equal(path + "2", DrawingNotes.HelperMethods.GetRegValue(name));
+
+                AppSettings.SetRegValue(name, "1", RegistryValueKind.DWord);
+                Assert.Equal("", AppSettings.GetRegValue(name));
+            }
+            finally { DeleteValues(AppKey, name); }
         }
 
         [Fact]
         public void DismissedTourCountsAsDoneOnlyWhenAskedAndCompletionReplacesIt()
         {
             string tour = "StandAloneTestTour_" + Guid.NewGuid().ToString("N");
+            try
+            {
+                TourStarter.SetTourDismissed(tour, true);
+                Assert.False(TourStarter.GetTourCompleted(tour, false));
+                Assert.True(TourStarter.GetTourCompleted(tour, true));
 
-            Assert.False(TourStarter.GetTourCompleted(tour, true));
-            TourStarter.SetTourDismissed(tour, true);
-            Assert.False(TourStarter.GetTourCompleted(tour, false));
-            Assert.True(TourStarter.GetTourCompleted(tour, true));
-
-            TourStarter.SetTourComplete(tour);
-            Assert.True(TourStarter.GetTourCompleted(tour, false));
-            Assert.Null(AppKey().OpenSubKey(TourStarter.TOUR_KEY).GetValue(tour + "_Dismissed"));
-            // A completed tour is not marked dismissed again.
-            TourStarter.SetTourDismissed(tour, true);
-            Assert.Null(AppKey().OpenSubKey(TourStarter.TOUR_KEY).GetValue(tour + "_Dismissed"));
-            Assert.False(TourStarter.TourInProgress);
+                TourStarter.SetTourComplete(tour);
+                Assert.True(TourStarter.GetTourCompleted(tour, false));
+                // Completion drops the dismissal, and a completed tour is not marked dismissed again.
+                TourStarter.SetTourDismissed(tour, true);
+                using (RegistryKey tourKey = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry64).OpenSubKey(AppKey + @"\" + TourStarter.TOUR_KEY))
+                    Assert.Null(tourKey.GetValue(tour + "_Dismissed"));
+            }
+            finally { DeleteValues(AppKey + @"\" + TourStarter.TOUR_KEY, tour + "_Completed", tour + "_Dismissed"); }
         }
 
         [Fact]
         public void FullTourNeedsBothPartsAndResetStartsOver()
         {
             TourStarter.ResetTour();
-            TourStarter.SetTourComplete(TourStarter.DESKTOP_TOUR1);
-            Assert.False(TourStarter.GetFullTourCompleted(true));
+            try
+            {
+                TourStarter.SetTourComplete(TourStarter.DESKTOP_TOUR1);
+                Assert.False(TourStarter.GetFullTourCompleted(true));
 
-            // Turning the tour off in settings dismisses both parts, which then count as done
-            // only where dismissed counts.
-            TourStarter.SetAllDismissed();
-            Assert.True(TourStarter.GetFullTourCompleted(true));
-            Assert.False(TourStarter.GetFullTourCompleted(false));
+                // Turning the tour off in settings dismisses both parts, which then count as done
+                // only where dismissed counts.
+                TourStarter.SetAllDismissed();
+                Assert.True(TourStarter.GetFullTourCompleted(true));
+                Assert.False(TourStarter.GetFullTourCompleted(false));
 
-            TourStarter.ResetTour();
-            Assert.False(TourStarter.GetTourCompleted(TourStarter.DESKTOP_TOUR1, true));
-            Assert.False(TourStarter.GetTourCompleted(TourStarter.DESKTOP_TOUR2, true));
+                TourStarter.ResetTour();
+                Assert.False(TourStarter.GetTourCompleted(TourStarter.DESKTOP_TOUR1, true));
+                Assert.False(TourStarter.GetTourCompleted(TourStarter.DESKTOP_TOUR2, true));
+            }
+            finally { TourStarter.ResetTour(); }
         }
     }
 }

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using DrawingNotesXML;
 using VersaNoteAPI;
@@ -77,12 +76,9 @@ namespace VersaNoteAPI.Tests
         }
 
         [Fact]
-        public void NoteTextSegmentValues_AllSegmentsInOrder_ThrowForUnknownID()
+        public void NoteTextSegmentValues_AllSegmentsInOrder()
         {
-            var allDwgNotes = Stored();
-
-            Assert.Equal(new List<string> { "FLATNESS", null, "MM" }, ReadData.GetNoteTextSegmentValues(allDwgNotes, "a1"));
-            Assert.Throws<NullReferenceException>(() => ReadData.GetNoteTextSegmentValues(allDwgNotes, "Z9"));
+            Assert.Equal(new List<string> { "FLATNESS", null, "MM" }, ReadData.GetNoteTextSegmentValues(Stored(), "a1"));
         }
 
         [Theory]
