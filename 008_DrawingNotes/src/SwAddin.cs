@@ -342,8 +342,9 @@ namespace DrawingNotes
                 }
 
                 // Writes the path back so that a path taken from the fallback becomes the registry
-                // value.
+                // value, and the stored setting (read by the QR code) names the same template.
                 HelperMethods.SetRegValue("Template Path", templatePath);
+                Settings.Default.StoredTemplatePath = templatePath;
                 _template = NoteDeserializer.ReadXMLTemplate(templatePath, false);
                 _flagNotesEnabled = _template.NoteSettings.EnableFlagNotes;
                 _autoCapitalize = _template.NoteSettings.AutoCapitalize;

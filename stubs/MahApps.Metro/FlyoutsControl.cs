@@ -10,9 +10,4 @@ namespace MahApps.Metro.Controls
             ItemsPanel = new ItemsPanelTemplate(new System.Windows.FrameworkElementFactory(typeof(Grid)));
         }
     }
-
-    // 007's name for the same flyout host.
-    public class FlyoutsContainer : FlyoutsControl
-    {
-    }
 }
