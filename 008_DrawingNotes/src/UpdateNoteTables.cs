@@ -18,6 +18,7 @@ using DrawingNotes.Notes.Structures;
 using Note = SolidWorks.Interop.sldworks.Note;
 using GTolInfo = DrawingNotes.Notes.Structures.GTolInfo;
 using System.Diagnostics;
+using ThinkSharp.FeatureTour;
 
 namespace DrawingNotes
 {

@@ -1,4 +1,4 @@
-// Stand-in for ThinkSharp.FeatureTour: keeps the namespace that a using directive of the project names; nothing in it is used.
+// Stand-in for ThinkSharp.FeatureTour: keeps the namespace that 008 UpdateNoteTables.cs names in a using directive; nothing in it is used.
 namespace ThinkSharp.FeatureTour
 {
     internal static class NamespaceHolder

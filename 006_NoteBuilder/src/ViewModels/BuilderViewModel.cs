@@ -2,6 +2,7 @@ using Analytics;
 using CheckVersion;
 using Caliburn.Micro;
 using DrawingNotesXML;
+using MahApps.Metro.Controls.Dialogs;
 using Notification.Wpf;
 using NoteBuilder.EventModels;
 using NoteBuilder.Models;
