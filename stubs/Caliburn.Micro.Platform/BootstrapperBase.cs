@@ -10,8 +10,6 @@ namespace Caliburn.Micro
     {
         private bool _isInitialized;
 
-        protected Application Application { get; private set; }
-
         public void Initialize()
         {
             if (_isInitialized)
@@ -21,11 +19,9 @@ namespace Caliburn.Micro
             _isInitialized = true;
 
             PlatformProvider.Current = new XamlPlatformProvider();
-            Application = Application.Current;
-            if (Application != null)
+            if (Application.Current != null)
             {
-                Application.Startup += OnStartup;
-                Application.Exit += OnExit;
+                Application.Current.Startup += OnStartup;
             }
 
             IoC.GetInstance = GetInstance;
@@ -51,18 +47,7 @@ namespace Caliburn.Micro
         {
         }
 
-        protected virtual void OnExit(object sender, EventArgs e)
-        {
-        }
-
-        protected async Task DisplayRootViewForAsync(Type viewModelType, IDictionary<string, object> settings = null)
-        {
-            var viewModel = IoC.GetInstance(viewModelType, null);
-            var windowManager = IoC.Get<IWindowManager>();
-            await windowManager.ShowWindowAsync(viewModel, null, settings);
-        }
-
-        protected Task DisplayRootViewForAsync<TViewModel>(IDictionary<string, object> settings = null) =>
-            DisplayRootViewForAsync(typeof(TViewModel), settings);
+        protected Task DisplayRootViewForAsync<TViewModel>() =>
+            IoC.Get<IWindowManager>().ShowWindowAsync(IoC.GetInstance(typeof(TViewModel), null));
     }
 }

@@ -21,19 +21,7 @@ namespace Caliburn.Micro
 
         public static Type LocateTypeForModelType(Type modelType)
         {
-            var viewName = modelType.FullName;
-            if (viewName == null)
-            {
-                return null;
-            }
-
-            var tick = viewName.IndexOf('`');
-            if (tick >= 0)
-            {
-                viewName = viewName.Substring(0, tick);
-            }
-
-            viewName = viewName.Replace(".ViewModels.", ".Views.");
+            var viewName = modelType.FullName.Replace(".ViewModels.", ".Views.");
             if (viewName.EndsWith("ViewModel"))
             {
                 viewName = viewName.Substring(0, viewName.Length - "Model".Length);

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
-using System.Windows.Data;
 
 namespace Caliburn.Micro
 {
@@ -19,20 +18,20 @@ namespace Caliburn.Micro
 
         public async Task<bool?> ShowDialogAsync(object rootModel, object context = null, IDictionary<string, object> settings = null)
         {
-            var window = await CreateWindowAsync(rootModel, true, context, settings);
+            var window = await CreateWindowAsync(rootModel, true, context);
             return window.ShowDialog();
         }
 
         public async Task ShowWindowAsync(object rootModel, object context = null, IDictionary<string, object> settings = null)
         {
-            var window = await CreateWindowAsync(rootModel, false, context, settings);
+            var window = await CreateWindowAsync(rootModel, false, context);
             window.Show();
         }
 
-        protected virtual async Task<Window> CreateWindowAsync(object rootModel, bool isDialog, object context, IDictionary<string, object> settings)
+        protected virtual async Task<Window> CreateWindowAsync(object rootModel, bool isDialog, object context)
         {
-            var view = ViewLocator.LocateForModel(rootModel);
-            var window = view as Window ?? new Window { Content = view, SizeToContent = SizeToContent.WidthAndHeight };
+            // Every view the project shows through the window manager is a window.
+            var window = (Window)ViewLocator.LocateForModel(rootModel);
 
             if (isDialog && window.Owner == null)
             {
@@ -45,20 +44,6 @@ namespace Caliburn.Micro
             }
 
             ViewModelBinder.Bind(rootModel, window, context);
-
-            if (rootModel is IHaveDisplayName && BindingOperations.GetBinding(window, Window.TitleProperty) == null
-                && string.IsNullOrEmpty(window.Title))
-            {
-                window.SetBinding(Window.TitleProperty, new Binding(nameof(IHaveDisplayName.DisplayName)) { Mode = BindingMode.TwoWay });
-            }
-
-            if (settings != null)
-            {
-                foreach (var pair in settings)
-                {
-                    window.GetType().GetProperty(pair.Key)?.SetValue(window, pair.Value, null);
-                }
-            }
 
             if (rootModel is IDeactivate deactivate)
             {

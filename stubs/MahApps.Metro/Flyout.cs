@@ -75,8 +75,7 @@ namespace MahApps.Metro.Controls
         {
             HorizontalAlignment = Position == Position.Left ? HorizontalAlignment.Left
                 : Position == Position.Right ? HorizontalAlignment.Right : HorizontalAlignment.Stretch;
-            VerticalAlignment = Position == Position.Top ? VerticalAlignment.Top
-                : Position == Position.Bottom ? VerticalAlignment.Bottom : VerticalAlignment.Stretch;
+            VerticalAlignment = Position == Position.Bottom ? VerticalAlignment.Bottom : VerticalAlignment.Stretch;
         }
     }
 }

@@ -5,7 +5,6 @@ namespace MahApps.Metro.Controls
     {
         Left,
         Right,
-        Top,
         Bottom
     }
 }

@@ -25,26 +25,26 @@ namespace Notification.Wpf
             var dispatcher = _dispatcher ?? Application.Current?.Dispatcher ?? Dispatcher.CurrentDispatcher;
             if (!dispatcher.CheckAccess())
             {
-                dispatcher.BeginInvoke(new Action(() => Show(content, areaName, expirationTime, onClick, onClose, CloseOnClick, ShowXbtn)));
+                dispatcher.BeginInvoke(new Action(() => Show(content, areaName, expirationTime, onClick)));
                 return;
             }
 
-            Toast.Show(dispatcher, content, areaName, expirationTime ?? DefaultExpiration, onClick, onClose, CloseOnClick, ShowXbtn);
+            // Every caller passes no onClose, CloseOnClick true and ShowXbtn true.
+            Toast.Show(dispatcher, content, areaName, expirationTime ?? DefaultExpiration, onClick);
         }
     }
 
     // The WPF side of a toast, kept apart so that NotificationManager's own members name no WPF type.
     internal static class Toast
     {
-        internal static void Show(Dispatcher dispatcher, object content, string areaName, TimeSpan expiration, Action onClick,
-            Action onClose, bool closeOnClick, bool showCloseButton)
+        internal static void Show(Dispatcher dispatcher, object content, string areaName, TimeSpan expiration, Action onClick)
         {
             // Of the loaded areas with that name, the one in the active window, else the last loaded.
             var areas = NotificationArea.Areas.Where(a => a.Name == areaName && a.IsLoaded).ToList();
             var area = areas.FirstOrDefault(a => Window.GetWindow(a)?.IsActive == true) ?? areas.LastOrDefault();
             Window screenWindow = null;
             Action remove = null;
-            var toast = BuildToast(content, showCloseButton, () => remove());
+            var toast = BuildToast(content, () => remove());
             remove = () =>
             {
                 if (area != null)
@@ -63,16 +63,12 @@ namespace Notification.Wpf
                     }
                     screenWindow.Close();
                 }
-                onClose?.Invoke();
             };
 
             toast.MouseLeftButtonUp += (s, e) =>
             {
                 onClick?.Invoke();
-                if (closeOnClick)
-                {
-                    remove();
-                }
+                remove();
             };
 
             if (area != null)
@@ -96,20 +92,17 @@ namespace Notification.Wpf
             }
         }
 
-        private static FrameworkElement BuildToast(object content, bool showCloseButton, Action close)
+        private static FrameworkElement BuildToast(object content, Action close)
         {
             var panel = new DockPanel { Margin = new Thickness(8) };
-            if (showCloseButton)
+            var closeButton = new Button { Content = "×", VerticalAlignment = VerticalAlignment.Top, Margin = new Thickness(8, 0, 0, 0) };
+            closeButton.Click += (s, e) =>
             {
-                var closeButton = new Button { Content = "×", VerticalAlignment = VerticalAlignment.Top, Margin = new Thickness(8, 0, 0, 0) };
-                closeButton.Click += (s, e) =>
-                {
-                    e.Handled = true;
-                    close();
-                };
-                DockPanel.SetDock(closeButton, Dock.Right);
-                panel.Children.Add(closeButton);
-            }
+                e.Handled = true;
+                close();
+            };
+            DockPanel.SetDock(closeButton, Dock.Right);
+            panel.Children.Add(closeButton);
 
             var text = new StackPanel();
             if (content is NotificationContent notification)

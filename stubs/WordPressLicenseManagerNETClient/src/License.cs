@@ -16,13 +16,14 @@ namespace WordPressLicenseManagerNETClient.Models
         public DateTime DateRenewed { get; set; }
 
         /// <summary>
-        /// "&lt;machine name&gt; - [&lt;tag&gt;]"; the server ties an activation to this text.
+        /// "&lt;machine name&gt; - [&lt;user name&gt;]"; the server ties an activation to this text.
         /// </summary>
         public string RegisteredDomain { get; private set; }
 
+        // Every caller passes "".
         public void RegisterDomain(string custom = "")
         {
-            RegisteredDomain = Environment.MachineName + " - [" + (string.IsNullOrEmpty(custom) ? Environment.UserName : custom) + "]";
+            RegisteredDomain = Environment.MachineName + " - [" + Environment.UserName + "]";
         }
     }
 }

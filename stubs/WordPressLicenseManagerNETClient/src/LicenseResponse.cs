@@ -21,9 +21,6 @@ namespace WordPressLicenseManagerNETClient
 
     internal class LicenseResponse : ILicenseResponse
     {
-        [JsonProperty("result")]
-        public string Result { get; set; }
-
         [JsonProperty("message")]
         public string Message { get; set; }
 
