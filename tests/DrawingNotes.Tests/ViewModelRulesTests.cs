@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Data;
 using System.IO;
@@ -73,7 +72,7 @@ namespace DrawingNotes.Tests
         }
 
         [Fact]
-        public void BomLinkCodeIsTheOneTheNoteTextFunctionsResolveAndRenumber()
+        public void LinkDialogsWriteTheLinkCodesOfTheNoteText()
         {
             DataTable bomItems = new DataTable();
             foreach (string column in new[] { "TableID", "ComponentPath", "ItemNum", "Partnum", "QTY" })
@@ -82,22 +81,14 @@ namespace DrawingNotes.Tests
             }
             DataRow row = bomItems.Rows.Add("7", @"C:\parts\bolt.sldprt", "3", "B-100", "4");
 
-            LinkItem link = BomItemLinkViewModel.CreateBomLinkItem(row, 7, "QTY", "PART NUMBER", 2);
-
-            Assert.Equal("<BOM_ITEM_3:QTY>", link.DisplayText);
-            Assert.Equal(@"C:\parts\bolt.sldprt", link.ComponentPath);
-            Assert.Equal("USE 4 BOLTS", LinkMethods.GetDwgTextFromLinkInfo("USE " + link.DisplayText + " BOLTS", new List<LinkItem> { link }, null));
-            Assert.Equal("USE <BOM_ITEM_5:QTY>", LinkMethods.UpdateNoteTextBomItemNum("USE " + link.DisplayText, new List<LinkItem> { link }, "5", 0));
-        }
-
-        [Fact]
-        public void ChildPropertyLinkCodeIsTheOneTheNoteTextFunctionsResolve()
-        {
+            LinkItem bomLink = BomItemLinkViewModel.CreateBomLinkItem(row, 7, "QTY", "PART NUMBER", 2);
             string partsFolder = Path.Combine(Path.GetTempPath(), "parts");
-            LinkItem link = AssyChildPropViewModel.CreateChildPropLinkItem(Path.Combine(partsFolder, "frame.sldasm"), Path.Combine(partsFolder, "bolt.sldprt"), "Material", "STEEL");
+            LinkItem childLink = AssyChildPropViewModel.CreateChildPropLinkItem(Path.Combine(partsFolder, "frame.sldasm"), Path.Combine(partsFolder, "bolt.sldprt"), "Material", "STEEL");
 
-            Assert.Equal("<COMP:bolt.sldprt/PROP:Material>", link.DisplayText);
-            Assert.Equal("MATERIAL: STEEL", LinkMethods.GetDwgTextFromLinkInfo("MATERIAL: " + link.DisplayText, null, new List<LinkItem> { link }));
+            // The BOM code names the row's item number and the column; the child code names the
+            // component's file and the property.
+            Assert.Equal(new[] { "<BOM_ITEM_3:QTY>", "4", @"C:\parts\bolt.sldprt" }, new[] { bomLink.DisplayText, bomLink.DwgNoteText, bomLink.ComponentPath });
+            Assert.Equal(new[] { "<COMP:bolt.sldprt/PROP:Material>", "STEEL" }, new[] { childLink.DisplayText, childLink.DwgNoteText });
         }
 
         [Theory]

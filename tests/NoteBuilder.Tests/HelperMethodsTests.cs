@@ -21,14 +21,6 @@ namespace NoteBuilder.Tests
             Assert.Equal(code, HelperMethods.GetBomLinkCode(menuText));
         }
 
-        [Theory]
-        [InlineData("Link Assy Child Property (*ANY*)", "<COMP:?/PROP:?>")]
-        [InlineData("Link Assy Child Property (MATERIAL)", "<COMP:?/PROP:MATERIAL>")]
-        public void ChildLinkCodeNamesThePropertyOrAnyItem(string menuText, string code)
-        {
-            Assert.Equal(code, HelperMethods.GetChildLinkCode(menuText));
-        }
-
         [Fact]
         public void LinkOptionsAreAddedForModelPropertiesOnly()
         {

@@ -2,6 +2,7 @@ using Microsoft.Win32;
 using StandAlone;
 using StandAlone.Tour;
 using System;
+using System.Linq;
 using Xunit;
 
 namespace StandAlone.Tests
@@ -68,6 +69,13 @@ namespace StandAlone.Tests
         [Fact]
         public void FullTourNeedsBothPartsAndResetStartsOver()
         {
+            // The tour values of whoever runs the tests are put back afterwards.
+            string tourKey = AppKey + @"\" + TourStarter.TOUR_KEY;
+            string[] names = new[] { TourStarter.DESKTOP_TOUR1, TourStarter.DESKTOP_TOUR2 }
+                .SelectMany(tour => new[] { tour + "_Completed", tour + "_Dismissed" }).ToArray();
+            object[] saved;
+            using (RegistryKey key = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry64).OpenSubKey(tourKey))
+                saved = names.Select(name => key?.GetValue(name)).ToArray();
             TourStarter.ResetTour();
             try
             {
@@ -84,7 +92,14 @@ namespace StandAlone.Tests
                 Assert.False(TourStarter.GetTourCompleted(TourStarter.DESKTOP_TOUR1, true));
                 Assert.False(TourStarter.GetTourCompleted(TourStarter.DESKTOP_TOUR2, true));
             }
-            finally { TourStarter.ResetTour(); }
+            finally
+            {
+                TourStarter.ResetTour();
+                using (RegistryKey key = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry64).CreateSubKey(tourKey))
+                    for (int i = 0; i < names.Length; i++)
+                        if (saved[i] != null)
+                            key.SetValue(names[i], saved[i]);
+            }
         }
     }
 }
