@@ -10,7 +10,7 @@ namespace NoteBuilder.Models
     public class QRFieldModel : PropertyChangedBase, IQRFieldModel, IFieldModel
     {
         private BindableCollection<FieldItemModel> _fieldList = new BindableCollection<FieldItemModel>();
-        private int _qrField1Width;
+        private int _qrField1Width = ViewModels.QRViewModel.QR_FIELD_WIDTH;
         private Visibility _qrField2Vis = Visibility.Collapsed;
         private int _qrField2Width;
         private Visibility _qrField3Vis = Visibility.Collapsed;
