@@ -6,6 +6,8 @@ using NoteBuilder.EventModels;
 using NoteBuilder.Models;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -17,7 +19,7 @@ namespace NoteBuilder.ViewModels
     /// The Notes tab: the template's notes, the category filter, and the field, symbol and GTol
     /// dialogs of the selected note.
     /// </summary>
-    public class EditorViewModel : ViewModelBase
+    public class EditorViewModel : ViewModelBase, IHandle<EnableDisableFlagNotes>, IHandle<EnableDisableIndent>
     {
         /// <summary>
         /// Text of a new note's first segment until the user types; it is never saved.
@@ -42,10 +44,13 @@ namespace NoteBuilder.ViewModels
         private BindableCollection<FieldItemModel> _swCustomProps;
         private ObservableCollection<SymbolTileModel> _symbolLibrary;
         private bool _notesLoaded;
+        private Visibility _flagNoteVis;
+        private Visibility _subNoteVis;
 
         public EditorViewModel(IEventAggregator events, Category[] templateCategories, Template template, BindableCollection<FieldItemModel> swCustomProps, IWindowManager windowManager)
         {
             _events = events;
+            _events.SubscribeOnUIThread(this);
             _windowManager = windowManager;
             _swCustomProps = swCustomProps;
             if (template.NoteSettings != null && !template.NoteSettings.AutoCapitalize)
@@ -159,6 +164,33 @@ namespace NoteBuilder.ViewModels
         {
             get { return _symbolLibrary; }
             set { _symbolLibrary = value; OnPropertyChanged(nameof(SymbolLibrary)); }
+        }
+
+        /// <summary>
+        /// The notes' Flag and Sub-note boxes, shown while the template's settings enable them.
+        /// </summary>
+        public Visibility FlagNoteVis
+        {
+            get { return _flagNoteVis; }
+            set { _flagNoteVis = value; OnPropertyChanged(nameof(FlagNoteVis)); }
+        }
+
+        public Visibility SubNoteVis
+        {
+            get { return _subNoteVis; }
+            set { _subNoteVis = value; OnPropertyChanged(nameof(SubNoteVis)); }
+        }
+
+        public Task HandleAsync(EnableDisableFlagNotes message, CancellationToken cancellationToken)
+        {
+            FlagNoteVis = message.EnableFlagNotes ? Visibility.Visible : Visibility.Collapsed;
+            return Task.CompletedTask;
+        }
+
+        public Task HandleAsync(EnableDisableIndent message, CancellationToken cancellationToken)
+        {
+            SubNoteVis = message.EnableIndent ? Visibility.Visible : Visibility.Collapsed;
+            return Task.CompletedTask;
         }
 
         /// <summary>

@@ -27,6 +27,8 @@ namespace NoteBuilder.ViewModels
         private BindableCollection<CategoryModel> _categories;
         private bool _autoCapitalize;
         private bool _wrapNoteText;
+        private bool _enableIndent;
+        private bool _enableFlagNotes;
         private bool _linkedCategoryEnabled;
         private int _settingsTabIndex;
         private bool _showSpinner;
@@ -254,9 +256,33 @@ namespace NoteBuilder.ViewModels
         public bool MultiColumn { get; set; }
         public bool AllowModelNotes { get; set; }
         public bool AllowDrawingNotes { get; set; }
-        public bool EnableIndent { get; set; }
+        /// <summary>
+        /// Shows or hides the editor's Sub-note boxes (also when the template loads).
+        /// </summary>
+        public bool EnableIndent
+        {
+            get { return _enableIndent; }
+            set
+            {
+                _enableIndent = value;
+                OnPropertyChanged(nameof(EnableIndent));
+                _events.PublishOnUIThreadAsync(new EnableDisableIndent(value));
+            }
+        }
         public bool ContinueSequence { get; set; }
-        public bool EnableFlagNotes { get; set; }
+        /// <summary>
+        /// Shows or hides the editor's Flag boxes (also when the template loads).
+        /// </summary>
+        public bool EnableFlagNotes
+        {
+            get { return _enableFlagNotes; }
+            set
+            {
+                _enableFlagNotes = value;
+                OnPropertyChanged(nameof(EnableFlagNotes));
+                _events.PublishOnUIThreadAsync(new EnableDisableFlagNotes(value));
+            }
+        }
         public FlagNoteStyleModel[] FlagNoteStyles { get; } =
         {
             new FlagNoteStyleModel() { FlagType = "Circle" },
