@@ -32,7 +32,8 @@ namespace ExceLTemplate
         /// <summary>
         /// Reads one worksheet of an .xlsx workbook into a table of text columns, one table row per
         /// sheet row from the first one, with empty cells as "". Gives null when the workbook has no
-        /// sheet at that index. A workbook that is open in Excel throws an IOException.
+        /// sheet at that index or the sheet is empty (as Excel's default "Sheet2"), so an empty
+        /// category sheet counts as none. A workbook that is open in Excel throws an IOException.
         /// </summary>
         public static DataTable ReadWorksheet(string filePath, int sheetIndex)
         {
@@ -67,6 +68,10 @@ namespace ExceLTemplate
                         columnCount = Math.Max(columnCount, nextColumn);
                     }
                     rows.Add(cells);
+                }
+                if (columnCount == 0)
+                {
+                    return null;
                 }
 
                 DataTable table = new DataTable();

@@ -118,5 +118,15 @@ namespace NoteBuilder.Tests
             Assert.False(string.IsNullOrEmpty(categories[1].CategoryID));
             Assert.Null(ExcelTemplate.ReadWorksheet(_path, 2));
         }
+
+        // An empty second sheet (Excel's default "Sheet2") counts as no category sheet, so the
+        // import takes the categories named on the notes sheet.
+        [Fact]
+        public void EmptySecondSheetCountsAsNoCategorySheet()
+        {
+            WriteWorkbook(new[] { new[] { ("A1", "Notes") } }, new (string, string)[0][]);
+
+            Assert.Null(ExcelTemplate.ReadWorksheet(_path, 1));
+        }
     }
 }
