@@ -360,6 +360,7 @@ namespace NoteBuilder.ViewModels
             // second parse starts from whatever the first one produced.
             BindableCollection<INoteModel> importNotes = HelperMethods.ParseNotes(EditorViewModel, _template, ref noteCols, DisplayMode_e.Import, CharacterCasing.Upper);
             _importViewModel = new ImportViewModel(_events, DisplayMode_e.Import, importNotes, _categoriesViewModel.GetCategoryList(), _template, _versaNoteLicenseInfo, "");
+            _importViewModel.EditorViewModel = EditorViewModel;
 
             BindableCollection<INoteModel> recycleBinNotes = HelperMethods.ParseNotes(EditorViewModel, _template, ref noteCols, DisplayMode_e.Restore, CharacterCasing.Upper);
             _restoreViewModel = new ImportViewModel(_events, DisplayMode_e.Restore, recycleBinNotes, _categoriesViewModel.GetCategoryList(), _template, _versaNoteLicenseInfo, _settingsViewModel.NoteTemplatePath);

@@ -59,6 +59,11 @@ namespace NoteBuilder.ViewModels
         public ICommand SelectAllCommand { get; }
         public ICommand SelectNoneCommand { get; }
 
+        /// <summary>
+        /// The editor that imported notes join, so their later edits mark the template changed.
+        /// </summary>
+        public EditorViewModel EditorViewModel { get; set; }
+
         public bool RestoreMode
         {
             get { return _displayMode == DisplayMode_e.Restore; }
@@ -115,7 +120,7 @@ namespace NoteBuilder.ViewModels
             {
                 Template template = NoteDeserializer.ReadXMLTemplate(path);
                 NotesColumns notesColumns = null;
-                ImportedNotes = HelperMethods.ParseNotes(null, template, ref notesColumns, DisplayMode_e.Import, CharacterCasing);
+                ImportedNotes = HelperMethods.ParseNotes(EditorViewModel, template, ref notesColumns, DisplayMode_e.Import, CharacterCasing);
                 ImportedCategories = template.Category != null ? HelperMethods.PopulateCategoryModel(template.Category) : new BindableCollection<CategoryModel>();
                 _importedTemplateID = template.TemplateID;
                 TemplatePath = path;
