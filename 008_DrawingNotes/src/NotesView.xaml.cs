@@ -90,7 +90,7 @@ namespace DrawingNotes
                 // steps after it are never shown in this window.
                 navigator.OnStepLeft(ElementID_OpenAdmin.OpenAdmin).Execute((Step s) =>
                 {
-                    TourStarter.CloseEditorAndOpenAdmin(this);
+                    TourStarter.CloseEditorAndOpenAdmin(this, ((NotesViewModel)DataContext).TemplatePath);
                 });
                 tourEnd.Execute((Step s) =>
                 {

@@ -85,12 +85,13 @@ namespace ThinkSharp.FeatureTouring.Touring
 
         /// <summary>
         /// The drawing-notes editor's tour ends by handing over to this program, which is
-        /// installed beside the editor: the editor window closes and this program starts.
+        /// installed beside the editor: the editor window closes and this program starts on the
+        /// editor's template, quoted as the add-in's OpenAdmin passes it.
         /// </summary>
-        public static void CloseEditorAndOpenAdmin(System.Windows.Window editorWindow)
+        public static void CloseEditorAndOpenAdmin(System.Windows.Window editorWindow, string templatePath)
         {
             editorWindow.Close();
-            System.Diagnostics.Process.Start(System.Reflection.Assembly.GetExecutingAssembly().Location);
+            System.Diagnostics.Process.Start(System.Reflection.Assembly.GetExecutingAssembly().Location, "\"" + templatePath + "\"");
         }
 
         public static void SetTourComplete(string tourKeyName)
