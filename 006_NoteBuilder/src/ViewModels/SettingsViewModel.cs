@@ -125,17 +125,17 @@ namespace NoteBuilder.ViewModels
             UpdateLicenseInfo(versaNoteLicenseInfo);
 
             AddUpdateDwgTemplateCommand = new ViewModelCommand(ExecuteAddUpdateDwgTemplate);
-            RemoveDwgTemplateCommand = new ViewModelCommand(o => { if (SelectedTemplateIndex > -1) _events.PublishOnUIThreadAsync(new ConfirmDeleteEvent(ConfirmationType_e.DeleteDwgTemplate)); });
-            BrowseDwgTemplateCommand = new ViewModelCommand(o => DwgTemplatePath = HelperMethods.BrowseTemplatePath(BrowseMode_e.DwgTemplate, "Sheet Format (*.slddrt)|*.slddrt", "Select drawing sheet format"));
-            GetSwxTemplateCommand = new ViewModelCommand(o => DwgTemplatePath = HelperMethods.GetSWxTemplate());
-            NewTemplateCommand = new ViewModelCommand(o => _events.PublishOnUIThreadAsync(new ConfirmNewTemplateEvent()));
-            LoadTemplateCommand = new ViewModelCommand(o => _events.PublishOnUIThreadAsync(new ConfirmSaveTemplateEvent()));
-            ActivateLicenseCommand = new ViewModelCommand(o => _events.PublishOnUIThreadAsync(new ActivateLicenseEvent()));
-            DeactivateLicenseCommand = new ViewModelCommand(o => _events.PublishOnUIThreadAsync(new DeactivateLicenseEvent()));
-            RequestLeaseCommand = new ViewModelCommand(o => _events.PublishOnUIThreadAsync(new RequestLeaseEvent()));
-            ReleaseLeaseCommand = new ViewModelCommand(o => _events.PublishOnUIThreadAsync(new ReleaseLeaseEvent()));
-            CheckForUpdatesCommand = new ViewModelCommand(o => HelperMethods.CheckForUpdates(_events, true));
-            SendDiagnosticsCommand = new ViewModelCommand(o => _windowManager.ShowDialogAsync(new DiagnosticInfoViewModel(_events, NoteTemplatePath)));
+            RemoveDwgTemplateCommand = new ViewModelCommand(ExecuteRemoveDwgTemplate);
+            BrowseDwgTemplateCommand = new ViewModelCommand(ExecuteBrowseDwgTemplate);
+            GetSwxTemplateCommand = new ViewModelCommand(ExecuteGetSwxTemplate);
+            NewTemplateCommand = new ViewModelCommand(ExecuteNewTemplate);
+            LoadTemplateCommand = new ViewModelCommand(ExecuteLoadTemplate);
+            ActivateLicenseCommand = new ViewModelCommand(ExecuteActivateLicense);
+            DeactivateLicenseCommand = new ViewModelCommand(ExecuteDeactivateLicense);
+            RequestLeaseCommand = new ViewModelCommand(ExecuteRequestLease);
+            ReleaseLeaseCommand = new ViewModelCommand(ExecuteReleaseLease);
+            CheckForUpdatesCommand = new ViewModelCommand(ExecuteCheckForUpdates);
+            SendDiagnosticsCommand = new ViewModelCommand(ExecuteSendDiagnostics);
         }
 
         public ICommand AddUpdateDwgTemplateCommand { get; }
@@ -202,6 +202,16 @@ namespace NoteBuilder.ViewModels
         {
             get { return _showSpinner; }
             set { _showSpinner = value; OnPropertyChanged(nameof(ShowSpinner)); }
+        }
+
+        private void ExecuteNewTemplate(object obj)
+        {
+            _events.PublishOnUIThreadAsync(new ConfirmNewTemplateEvent());
+        }
+
+        private void ExecuteLoadTemplate(object obj)
+        {
+            _events.PublishOnUIThreadAsync(new ConfirmSaveTemplateEvent());
         }
 
         #endregion
@@ -420,6 +430,24 @@ namespace NoteBuilder.ViewModels
             _events.PublishOnUIThreadAsync(new uiDirtyEvent());
         }
 
+        private void ExecuteRemoveDwgTemplate(object obj)
+        {
+            if (SelectedTemplateIndex > -1)
+            {
+                _events.PublishOnUIThreadAsync(new ConfirmDeleteEvent(ConfirmationType_e.DeleteDwgTemplate));
+            }
+        }
+
+        private void ExecuteBrowseDwgTemplate(object obj)
+        {
+            DwgTemplatePath = HelperMethods.BrowseTemplatePath(BrowseMode_e.DwgTemplate, "Sheet Format (*.slddrt)|*.slddrt", "Select drawing sheet format");
+        }
+
+        private void ExecuteGetSwxTemplate(object obj)
+        {
+            DwgTemplatePath = HelperMethods.GetSWxTemplate();
+        }
+
         public Task HandleAsync(UserConfirmedDeleteDwgTemplateEvent message, CancellationToken cancellationToken)
         {
             if (SelectedTemplateIndex > -1 && SelectedTemplateIndex < TemplateList.Count)
@@ -484,6 +512,36 @@ namespace NoteBuilder.ViewModels
         {
             get { return HelperMethods.GetBoolRegValue(HelperMethods.PREFER_ADMIN_KEY, true); }
             set { HelperMethods.SetRegValue(HelperMethods.PREFER_ADMIN_KEY, value, true); OnPropertyChanged(nameof(PreferAdmin)); }
+        }
+
+        private void ExecuteActivateLicense(object obj)
+        {
+            _events.PublishOnUIThreadAsync(new ActivateLicenseEvent());
+        }
+
+        private void ExecuteDeactivateLicense(object obj)
+        {
+            _events.PublishOnUIThreadAsync(new DeactivateLicenseEvent());
+        }
+
+        private void ExecuteRequestLease(object obj)
+        {
+            _events.PublishOnUIThreadAsync(new RequestLeaseEvent());
+        }
+
+        private void ExecuteReleaseLease(object obj)
+        {
+            _events.PublishOnUIThreadAsync(new ReleaseLeaseEvent());
+        }
+
+        private void ExecuteCheckForUpdates(object obj)
+        {
+            HelperMethods.CheckForUpdates(_events, true);
+        }
+
+        private void ExecuteSendDiagnostics(object obj)
+        {
+            _windowManager.ShowDialogAsync(new DiagnosticInfoViewModel(_events, NoteTemplatePath));
         }
 
         /// <summary>
