@@ -27,6 +27,8 @@ namespace NoteBuilder.ViewModels
         private BindableCollection<CategoryModel> _categories;
         private bool _autoCapitalize;
         private bool _wrapNoteText;
+        private bool _enableIndent;
+        private bool _enableFlagNotes;
         private bool _linkedCategoryEnabled;
         private int _settingsTabIndex;
         private bool _showSpinner;
@@ -123,17 +125,17 @@ namespace NoteBuilder.ViewModels
             UpdateLicenseInfo(versaNoteLicenseInfo);
 
             AddUpdateDwgTemplateCommand = new ViewModelCommand(ExecuteAddUpdateDwgTemplate);
-            RemoveDwgTemplateCommand = new ViewModelCommand(o => { if (SelectedTemplateIndex > -1) _events.PublishOnUIThreadAsync(new ConfirmDeleteEvent(ConfirmationType_e.DeleteDwgTemplate)); });
-            BrowseDwgTemplateCommand = new ViewModelCommand(o => DwgTemplatePath = HelperMethods.BrowseTemplatePath(BrowseMode_e.DwgTemplate, "Sheet Format (*.slddrt)|*.slddrt", "Select drawing sheet format"));
-            GetSwxTemplateCommand = new ViewModelCommand(o => DwgTemplatePath = HelperMethods.GetSWxTemplate());
-            NewTemplateCommand = new ViewModelCommand(o => _events.PublishOnUIThreadAsync(new ConfirmNewTemplateEvent()));
-            LoadTemplateCommand = new ViewModelCommand(o => _events.PublishOnUIThreadAsync(new ConfirmSaveTemplateEvent()));
-            ActivateLicenseCommand = new ViewModelCommand(o => _events.PublishOnUIThreadAsync(new ActivateLicenseEvent()));
-            DeactivateLicenseCommand = new ViewModelCommand(o => _events.PublishOnUIThreadAsync(new DeactivateLicenseEvent()));
-            RequestLeaseCommand = new ViewModelCommand(o => _events.PublishOnUIThreadAsync(new RequestLeaseEvent()));
-            ReleaseLeaseCommand = new ViewModelCommand(o => _events.PublishOnUIThreadAsync(new ReleaseLeaseEvent()));
-            CheckForUpdatesCommand = new ViewModelCommand(o => HelperMethods.CheckForUpdates(_events, true));
-            SendDiagnosticsCommand = new ViewModelCommand(o => _windowManager.ShowDialogAsync(new DiagnosticInfoViewModel(_events, NoteTemplatePath)));
+            RemoveDwgTemplateCommand = new ViewModelCommand(ExecuteRemoveDwgTemplate);
+            BrowseDwgTemplateCommand = new ViewModelCommand(ExecuteBrowseDwgTemplate);
+            GetSwxTemplateCommand = new ViewModelCommand(ExecuteGetSwxTemplate);
+            NewTemplateCommand = new ViewModelCommand(ExecuteNewTemplate);
+            LoadTemplateCommand = new ViewModelCommand(ExecuteLoadTemplate);
+            ActivateLicenseCommand = new ViewModelCommand(ExecuteActivateLicense);
+            DeactivateLicenseCommand = new ViewModelCommand(ExecuteDeactivateLicense);
+            RequestLeaseCommand = new ViewModelCommand(ExecuteRequestLease);
+            ReleaseLeaseCommand = new ViewModelCommand(ExecuteReleaseLease);
+            CheckForUpdatesCommand = new ViewModelCommand(ExecuteCheckForUpdates);
+            SendDiagnosticsCommand = new ViewModelCommand(ExecuteSendDiagnostics);
         }
 
         public ICommand AddUpdateDwgTemplateCommand { get; }
@@ -202,6 +204,16 @@ namespace NoteBuilder.ViewModels
             set { _showSpinner = value; OnPropertyChanged(nameof(ShowSpinner)); }
         }
 
+        private void ExecuteNewTemplate(object obj)
+        {
+            _events.PublishOnUIThreadAsync(new ConfirmNewTemplateEvent());
+        }
+
+        private void ExecuteLoadTemplate(object obj)
+        {
+            _events.PublishOnUIThreadAsync(new ConfirmSaveTemplateEvent());
+        }
+
         #endregion
 
         #region Note settings
@@ -254,9 +266,33 @@ namespace NoteBuilder.ViewModels
         public bool MultiColumn { get; set; }
         public bool AllowModelNotes { get; set; }
         public bool AllowDrawingNotes { get; set; }
-        public bool EnableIndent { get; set; }
+        /// <summary>
+        /// Shows or hides the editor's Sub-note boxes (also when the template loads).
+        /// </summary>
+        public bool EnableIndent
+        {
+            get { return _enableIndent; }
+            set
+            {
+                _enableIndent = value;
+                OnPropertyChanged(nameof(EnableIndent));
+                _events.PublishOnUIThreadAsync(new EnableDisableIndent(value));
+            }
+        }
         public bool ContinueSequence { get; set; }
-        public bool EnableFlagNotes { get; set; }
+        /// <summary>
+        /// Shows or hides the editor's Flag boxes (also when the template loads).
+        /// </summary>
+        public bool EnableFlagNotes
+        {
+            get { return _enableFlagNotes; }
+            set
+            {
+                _enableFlagNotes = value;
+                OnPropertyChanged(nameof(EnableFlagNotes));
+                _events.PublishOnUIThreadAsync(new EnableDisableFlagNotes(value));
+            }
+        }
         public FlagNoteStyleModel[] FlagNoteStyles { get; } =
         {
             new FlagNoteStyleModel() { FlagType = "Circle" },
@@ -394,6 +430,24 @@ namespace NoteBuilder.ViewModels
             _events.PublishOnUIThreadAsync(new uiDirtyEvent());
         }
 
+        private void ExecuteRemoveDwgTemplate(object obj)
+        {
+            if (SelectedTemplateIndex > -1)
+            {
+                _events.PublishOnUIThreadAsync(new ConfirmDeleteEvent(ConfirmationType_e.DeleteDwgTemplate));
+            }
+        }
+
+        private void ExecuteBrowseDwgTemplate(object obj)
+        {
+            DwgTemplatePath = HelperMethods.BrowseTemplatePath(BrowseMode_e.DwgTemplate, "Sheet Format (*.slddrt)|*.slddrt", "Select drawing sheet format");
+        }
+
+        private void ExecuteGetSwxTemplate(object obj)
+        {
+            DwgTemplatePath = HelperMethods.GetSWxTemplate();
+        }
+
         public Task HandleAsync(UserConfirmedDeleteDwgTemplateEvent message, CancellationToken cancellationToken)
         {
             if (SelectedTemplateIndex > -1 && SelectedTemplateIndex < TemplateList.Count)
@@ -458,6 +512,36 @@ namespace NoteBuilder.ViewModels
         {
             get { return HelperMethods.GetBoolRegValue(HelperMethods.PREFER_ADMIN_KEY, true); }
             set { HelperMethods.SetRegValue(HelperMethods.PREFER_ADMIN_KEY, value, true); OnPropertyChanged(nameof(PreferAdmin)); }
+        }
+
+        private void ExecuteActivateLicense(object obj)
+        {
+            _events.PublishOnUIThreadAsync(new ActivateLicenseEvent());
+        }
+
+        private void ExecuteDeactivateLicense(object obj)
+        {
+            _events.PublishOnUIThreadAsync(new DeactivateLicenseEvent());
+        }
+
+        private void ExecuteRequestLease(object obj)
+        {
+            _events.PublishOnUIThreadAsync(new RequestLeaseEvent());
+        }
+
+        private void ExecuteReleaseLease(object obj)
+        {
+            _events.PublishOnUIThreadAsync(new ReleaseLeaseEvent());
+        }
+
+        private void ExecuteCheckForUpdates(object obj)
+        {
+            HelperMethods.CheckForUpdates(_events, true);
+        }
+
+        private void ExecuteSendDiagnostics(object obj)
+        {
+            _windowManager.ShowDialogAsync(new DiagnosticInfoViewModel(_events, NoteTemplatePath));
         }
 
         /// <summary>
