@@ -73,11 +73,13 @@ namespace StandAlone
         private ObservableCollection<RecentItem> _recentDocuments = new ObservableCollection<RecentItem>();
         public MainViewModel()
         {
-            // A missing registry value falls back to the sample template next to the executable.
+            // A missing registry value falls back to the sample template next to the executable,
+            // handed to the notes model through the add-in's stored setting it falls back to.
             TemplatePath = AppSettings.GetRegValue("Template Path");
             if (string.IsNullOrEmpty(TemplatePath))
             {
                 TemplatePath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\Sample_Template.vnt";
+                DrawingNotes.Settings.Default.StoredTemplatePath = TemplatePath;
             }
 
             // Settings
