@@ -994,15 +994,14 @@ namespace DrawingNotes
 
         /// <summary>
         /// Maps each sheet that holds stored notes to true. Pending notes are keyed "&lt;prefix&gt;
-        /// n*" (numbered from 1) when returnPendingNotes is set. Otherwise positive sheet indices
-        /// are keyed by number, and index 0 by annotation view name. Other indices are skipped. A
-        /// read failure yields an empty map.
+        /// n*" for the block stored under index -n when returnPendingNotes is set. Otherwise positive
+        /// sheet indices are keyed by number, and index 0 by annotation view name. Other indices are
+        /// skipped. A read failure yields an empty map.
         /// </summary>
         private Dictionary<string, bool> CheckSheetsForNotes(bool returnPendingNotes)
         {
             AllDwgNotes dwgNotes = null;
             var checkBoxList = new Dictionary<string, bool>();
-            int pendingCount;
 
             try
             {
@@ -1017,7 +1016,6 @@ namespace DrawingNotes
 
             if (dwgNotes != null && dwgNotes.SheetNotes != null)
             {
-                pendingCount = 1;
                 // Populate checkbox dictionary to indicate sheets with notes
                 foreach (var sheet in dwgNotes.SheetNotes)
                 {
@@ -1026,12 +1024,11 @@ namespace DrawingNotes
                         string sheetNameOrIndex = "";
                         if (returnPendingNotes)
                         {
-                            //pending notes are indicated as sheet index of -1
-                            if(sheet.NoteHeader.SheetIndex == -1)
+                            //pending notes are indicated by a negative sheet index
+                            if(sheet.NoteHeader.SheetIndex < 0)
                             {
-                                // Example: the second pending sheet with prefix P gives "P 2*".
-                                sheetNameOrIndex = string.Format("{0} {1}" + '*', STANDALONE_PENDING_PREFIX,pendingCount);
-                                pendingCount++;
+                                // Example: the block stored under -2 with prefix P gives "P 2*".
+                                sheetNameOrIndex = string.Format("{0} {1}" + '*', STANDALONE_PENDING_PREFIX,-sheet.NoteHeader.SheetIndex);
                             }
                         }
                         else

@@ -280,8 +280,8 @@ namespace DrawingNotes
 
         /// <summary>
         /// Pending sheets use negative indices so they never collide with real 1-based sheet
-        /// numbers. A new standalone sheet takes one past the current pending count; for example,
-        /// with 2 pending sheets it gets -3.
+        /// numbers. A new standalone sheet takes one past the highest pending number, so a cleared
+        /// block leaves no clash; for example, with pending sheets 1 and 2 it gets -3.
         /// </summary>
         public int GetPendingIndex()
         {
@@ -290,7 +290,7 @@ namespace DrawingNotes
             {
                 if (sheet.SheetName.Contains(STANDALONE_PENDING_PREFIX))
                 {
-                    pendingCount++;
+                    pendingCount = System.Math.Max(pendingCount, -GetPendingIndex(sheet.SheetName));
                 }
             }
 

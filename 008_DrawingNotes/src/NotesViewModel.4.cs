@@ -604,7 +604,8 @@ namespace DrawingNotes
         /// <summary>
         /// The stored block of the selected entry: the active sheet of a drawing, the selected
         /// annotation view of a model, or in the standalone program a stored sheet (by number or
-        /// view name) or the n-th pending block. The new-notes entry has none.
+        /// view name) or a pending block (by the negative index its name gives). The new-notes entry
+        /// has none.
         /// </summary>
         private SheetNotes GetSelectedSheetNotes(AllDwgNotes allDwgNotes)
         {
@@ -630,8 +631,7 @@ namespace DrawingNotes
             }
             if (NoteSheetList[SelectedNoteSheetIndex].PendingNotes)
             {
-                int pendingNum = Math.Abs(GetPendingIndex(sheetName));
-                return allDwgNotes.SheetNotes.Where(x => x.NoteHeader.SheetIndex == -1).ElementAtOrDefault(pendingNum - 1);
+                return allDwgNotes.SheetNotes.FirstOrDefault(x => x.NoteHeader.SheetIndex == GetPendingIndex(sheetName));
             }
             int storedIndex;
             if (int.TryParse(sheetName, out storedIndex))
