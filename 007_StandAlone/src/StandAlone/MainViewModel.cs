@@ -567,6 +567,8 @@ namespace StandAlone
             {
                 Tour.TourStarter.StartIntroduction();
             }
+            // From here on the tour on/off box acts on each change.
+            _formLoaded = true;
         }
 
         private void ExecuteConfirmYes(object obj)
@@ -788,6 +790,10 @@ namespace StandAlone
             if (nRetVal == SolidWorks.Interop.swdocumentmgr.SwDmDocumentOpenError.swDmDocumentOpenErrorNone)
             {
                 NotesVM = new NotesViewModel(_logger, ref _xmlNotes, _versaNoteLicenseInfo, "Versa Note", null, null, null, false, false, _swDmDoc);
+                // The notes model's own messages, from its load or later, show in this window's
+                // flyout.
+                NotesVM.PropertyChanged += (s, e) => ShowNotesFlyout();
+                ShowNotesFlyout();
                 // The template path is taken from the loaded notes model, so the settings value
                 // can change with each file.
                 TemplatePath = NotesVM.TemplatePath;
@@ -1247,6 +1253,18 @@ namespace StandAlone
                         HelperMethods.ShowToast("No License Key", "A Versa Note License key must be provided in the Settings tab to use Versa Note", NotificationType.Error, null, true);
                     }
                 }
+            }
+        }
+        /// <summary>
+        /// Passes a message the notes model opened to this window's flyout once, as a plain
+        /// message.
+        /// </summary>
+        private void ShowNotesFlyout()
+        {
+            if (NotesVM.NotificationFlyoutOpen)
+            {
+                NotesVM.NotificationFlyoutOpen = false;
+                ShowFlyout(NotesVM.FlyoutMessage, false, NotesVM.FlyoutDuration, NotesVM.FlyoutAutoClose, NotesVM.FlyoutMessageDetails);
             }
         }
         /// <summary>
