@@ -22,7 +22,7 @@ namespace DrawingNotes.Models
         private bool _subNote;
         private bool _flagNote;
         private bool _linkNote;
-        private bool _categoryMatch;
+        private bool _categoryMatch = true;
         private string _noteNum;
         private string _subNum;
         private string _seg1Value;
@@ -84,6 +84,10 @@ namespace DrawingNotes.Models
             }
         }
 
+        /// <summary>
+        /// Shown, numbered and applied while true. Rows start shown; the category pass
+        /// (SetNoteVisibilityForSelectedCategories) decides it for table and standard notes.
+        /// </summary>
         public bool CategoryMatch
         {
             get { return _categoryMatch; }
