@@ -360,6 +360,15 @@ namespace DrawingNotes
             set { _headerText = value; OnPropertyChanged(); }
         }
 
+        /// <summary>
+        /// Professional or Enterprise licence (an active trial counts as Enterprise), the tier the
+        /// flag page and the note lock need.
+        /// </summary>
+        public bool EnableProfessionalFeatures
+        {
+            get { return _enableEnterpriseFeatures || _enableProfessionalFeatures; }
+        }
+
         public bool EnableIndentSetting { get; set; }
         public CharacterCasing CharacterCasing { get; set; } = CharacterCasing.Normal;
         public Visibility TableHeaderVis { get; set; } = Visibility.Collapsed;
@@ -1318,7 +1327,11 @@ namespace DrawingNotes
                 case ConfirmationType_e.AddLinked:
                     xButton = false;
                     OnRequestClose?.Invoke(this, new CloseWindowEvent(false));
-                    LinkedFlagAnns.ShowFlagPMP(Notes, CountNewFlagNotesAdded(), _pmpPage, enableFlagNotes, General.GetCurrentAnnotationView(_swDoc));
+                    // The same rule as the command's FlagEnable.
+                    if ((linkedAnns || enableFlagNotes) && EnableProfessionalFeatures)
+                    {
+                        LinkedFlagAnns.ShowFlagPMP(Notes, CountNewFlagNotesAdded(), _pmpPage, enableFlagNotes, General.GetCurrentAnnotationView(_swDoc));
+                    }
                     break;
                 case ConfirmationType_e.MoveNotes:
                 case ConfirmationType_e.CopyNotes:
