@@ -44,7 +44,6 @@ namespace DrawingNotes
         private ILogger _logger;
         private Dictionary<string, string> _xmlNotes;
         private VersaNoteLicenseInfo _versaNoteLicenseInfo;
-        private string _appName;
         public ISldWorks iSwApp;
         private ModelDoc2 _swDoc;
         private SwDMDocument19 _swDmDoc;
@@ -75,7 +74,6 @@ namespace DrawingNotes
         private bool _continueSequenceSetting;
         private bool _preserveNumbering;
         private bool _omitPreservedNumbers;
-        private bool _linkCategoryToProp;
         private string _linkedCategoryPropName;
         private bool _linkedCategoryModelProp;
         private string _replacementText;
@@ -101,7 +99,6 @@ namespace DrawingNotes
         private bool _fieldValueRemoved;
         private string _defaultCategoryID;
         private string _annotationViewNotesLoaded;
-        private bool _flagNoteMode;
         private bool _focusOnNotes;
         private bool _closeWindow;
 
@@ -131,11 +128,9 @@ namespace DrawingNotes
             _logger = logger;
             _xmlNotes = xmlNotes;
             _versaNoteLicenseInfo = versaNoteLicenseInfo;
-            _appName = appName;
             iSwApp = swApp;
             _docHandler = docHandler;
             _pmpPage = pmpPage;
-            _flagNoteMode = flagNoteMode;
             _swDmDoc = swDmDoc;
             _swAddin = swAddin;
             if (iSwApp != null)
@@ -1246,6 +1241,14 @@ namespace DrawingNotes
         {
             if (!EnableSave || _swDoc == null)
             {
+                return;
+            }
+
+            // The admin program's allow-drawing / allow-model notes switches.
+            bool isDwg = General.ActiveDocIsDwg(_swDoc);
+            if (isDwg ? !_allowDrawingNotes : !_allowModelNotes)
+            {
+                ShowFlyout((isDwg ? "Drawing" : "Model") + " notes have been disabled by your administrator", false, true, "", 3000);
                 return;
             }
 
