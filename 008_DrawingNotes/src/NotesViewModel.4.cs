@@ -154,7 +154,7 @@ namespace DrawingNotes
             MoveUpCommand = new ViewModelCommand(ExecuteMoveUp);
             MoveDnCommand = new ViewModelCommand(ExecuteMoveDn);
             NewColumnCommand = new ViewModelCommand(ExecuteNewColumn);
-            ResetOrderCommand = new ViewModelCommand(ExecuteResetOrder);
+            ResetOrderCommand = new ViewModelCommand(ExecuteAskResetOrder);
             ResetCategoriesCommand = new ViewModelCommand(ExecuteResetCategories);
             CancelArrangementCommand = new ViewModelCommand(ExecuteCancel);
             ConfirmYesCommand = new ViewModelCommand(ExecuteConfirmYes);
@@ -1186,6 +1186,12 @@ namespace DrawingNotes
             UpdateColumnNums();
         }
 
+        private void ExecuteAskResetOrder(object obj)
+        {
+            ConfirmationType = ConfirmationType_e.ResetNoteOrder;
+            ShowFlyout("Reset the notes to their original order?", true, true);
+        }
+
         private void ExecuteResetOrder(object obj)
         {
             List<NoteModel> ordered = Notes.OrderBy(x => x.InitNoteOrder).ToList();
@@ -1345,19 +1351,6 @@ namespace DrawingNotes
                     break;
                 case ConfirmationType_e.ResetNoteOrder:
                     ExecuteResetOrder(obj);
-                    break;
-                case ConfirmationType_e.DeleteCustomNote:
-                    NoteModel note = SelectedNote();
-                    if (note != null && note.NoteType == NoteTypes_e.Custom)
-                    {
-                        Notes.Remove(note);
-                        CustomNoteText = "";
-                        uiDirtyFlag = true;
-                        UpdateNoteNums();
-                    }
-                    break;
-                case ConfirmationType_e.ApplyCustomNote:
-                    UpdateSelectedNote();
                     break;
             }
         }
