@@ -57,8 +57,9 @@ namespace DrawingNotes
     }
 
     /// <summary>
-    /// One per tracked document (SwAddin.openDocs). Before a save the cached note XML of the
-    /// document is written into its storage, the only place the notes are persisted. Deleting the
+    /// One per tracked document (SwAddin.openDocs). While the document is saved (the host keeps an
+    /// add-in's storage writes only from SaveToStorageNotify) the cached note XML of the document is
+    /// written into its storage, the only place the notes are persisted. Deleting the
     /// add-in's QR image or tolerance frames is cancelled; while suppressEvent is set (the add-in's
     /// own deletes) nothing is checked. When the document is destroyed the handler detaches and the
     /// document's cached state is dropped.
@@ -100,11 +101,11 @@ namespace DrawingNotes
         }
 
         /// <summary>
-        /// Runs before Save and Save As. Only a document whose notes were read into the cache is
+        /// Runs during Save and Save As. Only a document whose notes were read into the cache is
         /// written, since the writer stores an empty stream for a document it has no entry for
         /// (e.g. one opened before the add-in loaded).
         /// </summary>
-        protected int OnFileSave(string fileName)
+        protected int OnSaveToStorage()
         {
             try
             {
@@ -206,8 +207,7 @@ namespace DrawingNotes
 
         public override bool AttachEventHandlers()
         {
-            doc.FileSaveNotify += new DPartDocEvents_FileSaveNotifyEventHandler(OnFileSave);
-            doc.FileSaveAsNotify2 += new DPartDocEvents_FileSaveAsNotify2EventHandler(OnFileSave);
+            doc.SaveToStorageNotify += new DPartDocEvents_SaveToStorageNotifyEventHandler(OnSaveToStorage);
             doc.DeleteSelectionPreNotify += new DPartDocEvents_DeleteSelectionPreNotifyEventHandler(OnDeleteSelectionPre);
             doc.NewSelectionNotify += new DPartDocEvents_NewSelectionNotifyEventHandler(OnNewSelection);
             doc.DestroyNotify2 += new DPartDocEvents_DestroyNotify2EventHandler(OnDestroy);
@@ -216,8 +216,7 @@ namespace DrawingNotes
 
         public override bool DetachEventHandlers()
         {
-            doc.FileSaveNotify -= new DPartDocEvents_FileSaveNotifyEventHandler(OnFileSave);
-            doc.FileSaveAsNotify2 -= new DPartDocEvents_FileSaveAsNotify2EventHandler(OnFileSave);
+            doc.SaveToStorageNotify -= new DPartDocEvents_SaveToStorageNotifyEventHandler(OnSaveToStorage);
             doc.DeleteSelectionPreNotify -= new DPartDocEvents_DeleteSelectionPreNotifyEventHandler(OnDeleteSelectionPre);
             doc.NewSelectionNotify -= new DPartDocEvents_NewSelectionNotifyEventHandler(OnNewSelection);
             doc.DestroyNotify2 -= new DPartDocEvents_DestroyNotify2EventHandler(OnDestroy);
@@ -237,8 +236,7 @@ namespace DrawingNotes
 
         public override bool AttachEventHandlers()
         {
-            doc.FileSaveNotify += new DAssemblyDocEvents_FileSaveNotifyEventHandler(OnFileSave);
-            doc.FileSaveAsNotify2 += new DAssemblyDocEvents_FileSaveAsNotify2EventHandler(OnFileSave);
+            doc.SaveToStorageNotify += new DAssemblyDocEvents_SaveToStorageNotifyEventHandler(OnSaveToStorage);
             doc.DeleteSelectionPreNotify += new DAssemblyDocEvents_DeleteSelectionPreNotifyEventHandler(OnDeleteSelectionPre);
             doc.NewSelectionNotify += new DAssemblyDocEvents_NewSelectionNotifyEventHandler(OnNewSelection);
             doc.DestroyNotify2 += new DAssemblyDocEvents_DestroyNotify2EventHandler(OnDestroy);
@@ -247,8 +245,7 @@ namespace DrawingNotes
 
         public override bool DetachEventHandlers()
         {
-            doc.FileSaveNotify -= new DAssemblyDocEvents_FileSaveNotifyEventHandler(OnFileSave);
-            doc.FileSaveAsNotify2 -= new DAssemblyDocEvents_FileSaveAsNotify2EventHandler(OnFileSave);
+            doc.SaveToStorageNotify -= new DAssemblyDocEvents_SaveToStorageNotifyEventHandler(OnSaveToStorage);
             doc.DeleteSelectionPreNotify -= new DAssemblyDocEvents_DeleteSelectionPreNotifyEventHandler(OnDeleteSelectionPre);
             doc.NewSelectionNotify -= new DAssemblyDocEvents_NewSelectionNotifyEventHandler(OnNewSelection);
             doc.DestroyNotify2 -= new DAssemblyDocEvents_DestroyNotify2EventHandler(OnDestroy);
@@ -274,6 +271,7 @@ namespace DrawingNotes
         {
             doc.FileSaveNotify += new DDrawingDocEvents_FileSaveNotifyEventHandler(OnDrawingSave);
             doc.FileSaveAsNotify2 += new DDrawingDocEvents_FileSaveAsNotify2EventHandler(OnDrawingSave);
+            doc.SaveToStorageNotify += new DDrawingDocEvents_SaveToStorageNotifyEventHandler(OnSaveToStorage);
             doc.DeleteSelectionPreNotify += new DDrawingDocEvents_DeleteSelectionPreNotifyEventHandler(OnDeleteSelectionPre);
             doc.NewSelectionNotify += new DDrawingDocEvents_NewSelectionNotifyEventHandler(OnNewSelection);
             doc.DestroyNotify2 += new DDrawingDocEvents_DestroyNotify2EventHandler(OnDestroy);
@@ -284,6 +282,7 @@ namespace DrawingNotes
         {
             doc.FileSaveNotify -= new DDrawingDocEvents_FileSaveNotifyEventHandler(OnDrawingSave);
             doc.FileSaveAsNotify2 -= new DDrawingDocEvents_FileSaveAsNotify2EventHandler(OnDrawingSave);
+            doc.SaveToStorageNotify -= new DDrawingDocEvents_SaveToStorageNotifyEventHandler(OnSaveToStorage);
             doc.DeleteSelectionPreNotify -= new DDrawingDocEvents_DeleteSelectionPreNotifyEventHandler(OnDeleteSelectionPre);
             doc.NewSelectionNotify -= new DDrawingDocEvents_NewSelectionNotifyEventHandler(OnNewSelection);
             doc.DestroyNotify2 -= new DDrawingDocEvents_DestroyNotify2EventHandler(OnDestroy);
@@ -291,7 +290,7 @@ namespace DrawingNotes
         }
 
         /// <summary>
-        /// The QR image carries property values, so it is rebuilt before the notes are written.
+        /// The QR image carries property values, so it is rebuilt before the save.
         /// </summary>
         private int OnDrawingSave(string fileName)
         {
@@ -311,7 +310,7 @@ namespace DrawingNotes
                     suppressEvent = false;
                 }
             }
-            return OnFileSave(fileName);
+            return 0;
         }
 
         protected override int OnDeleteSelectionPre()

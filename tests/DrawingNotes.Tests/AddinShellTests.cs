@@ -34,6 +34,7 @@ namespace DrawingNotes.Tests
 
             public event DDrawingDocEvents_FileSaveNotifyEventHandler FileSaveNotify { add { } remove { } }
             public event DDrawingDocEvents_FileSaveAsNotify2EventHandler FileSaveAsNotify2 { add { } remove { } }
+            public event DDrawingDocEvents_SaveToStorageNotifyEventHandler SaveToStorageNotify { add { } remove { } }
             public event DDrawingDocEvents_DeleteSelectionPreNotifyEventHandler DeleteSelectionPreNotify { add { } remove { } }
             public event DDrawingDocEvents_NewSelectionNotifyEventHandler NewSelectionNotify { add { } remove { } }
             public event DDrawingDocEvents_DestroyNotify2EventHandler DestroyNotify2 { add { } remove { } }

@@ -108,6 +108,7 @@ namespace SolidWorks.Interop.sldworks
 
     public delegate int DDrawingDocEvents_FileSaveNotifyEventHandler(string FileName);
     public delegate int DDrawingDocEvents_FileSaveAsNotify2EventHandler(string FileName);
+    public delegate int DDrawingDocEvents_SaveToStorageNotifyEventHandler();
     public delegate int DDrawingDocEvents_DeleteSelectionPreNotifyEventHandler();
     public delegate int DDrawingDocEvents_NewSelectionNotifyEventHandler();
     public delegate int DDrawingDocEvents_DestroyNotify2EventHandler(int DestroyType);
@@ -116,6 +117,7 @@ namespace SolidWorks.Interop.sldworks
     {
         event DDrawingDocEvents_FileSaveNotifyEventHandler FileSaveNotify;
         event DDrawingDocEvents_FileSaveAsNotify2EventHandler FileSaveAsNotify2;
+        event DDrawingDocEvents_SaveToStorageNotifyEventHandler SaveToStorageNotify;
         event DDrawingDocEvents_DeleteSelectionPreNotifyEventHandler DeleteSelectionPreNotify;
         event DDrawingDocEvents_NewSelectionNotifyEventHandler NewSelectionNotify;
         event DDrawingDocEvents_DestroyNotify2EventHandler DestroyNotify2;
@@ -131,6 +133,7 @@ namespace SolidWorks.Interop.sldworks
 
     public delegate int DPartDocEvents_FileSaveNotifyEventHandler(string FileName);
     public delegate int DPartDocEvents_FileSaveAsNotify2EventHandler(string FileName);
+    public delegate int DPartDocEvents_SaveToStorageNotifyEventHandler();
     public delegate int DPartDocEvents_DeleteSelectionPreNotifyEventHandler();
     public delegate int DPartDocEvents_NewSelectionNotifyEventHandler();
     public delegate int DPartDocEvents_DestroyNotify2EventHandler(int DestroyType);
@@ -139,6 +142,7 @@ namespace SolidWorks.Interop.sldworks
     {
         event DPartDocEvents_FileSaveNotifyEventHandler FileSaveNotify;
         event DPartDocEvents_FileSaveAsNotify2EventHandler FileSaveAsNotify2;
+        event DPartDocEvents_SaveToStorageNotifyEventHandler SaveToStorageNotify;
         event DPartDocEvents_DeleteSelectionPreNotifyEventHandler DeleteSelectionPreNotify;
         event DPartDocEvents_NewSelectionNotifyEventHandler NewSelectionNotify;
         event DPartDocEvents_DestroyNotify2EventHandler DestroyNotify2;
@@ -147,6 +151,7 @@ namespace SolidWorks.Interop.sldworks
 
     public delegate int DAssemblyDocEvents_FileSaveNotifyEventHandler(string FileName);
     public delegate int DAssemblyDocEvents_FileSaveAsNotify2EventHandler(string FileName);
+    public delegate int DAssemblyDocEvents_SaveToStorageNotifyEventHandler();
     public delegate int DAssemblyDocEvents_DeleteSelectionPreNotifyEventHandler();
     public delegate int DAssemblyDocEvents_NewSelectionNotifyEventHandler();
     public delegate int DAssemblyDocEvents_DestroyNotify2EventHandler(int DestroyType);
@@ -155,6 +160,7 @@ namespace SolidWorks.Interop.sldworks
     {
         event DAssemblyDocEvents_FileSaveNotifyEventHandler FileSaveNotify;
         event DAssemblyDocEvents_FileSaveAsNotify2EventHandler FileSaveAsNotify2;
+        event DAssemblyDocEvents_SaveToStorageNotifyEventHandler SaveToStorageNotify;
         event DAssemblyDocEvents_DeleteSelectionPreNotifyEventHandler DeleteSelectionPreNotify;
         event DAssemblyDocEvents_NewSelectionNotifyEventHandler NewSelectionNotify;
         event DAssemblyDocEvents_DestroyNotify2EventHandler DestroyNotify2;
