@@ -47,6 +47,32 @@ namespace DrawingNotes.Tests
             public TableAnnotation InsertTableAnnotation(double x, double y, int anchorType, int rows, int columns) => throw new NotSupportedException();
         }
 
+        /// <summary>
+        /// A drawing whose selection holds one feature of the given name.
+        /// </summary>
+        private class SelectedFeatureDrawing : TestDrawing, IModelDoc2, SelectionMgr, Feature
+        {
+            public SelectedFeatureDrawing(string featureName) : base("/tmp/part.slddrw", false)
+            {
+                Name = featureName;
+            }
+
+            SelectionMgr IModelDoc2.SelectionManager => this;
+            public int GetSelectedObjectCount() => 1;
+            public dynamic GetSelectedObject6(int index, int mark) => this;
+            public string Name { get; set; }
+            public bool Select(bool append) => throw new NotSupportedException();
+        }
+
+        // The drawing handler's delete check: the QR image is protected only where the drawing
+        // template enables QR codes (refusing shows a toast, which needs WPF)
+
+        [Fact]
+        public void QrImage_MayBeDeleted_WhenTheDrawingTemplateHasNoQrCodes()
+        {
+            Assert.False(QrCode.NotifyIfDeleteIxvadorQR(new SelectedFeatureDrawing(QrCode.QR_IMAGENAME), false, false));
+        }
+
         // Template settings of the sheet's table
 
         [Theory]

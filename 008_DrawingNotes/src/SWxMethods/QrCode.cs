@@ -257,8 +257,8 @@ namespace DrawingNotes.SWxMethods
         }
 
         /// <summary>
-        /// Returns true and warns when the selection holds the QR image, so the caller can cancel
-        /// the delete; other selections return false.
+        /// Returns true and warns when the drawing template enables QR codes and the selection
+        /// holds the QR image, so the caller can cancel the delete; otherwise returns false.
         /// </summary>
         public static bool NotifyIfDeleteIxvadorQR(ModelDoc2 swDoc, bool enableQR, bool disableToast)
         {
@@ -287,7 +287,7 @@ namespace DrawingNotes.SWxMethods
                         selFeature = (Feature)selObj;
                     }
                     catch (Exception) { }
-                    if (selFeature != null && selFeature.Name == QR_IMAGENAME)
+                    if (enableQR && selFeature != null && selFeature.Name == QR_IMAGENAME)
                     {
                         HelperMethods.ShowToast("Delete QR Code Not Permitted",
                                        "QR codes have been enabled on this drawing template by your administrator and cannot be deleted.",
