@@ -31,7 +31,8 @@ namespace DrawingNotes
         public static bool CheckInProgress { get; set; }
 
         /// <summary>
-        /// The order is fixed: standalone insert first, then table updates, then migration. Each
+        /// The order is fixed: standalone insert first, then table updates, then migration, then
+        /// (in a copy of a migrated drawing) the removal of notes flagged to be standardized. Each
         /// step reads and clears flags on the same allDwgNotes instance.
         /// </summary>
         public static void CheckCurrentDrawingForUpdates(
@@ -63,9 +64,10 @@ namespace DrawingNotes
             if (activeFilePath.ToLower().EndsWith(".slddrw") && swDwg.IsOpenedReadOnly() == false)
             {
                 CheckForMigrationUpdate(updateParams, nVM, xmlNotes, allDwgNotes, docHandler, template);
+                CheckForNotesToBeStandardized(updateParams.iSwApp, updateParams, docHandler, ref xmlNotes, allDwgNotes);
             }
 
-            // Reset only after all three checks have run.
+            // Reset only after all the checks have run.
             CheckInProgress = false;
         }
 
