@@ -517,6 +517,10 @@ namespace DrawingNotes
             }
 
             AllDwgNotes allDwgNotes = ThirdPartyStorage.ReadXMLDwgNotes(_swDoc, ref _xmlNotes, _logger, true, _swDmDoc);
+            // The editor refreshes the item numbers of BOM-linked notes when it opens a sheet (see
+            // the end of UpdateBomLinksReturnTrueIfBroken), before the list is built from them.
+            bool brokenBomLinks = !backgroundMode && _swDoc != null && General.ActiveDocIsDwg(_swDoc)
+                && LinkBomItems.UpdateBomLinksReturnTrueIfBroken(_swDoc, allDwgNotes, ref _xmlNotes, _logger);
             LockedNotes = allDwgNotes.LockedNotes;
             SheetNotes sheetNotes = GetSelectedSheetNotes(allDwgNotes);
 
@@ -595,6 +599,7 @@ namespace DrawingNotes
                 GTolItems = HelperMethods.ReturnGTolItems();
                 SymbolItems = HelperMethods.ReturnSymbolItems();
                 SymbolLibrary = SymbolMethods.ReturnSymbolLibrary(_template);
+                ShowSheetWarnings(allDwgNotes, sheetNotes, brokenBomLinks);
                 if (_fieldValueRemoved)
                 {
                     ShowFlyout("One or more field values have been removed by administrator", false, false, "Field selections no longer in the template were cleared.", 3000);
@@ -603,6 +608,48 @@ namespace DrawingNotes
 
             uiDirtyFlag = false;
             NotesLoaded = true;
+        }
+
+        /// <summary>
+        /// On a drawing, one flyout lists what the notes of the sheet point to and no longer
+        /// find: BOM items gone from their table, suppressed or missing components of child links,
+        /// properties the document lacks; and datums of the general profile tolerance that no
+        /// sheet shows (as the idle datum reader stored them).
+        /// </summary>
+        private void ShowSheetWarnings(AllDwgNotes allDwgNotes, SheetNotes sheetNotes, bool brokenBomLinks)
+        {
+            if (_swDoc == null || !General.ActiveDocIsDwg(_swDoc))
+            {
+                return;
+            }
+
+            List<string> warnings = new List<string>();
+            if (brokenBomLinks)
+            {
+                warnings.Add("A linked BOM item is no longer in its table (shown as ?).");
+            }
+            if (sheetNotes != null && sheetNotes.DwgNote != null)
+            {
+                int sheetIndex = sheetNotes.NoteHeader.SheetIndex;
+                LinkResult childLink = LinkMethods.NotesContainBrokenChildLink(iSwApp, allDwgNotes, sheetIndex);
+                if (childLink.LinkSatus != LinkStatus_e.Linked)
+                {
+                    warnings.Add("A child property link points to a " + childLink.LinkSatus.ToString().ToLower() + " component: " + childLink.CmponentName);
+                }
+                if (LinkMethods.NotesContainMissingPrpRef(_swDoc, allDwgNotes, sheetIndex, SWCustomProps))
+                {
+                    warnings.Add("A note links a custom property the document does not have.");
+                }
+            }
+            List<string> missingDatums = GTol.DwgIsMissingGeneralProfileDatums(_swDoc, allDwgNotes);
+            if (missingDatums.Count > 0)
+            {
+                warnings.Add("Datums of the general profile tolerance found on no sheet: " + string.Join(", ", missingDatums));
+            }
+            if (warnings.Count > 0)
+            {
+                ShowFlyout("One or more notes need attention", false, false, string.Join(Environment.NewLine, warnings), 3000);
+            }
         }
 
         /// <summary>
