@@ -8,10 +8,11 @@ namespace DrawingNotes.Tests
 {
     /// <summary>
     /// Rules the editor's note rows and table updates rest on that load without WPF: how typed
-    /// text is upper-cased, how stored segments become note text, and how a drawing template
-    /// entry becomes the table parameters of a sheet. The editor view model, its note rows, the
-    /// flag page and the document event handlers hold WPF types or the add-in object, which Mono
-    /// cannot load.
+    /// text is upper-cased, how stored segments become note text, how a drawing template entry
+    /// becomes the table parameters of a sheet, which general-profile datums the sheet warnings
+    /// report, and when the drawing handler lets the QR image be deleted. The editor view model,
+    /// its note rows, the flag page and the document event handlers hold WPF types or the add-in
+    /// object, which Mono cannot load.
     /// </summary>
     public class AddinShellTests
     {
@@ -71,6 +72,21 @@ namespace DrawingNotes.Tests
         public void QrImage_MayBeDeleted_WhenTheDrawingTemplateHasNoQrCodes()
         {
             Assert.False(QrCode.NotifyIfDeleteIxvadorQR(new SelectedFeatureDrawing(QrCode.QR_IMAGENAME), false, false));
+        }
+
+        // The editor's sheet warnings: datums of the general profile tolerance that no sheet shows
+
+        [Fact]
+        public void MissingGeneralProfileDatums_AreThoseNoSheetShows_IgnoringCaseAndBlanks()
+        {
+            AllDwgNotes notes = new AllDwgNotes
+            {
+                SheetNotes = new SheetNotes[0],
+                GeneralProfileDatums = new[] { "A", "b", "C", "" },
+                SheetDatums = new[] { new SheetDatums { SheetIndex = 1, Datums = new[] { "A" } }, new SheetDatums { SheetIndex = 2, Datums = new[] { "B" } } }
+            };
+
+            Assert.Equal(new[] { "C" }, GTol.DwgIsMissingGeneralProfileDatums(null, notes));
         }
 
         // Template settings of the sheet's table
