@@ -44,7 +44,6 @@ namespace DrawingNotes
         private ILogger _logger;
         private Dictionary<string, string> _xmlNotes;
         private VersaNoteLicenseInfo _versaNoteLicenseInfo;
-        private string _appName;
         public ISldWorks iSwApp;
         private ModelDoc2 _swDoc;
         private SwDMDocument19 _swDmDoc;
@@ -75,7 +74,6 @@ namespace DrawingNotes
         private bool _continueSequenceSetting;
         private bool _preserveNumbering;
         private bool _omitPreservedNumbers;
-        private bool _linkCategoryToProp;
         private string _linkedCategoryPropName;
         private bool _linkedCategoryModelProp;
         private string _replacementText;
@@ -101,7 +99,6 @@ namespace DrawingNotes
         private bool _fieldValueRemoved;
         private string _defaultCategoryID;
         private string _annotationViewNotesLoaded;
-        private bool _flagNoteMode;
         private bool _focusOnNotes;
         private bool _closeWindow;
 
@@ -131,11 +128,9 @@ namespace DrawingNotes
             _logger = logger;
             _xmlNotes = xmlNotes;
             _versaNoteLicenseInfo = versaNoteLicenseInfo;
-            _appName = appName;
             iSwApp = swApp;
             _docHandler = docHandler;
             _pmpPage = pmpPage;
-            _flagNoteMode = flagNoteMode;
             _swDmDoc = swDmDoc;
             _swAddin = swAddin;
             if (iSwApp != null)
@@ -159,7 +154,7 @@ namespace DrawingNotes
             MoveUpCommand = new ViewModelCommand(ExecuteMoveUp);
             MoveDnCommand = new ViewModelCommand(ExecuteMoveDn);
             NewColumnCommand = new ViewModelCommand(ExecuteNewColumn);
-            ResetOrderCommand = new ViewModelCommand(ExecuteResetOrder);
+            ResetOrderCommand = new ViewModelCommand(ExecuteAskResetOrder);
             ResetCategoriesCommand = new ViewModelCommand(ExecuteResetCategories);
             CancelArrangementCommand = new ViewModelCommand(ExecuteCancel);
             ConfirmYesCommand = new ViewModelCommand(ExecuteConfirmYes);
@@ -360,6 +355,15 @@ namespace DrawingNotes
             set { _headerText = value; OnPropertyChanged(); }
         }
 
+        /// <summary>
+        /// Professional or Enterprise licence (an active trial counts as Enterprise), the tier the
+        /// flag page and the note lock need.
+        /// </summary>
+        public bool EnableProfessionalFeatures
+        {
+            get { return _enableEnterpriseFeatures || _enableProfessionalFeatures; }
+        }
+
         public bool EnableIndentSetting { get; set; }
         public CharacterCasing CharacterCasing { get; set; } = CharacterCasing.Normal;
         public Visibility TableHeaderVis { get; set; } = Visibility.Collapsed;
@@ -513,6 +517,10 @@ namespace DrawingNotes
             }
 
             AllDwgNotes allDwgNotes = ThirdPartyStorage.ReadXMLDwgNotes(_swDoc, ref _xmlNotes, _logger, true, _swDmDoc);
+            // The editor refreshes the item numbers of BOM-linked notes when it opens a sheet (see
+            // the end of UpdateBomLinksReturnTrueIfBroken), before the list is built from them.
+            bool brokenBomLinks = !backgroundMode && _swDoc != null && General.ActiveDocIsDwg(_swDoc)
+                && LinkBomItems.UpdateBomLinksReturnTrueIfBroken(_swDoc, allDwgNotes, ref _xmlNotes, _logger);
             LockedNotes = allDwgNotes.LockedNotes;
             SheetNotes sheetNotes = GetSelectedSheetNotes(allDwgNotes);
 
@@ -591,6 +599,7 @@ namespace DrawingNotes
                 GTolItems = HelperMethods.ReturnGTolItems();
                 SymbolItems = HelperMethods.ReturnSymbolItems();
                 SymbolLibrary = SymbolMethods.ReturnSymbolLibrary(_template);
+                ShowSheetWarnings(allDwgNotes, sheetNotes, brokenBomLinks);
                 if (_fieldValueRemoved)
                 {
                     ShowFlyout("One or more field values have been removed by administrator", false, false, "Field selections no longer in the template were cleared.", 3000);
@@ -599,6 +608,48 @@ namespace DrawingNotes
 
             uiDirtyFlag = false;
             NotesLoaded = true;
+        }
+
+        /// <summary>
+        /// On a drawing, one flyout lists what the notes of the sheet point to and no longer
+        /// find: BOM items gone from their table, suppressed or missing components of child links,
+        /// properties the document lacks; and datums of the general profile tolerance that no
+        /// sheet shows (as the idle datum reader stored them).
+        /// </summary>
+        private void ShowSheetWarnings(AllDwgNotes allDwgNotes, SheetNotes sheetNotes, bool brokenBomLinks)
+        {
+            if (_swDoc == null || !General.ActiveDocIsDwg(_swDoc))
+            {
+                return;
+            }
+
+            List<string> warnings = new List<string>();
+            if (brokenBomLinks)
+            {
+                warnings.Add("A linked BOM item is no longer in its table (shown as ?).");
+            }
+            if (sheetNotes != null && sheetNotes.DwgNote != null)
+            {
+                int sheetIndex = sheetNotes.NoteHeader.SheetIndex;
+                LinkResult childLink = LinkMethods.NotesContainBrokenChildLink(iSwApp, allDwgNotes, sheetIndex);
+                if (childLink.LinkSatus != LinkStatus_e.Linked)
+                {
+                    warnings.Add("A child property link points to a " + childLink.LinkSatus.ToString().ToLower() + " component: " + childLink.CmponentName);
+                }
+                if (LinkMethods.NotesContainMissingPrpRef(_swDoc, allDwgNotes, sheetIndex, SWCustomProps))
+                {
+                    warnings.Add("A note links a custom property the document does not have.");
+                }
+            }
+            List<string> missingDatums = GTol.DwgIsMissingGeneralProfileDatums(_swDoc, allDwgNotes);
+            if (missingDatums.Count > 0)
+            {
+                warnings.Add("Datums of the general profile tolerance found on no sheet: " + string.Join(", ", missingDatums));
+            }
+            if (warnings.Count > 0)
+            {
+                ShowFlyout("One or more notes need attention", false, false, string.Join(Environment.NewLine, warnings), 3000);
+            }
         }
 
         /// <summary>
@@ -1182,6 +1233,12 @@ namespace DrawingNotes
             UpdateColumnNums();
         }
 
+        private void ExecuteAskResetOrder(object obj)
+        {
+            ConfirmationType = ConfirmationType_e.ResetNoteOrder;
+            ShowFlyout("Reset the notes to their original order?", true, true);
+        }
+
         private void ExecuteResetOrder(object obj)
         {
             List<NoteModel> ordered = Notes.OrderBy(x => x.InitNoteOrder).ToList();
@@ -1237,6 +1294,14 @@ namespace DrawingNotes
         {
             if (!EnableSave || _swDoc == null)
             {
+                return;
+            }
+
+            // The admin program's allow-drawing / allow-model notes switches.
+            bool isDwg = General.ActiveDocIsDwg(_swDoc);
+            if (isDwg ? !_allowDrawingNotes : !_allowModelNotes)
+            {
+                ShowFlyout((isDwg ? "Drawing" : "Model") + " notes have been disabled by your administrator", false, true, "", 3000);
                 return;
             }
 
@@ -1318,7 +1383,11 @@ namespace DrawingNotes
                 case ConfirmationType_e.AddLinked:
                     xButton = false;
                     OnRequestClose?.Invoke(this, new CloseWindowEvent(false));
-                    LinkedFlagAnns.ShowFlagPMP(Notes, CountNewFlagNotesAdded(), _pmpPage, enableFlagNotes, General.GetCurrentAnnotationView(_swDoc));
+                    // The same rule as the command's FlagEnable.
+                    if ((linkedAnns || enableFlagNotes) && EnableProfessionalFeatures)
+                    {
+                        LinkedFlagAnns.ShowFlagPMP(Notes, CountNewFlagNotesAdded(), _pmpPage, enableFlagNotes, General.GetCurrentAnnotationView(_swDoc));
+                    }
                     break;
                 case ConfirmationType_e.MoveNotes:
                 case ConfirmationType_e.CopyNotes:
@@ -1329,19 +1398,6 @@ namespace DrawingNotes
                     break;
                 case ConfirmationType_e.ResetNoteOrder:
                     ExecuteResetOrder(obj);
-                    break;
-                case ConfirmationType_e.DeleteCustomNote:
-                    NoteModel note = SelectedNote();
-                    if (note != null && note.NoteType == NoteTypes_e.Custom)
-                    {
-                        Notes.Remove(note);
-                        CustomNoteText = "";
-                        uiDirtyFlag = true;
-                        UpdateNoteNums();
-                    }
-                    break;
-                case ConfirmationType_e.ApplyCustomNote:
-                    UpdateSelectedNote();
                     break;
             }
         }

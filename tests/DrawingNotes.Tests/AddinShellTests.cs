@@ -8,10 +8,11 @@ namespace DrawingNotes.Tests
 {
     /// <summary>
     /// Rules the editor's note rows and table updates rest on that load without WPF: how typed
-    /// text is upper-cased, how stored segments become note text, and how a drawing template
-    /// entry becomes the table parameters of a sheet. The editor view model, its note rows, the
-    /// flag page and the document event handlers hold WPF types or the add-in object, which Mono
-    /// cannot load.
+    /// text is upper-cased, how stored segments become note text, how a drawing template entry
+    /// becomes the table parameters of a sheet, which general-profile datums the sheet warnings
+    /// report, and when the drawing handler lets the QR image be deleted. The editor view model,
+    /// its note rows, the flag page and the document event handlers hold WPF types or the add-in
+    /// object, which Mono cannot load.
     /// </summary>
     public class AddinShellTests
     {
@@ -34,6 +35,7 @@ namespace DrawingNotes.Tests
 
             public event DDrawingDocEvents_FileSaveNotifyEventHandler FileSaveNotify { add { } remove { } }
             public event DDrawingDocEvents_FileSaveAsNotify2EventHandler FileSaveAsNotify2 { add { } remove { } }
+            public event DDrawingDocEvents_SaveToStorageNotifyEventHandler SaveToStorageNotify { add { } remove { } }
             public event DDrawingDocEvents_DeleteSelectionPreNotifyEventHandler DeleteSelectionPreNotify { add { } remove { } }
             public event DDrawingDocEvents_NewSelectionNotifyEventHandler NewSelectionNotify { add { } remove { } }
             public event DDrawingDocEvents_DestroyNotify2EventHandler DestroyNotify2 { add { } remove { } }
@@ -44,6 +46,47 @@ namespace DrawingNotes.Tests
             public int GetSheetCount() => throw new NotSupportedException();
             public dynamic GetSheetNames() => throw new NotSupportedException();
             public TableAnnotation InsertTableAnnotation(double x, double y, int anchorType, int rows, int columns) => throw new NotSupportedException();
+        }
+
+        /// <summary>
+        /// A drawing whose selection holds one feature of the given name.
+        /// </summary>
+        private class SelectedFeatureDrawing : TestDrawing, IModelDoc2, SelectionMgr, Feature
+        {
+            public SelectedFeatureDrawing(string featureName) : base("/tmp/part.slddrw", false)
+            {
+                Name = featureName;
+            }
+
+            SelectionMgr IModelDoc2.SelectionManager => this;
+            public int GetSelectedObjectCount() => 1;
+            public dynamic GetSelectedObject6(int index, int mark) => this;
+            public string Name { get; set; }
+            public bool Select(bool append) => throw new NotSupportedException();
+        }
+
+        // The drawing handler's delete check: the QR image is protected only where the drawing
+        // template enables QR codes (refusing shows a toast, which needs WPF)
+
+        [Fact]
+        public void QrImage_MayBeDeleted_WhenTheDrawingTemplateHasNoQrCodes()
+        {
+            Assert.False(QrCode.NotifyIfDeleteIxvadorQR(new SelectedFeatureDrawing(QrCode.QR_IMAGENAME), false, false));
+        }
+
+        // The editor's sheet warnings: datums of the general profile tolerance that no sheet shows
+
+        [Fact]
+        public void MissingGeneralProfileDatums_AreThoseNoSheetShows_IgnoringCaseAndBlanks()
+        {
+            AllDwgNotes notes = new AllDwgNotes
+            {
+                SheetNotes = new SheetNotes[0],
+                GeneralProfileDatums = new[] { "A", "b", "C", "" },
+                SheetDatums = new[] { new SheetDatums { SheetIndex = 1, Datums = new[] { "A" } }, new SheetDatums { SheetIndex = 2, Datums = new[] { "B" } } }
+            };
+
+            Assert.Equal(new[] { "C" }, GTol.DwgIsMissingGeneralProfileDatums(null, notes));
         }
 
         // Template settings of the sheet's table
