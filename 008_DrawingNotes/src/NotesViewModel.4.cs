@@ -74,6 +74,7 @@ namespace DrawingNotes
         private bool _continueSequenceSetting;
         private bool _preserveNumbering;
         private bool _omitPreservedNumbers;
+        private bool _linkCategoryToProp;
         private string _linkedCategoryPropName;
         private bool _linkedCategoryModelProp;
         private string _replacementText;
@@ -556,7 +557,11 @@ namespace DrawingNotes
             }
             if (sheetNotes == null || resetCategories)
             {
-                foreach (CategoryModel category in Categories.Where(x => x.Default))
+                // A template linking categories to a custom property assigns the category whose
+                // linked value the property holds; without a match the defaults are assigned.
+                string linkedPropVal = GetLinkedCategoryPropValue();
+                CategoryModel linkedCategory = Categories.FirstOrDefault(x => linkedPropVal != "" && (x.LinkToPropVal1 == linkedPropVal || x.LinkToPropVal2 == linkedPropVal));
+                foreach (CategoryModel category in Categories.Where(x => linkedCategory == null ? x.Default : x == linkedCategory))
                 {
                     category.IsAssigned = true;
                 }
@@ -608,6 +613,42 @@ namespace DrawingNotes
 
             uiDirtyFlag = false;
             NotesLoaded = true;
+        }
+
+        /// <summary>
+        /// The value of the custom property the template links categories to, read from the
+        /// document or, when the template names the model's property, from the drawing's first
+        /// referenced model. "" when no link is set or the property is not found.
+        /// </summary>
+        private string GetLinkedCategoryPropValue()
+        {
+            if (!_linkCategoryToProp || string.IsNullOrEmpty(_linkedCategoryPropName))
+            {
+                return "";
+            }
+
+            string propVal;
+            if (_swDoc != null)
+            {
+                ModelDoc2 propDoc = _swDoc;
+                if (_linkedCategoryModelProp && General.ActiveDocIsDwg(_swDoc))
+                {
+                    List<string> refModelPaths = General.GetReferencedModels(_swDoc);
+                    propDoc = refModelPaths.Count > 0 ? iSwApp.GetOpenDocumentByName(refModelPaths[0]) : null;
+                }
+                propVal = General.GetCustomPropertyValue(propDoc, _linkedCategoryPropName);
+            }
+            else
+            {
+                SwDMDocument19 propDoc = _swDmDoc;
+                if (_linkedCategoryModelProp && _swDmDoc != null && General.ActiveDocIsDwg(_swDmDoc))
+                {
+                    List<string> refModelPaths = General.GetReferencedModels(_swDmDoc);
+                    propDoc = refModelPaths.Count > 0 ? General.GetReferencedModelDm(_swDmDoc, refModelPaths[0]) : null;
+                }
+                propVal = General.GetCustomPropertyValue(propDoc, _linkedCategoryPropName);
+            }
+            return propVal ?? "";
         }
 
         /// <summary>

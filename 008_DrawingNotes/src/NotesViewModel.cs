@@ -405,6 +405,7 @@ namespace DrawingNotes
                 //prop linking for category
                 if (template.LinkedCategorySettings != null)
                 {
+                    this._linkCategoryToProp = template.LinkedCategorySettings.LinkCategoryToProp;
                     this._linkedCategoryPropName = template.LinkedCategorySettings.LinkedCategoryPropName;
                     this._linkedCategoryModelProp = template.LinkedCategorySettings.ModelProp;
                 }

@@ -131,8 +131,6 @@ namespace SolidWorks.Interop.sldworks
         TableAnnotation InsertTableAnnotation(double x, double y, int anchorType, int rows, int columns);
     }
 
-    public delegate int DPartDocEvents_FileSaveNotifyEventHandler(string FileName);
-    public delegate int DPartDocEvents_FileSaveAsNotify2EventHandler(string FileName);
     public delegate int DPartDocEvents_SaveToStorageNotifyEventHandler();
     public delegate int DPartDocEvents_DeleteSelectionPreNotifyEventHandler();
     public delegate int DPartDocEvents_NewSelectionNotifyEventHandler();
@@ -140,8 +138,6 @@ namespace SolidWorks.Interop.sldworks
 
     public interface PartDoc
     {
-        event DPartDocEvents_FileSaveNotifyEventHandler FileSaveNotify;
-        event DPartDocEvents_FileSaveAsNotify2EventHandler FileSaveAsNotify2;
         event DPartDocEvents_SaveToStorageNotifyEventHandler SaveToStorageNotify;
         event DPartDocEvents_DeleteSelectionPreNotifyEventHandler DeleteSelectionPreNotify;
         event DPartDocEvents_NewSelectionNotifyEventHandler NewSelectionNotify;
@@ -149,8 +145,6 @@ namespace SolidWorks.Interop.sldworks
         dynamic GetPartBox(bool noUpdate);
     }
 
-    public delegate int DAssemblyDocEvents_FileSaveNotifyEventHandler(string FileName);
-    public delegate int DAssemblyDocEvents_FileSaveAsNotify2EventHandler(string FileName);
     public delegate int DAssemblyDocEvents_SaveToStorageNotifyEventHandler();
     public delegate int DAssemblyDocEvents_DeleteSelectionPreNotifyEventHandler();
     public delegate int DAssemblyDocEvents_NewSelectionNotifyEventHandler();
@@ -158,8 +152,6 @@ namespace SolidWorks.Interop.sldworks
 
     public interface AssemblyDoc
     {
-        event DAssemblyDocEvents_FileSaveNotifyEventHandler FileSaveNotify;
-        event DAssemblyDocEvents_FileSaveAsNotify2EventHandler FileSaveAsNotify2;
         event DAssemblyDocEvents_SaveToStorageNotifyEventHandler SaveToStorageNotify;
         event DAssemblyDocEvents_DeleteSelectionPreNotifyEventHandler DeleteSelectionPreNotify;
         event DAssemblyDocEvents_NewSelectionNotifyEventHandler NewSelectionNotify;
