@@ -45,6 +45,7 @@ namespace StandAlone
         private ObservableCollection<string> _appearances;
         private string _licenseKey;
         private string _swFilePath;
+        private string _loadedFilePath;
         private RecentItem _selectedRecent;
         private int _selectedNoteSheetIndex;
         private string _templatePath;
@@ -272,7 +273,9 @@ namespace StandAlone
                 _prevSelectedSheetIndex = SelectedNoteSheetIndex;
                 _selectedNoteSheetIndex = value;
                 
-                if(NotesVM.NotesLoaded)
+                // While _formLoaded is false (the reload after save, the cancel that puts the old
+                // index back) only the index is set, without the prompt or repopulate.
+                if(_formLoaded && NotesVM.NotesLoaded)
                 {
                     if(GetUiDirtyStatus())
                     {
@@ -567,7 +570,7 @@ namespace StandAlone
             {
                 Tour.TourStarter.StartIntroduction();
             }
-            // From here on the tour on/off box acts on each change.
+            // From here on the tour on/off box and the sheet list act on each change.
             _formLoaded = true;
         }
 
@@ -597,15 +600,20 @@ namespace StandAlone
             }
             else if(_confirmationType == ConfirmationType_e.SaveChanges)
             {
-                // Saves the handle kept from the last load before reopening, then reloads without
-                // another prompt.
-                _swDmDoc?.Save();
+                // Saves the notes to the file still loaded, as the sheet-switch Yes does, then
+                // browses for the file to open.
+                ExecuteSaveNotes(null);
                 OpenSwDocument(true, false);
                 ClearUiDirtyFlag();
             }
             else if (_confirmationType == ConfirmationType_e.SaveChangesLoadRecent)
             {
-                _swDmDoc?.Save();
+                // SelectedRecent has already put the new path into SwFilePath, so the notes are
+                // saved to the file still loaded before the new path is put back and opened.
+                var recentPath = SwFilePath;
+                SwFilePath = _loadedFilePath;
+                ExecuteSaveNotes(null);
+                SwFilePath = recentPath;
                 // Cleared before reopening so OpenSwDocument does not prompt again for the same
                 // changes.
                 ClearUiDirtyFlag();
@@ -665,8 +673,9 @@ namespace StandAlone
 
             if (_confirmationType == ConfirmationType_e.SwitchSheets)
             {
-                // This reassigns the previous index through the property setter, so the setter
-                // logic runs again. _formLoaded is false only for the length of that assignment.
+                // This reassigns the previous index through the property setter. _formLoaded is
+                // false only for the length of that assignment, so the setter does not prompt
+                // again.
                 _formLoaded = false;
                 SelectedNoteSheetIndex = _prevSelectedSheetIndex;
                 _formLoaded = true;
@@ -790,6 +799,7 @@ namespace StandAlone
             if (nRetVal == SolidWorks.Interop.swdocumentmgr.SwDmDocumentOpenError.swDmDocumentOpenErrorNone)
             {
                 NotesVM = new NotesViewModel(_logger, ref _xmlNotes, _versaNoteLicenseInfo, "Versa Note", null, null, null, false, false, _swDmDoc);
+                _loadedFilePath = SwFilePath;
                 // The notes model's own messages, from its load or later, show in this window's
                 // flyout.
                 NotesVM.PropertyChanged += (s, e) => ShowNotesFlyout();
@@ -957,7 +967,8 @@ namespace StandAlone
         }
         private void ExecuteSaveNotes(object obj)
         {
-            if (NotesVM == null) return;
+            // Refused as the Save button is, so no prompt's Yes saves past a refused license.
+            if (NotesVM == null || !SaveButtonEnabled) return;
 
             NotesVM.ClearNoteHighlighting();
 
