@@ -389,8 +389,8 @@ namespace NoteBuilder.ViewModels
             // while the user edits only real properties.
             tmpFieldModel.FieldList = HelperMethods.RemoveSystemPropertieFromCollection(_swCustomProperties);
             // The nested editor runs in Properties mode with normal casing and no symbol or
-            // tolerance lists. It uses the same window manager, so its own Edit List button stays
-            // visible.
+            // tolerance lists. It uses the same window manager; its own Edit List button is hidden,
+            // as in every mode but Notes (ContextMenuVisibility).
             FieldEditorViewModel vm = new FieldEditorViewModel(tmpFieldModel, _editorViewModel,
                 CharacterCasing.Normal, Enums.FieldEditorMode_e.Properties, _events, _windowManager);
             _windowManager.ShowDialogAsync(vm);

@@ -986,7 +986,7 @@ The QR code will only be added to the first sheet, and the sheet must be active 
                     // the slot holds only the closing character and later slots are emptied.
                     QRSeparatorPos0 = firstChar;
 
-                    if (QRFields[0].QRField2Vis == Visibility.Visible || QRFields[0].FieldList[QR2SelectedIndex].ItemText != "")
+                    if (QRFields[0].QRField2Vis == Visibility.Visible || (QR2SelectedIndex > -1 && QRFields[0].FieldList[QR2SelectedIndex].ItemText != ""))
                     {
                         QRSeparatorPos1 = midChar;
                         QRSeparatorPos2 = lastChar;
@@ -997,7 +997,7 @@ The QR code will only be added to the first sheet, and the sheet must be active 
                         QRSeparatorPos2 = "";
                         return;
                     }
-                    if (QRFields[0].QRField3Vis == Visibility.Visible || QRFields[0].FieldList[QR3SelectedIndex].ItemText != "")
+                    if (QRFields[0].QRField3Vis == Visibility.Visible || (QR3SelectedIndex > -1 && QRFields[0].FieldList[QR3SelectedIndex].ItemText != ""))
                     {
                         QRSeparatorPos2 = midChar;
                         QRSeparatorPos3 = lastChar;
@@ -1008,7 +1008,7 @@ The QR code will only be added to the first sheet, and the sheet must be active 
                         QRSeparatorPos3 = "";
                         return;
                     }
-                    if (QRFields[0].QRField4Vis == Visibility.Visible || QRFields[0].FieldList[QR4SelectedIndex].ItemText != "")
+                    if (QRFields[0].QRField4Vis == Visibility.Visible || (QR4SelectedIndex > -1 && QRFields[0].FieldList[QR4SelectedIndex].ItemText != ""))
                     {
                         QRSeparatorPos3 = midChar;
                         QRSeparatorPos4 = lastChar;
@@ -1019,7 +1019,7 @@ The QR code will only be added to the first sheet, and the sheet must be active 
                         QRSeparatorPos4 = "";
                         return;
                     }
-                    if (QRFields[0].QRField5Vis == Visibility.Visible || QRFields[0].FieldList[QR5SelectedIndex].ItemText != "")
+                    if (QRFields[0].QRField5Vis == Visibility.Visible || (QR5SelectedIndex > -1 && QRFields[0].FieldList[QR5SelectedIndex].ItemText != ""))
                     {
                         QRSeparatorPos4 = midChar;
                         QRSeparatorPos5 = lastChar;

@@ -4,7 +4,9 @@ using Enums;
 using NoteBuilder.EventModels;
 using NoteBuilder.Models;
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
@@ -41,6 +43,8 @@ namespace NoteBuilder.ViewModels
         private Theme_e _selectedTheme;
         private int _selectedTemplateIndex = -1;
         private string _dwgTemplatePath;
+        private Dictionary<string, object> _noteSettings = new Dictionary<string, object>();
+        private bool _templateLoaded;
 
         public SettingsViewModel(IEventAggregator events, IWindowManager windowManager, Template template, Theme_e selectedTheme, VersaNoteLicenseInfo versaNoteLicenseInfo, BindableCollection<FieldItemModel> swCustomProps)
         {
@@ -136,6 +140,7 @@ namespace NoteBuilder.ViewModels
             ReleaseLeaseCommand = new ViewModelCommand(ExecuteReleaseLease);
             CheckForUpdatesCommand = new ViewModelCommand(ExecuteCheckForUpdates);
             SendDiagnosticsCommand = new ViewModelCommand(ExecuteSendDiagnostics);
+            _templateLoaded = true;
         }
 
         public ICommand AddUpdateDwgTemplateCommand { get; }
@@ -218,6 +223,28 @@ namespace NoteBuilder.ViewModels
 
         #region Note settings
 
+        /// <summary>
+        /// The note, table, flag, update and advanced settings the template stores are kept here
+        /// by property name. A user's change marks the template changed, as AutoCapitalize does;
+        /// the values the constructor puts in from the template do not.
+        /// </summary>
+        private T GetSetting<T>([CallerMemberName] string name = null)
+        {
+            return _noteSettings.TryGetValue(name, out object value) ? (T)value : default(T);
+        }
+        private void SetSetting(object value, [CallerMemberName] string name = null)
+        {
+            _noteSettings[name] = value;
+            SettingChanged();
+        }
+        private void SettingChanged()
+        {
+            if (_templateLoaded)
+            {
+                _events.PublishOnUIThreadAsync(new uiDirtyEvent());
+            }
+        }
+
         public bool AutoCapitalize
         {
             get { return _autoCapitalize; }
@@ -245,27 +272,27 @@ namespace NoteBuilder.ViewModels
             }
         }
 
-        public bool ShowHeaderText { get; set; }
-        public string HeaderText { get; set; }
-        public bool AllowModifyHeader { get; set; }
-        public bool AllowCustom { get; set; }
-        public bool AllowLinks { get; set; }
-        public bool KeepDeletedNotes { get; set; }
-        public bool AllowEditGTol { get; set; }
-        public bool AllowReordering { get; set; }
-        public bool AllowReposition { get; set; }
-        public bool AllowDeselectDefault { get; set; }
-        public bool AddNewToExistingDwg { get; set; }
-        public bool UpdateExistingStaticText { get; set; }
-        public bool PreserveNumbering { get; set; }
-        public bool OmitPreservedNumbers { get; set; }
-        public string ReplacementText { get; set; }
-        public bool RemoveDeletedNotes { get; set; }
-        public bool ClearDeletedFieldSelection { get; set; }
-        public bool ReverseOrder { get; set; }
-        public bool MultiColumn { get; set; }
-        public bool AllowModelNotes { get; set; }
-        public bool AllowDrawingNotes { get; set; }
+        public bool ShowHeaderText { get { return GetSetting<bool>(); } set { SetSetting(value); } }
+        public string HeaderText { get { return GetSetting<string>(); } set { SetSetting(value); } }
+        public bool AllowModifyHeader { get { return GetSetting<bool>(); } set { SetSetting(value); } }
+        public bool AllowCustom { get { return GetSetting<bool>(); } set { SetSetting(value); } }
+        public bool AllowLinks { get { return GetSetting<bool>(); } set { SetSetting(value); } }
+        public bool KeepDeletedNotes { get { return GetSetting<bool>(); } set { SetSetting(value); } }
+        public bool AllowEditGTol { get { return GetSetting<bool>(); } set { SetSetting(value); } }
+        public bool AllowReordering { get { return GetSetting<bool>(); } set { SetSetting(value); } }
+        public bool AllowReposition { get { return GetSetting<bool>(); } set { SetSetting(value); } }
+        public bool AllowDeselectDefault { get { return GetSetting<bool>(); } set { SetSetting(value); } }
+        public bool AddNewToExistingDwg { get { return GetSetting<bool>(); } set { SetSetting(value); } }
+        public bool UpdateExistingStaticText { get { return GetSetting<bool>(); } set { SetSetting(value); } }
+        public bool PreserveNumbering { get { return GetSetting<bool>(); } set { SetSetting(value); } }
+        public bool OmitPreservedNumbers { get { return GetSetting<bool>(); } set { SetSetting(value); } }
+        public string ReplacementText { get { return GetSetting<string>(); } set { SetSetting(value); } }
+        public bool RemoveDeletedNotes { get { return GetSetting<bool>(); } set { SetSetting(value); } }
+        public bool ClearDeletedFieldSelection { get { return GetSetting<bool>(); } set { SetSetting(value); } }
+        public bool ReverseOrder { get { return GetSetting<bool>(); } set { SetSetting(value); } }
+        public bool MultiColumn { get { return GetSetting<bool>(); } set { SetSetting(value); } }
+        public bool AllowModelNotes { get { return GetSetting<bool>(); } set { SetSetting(value); } }
+        public bool AllowDrawingNotes { get { return GetSetting<bool>(); } set { SetSetting(value); } }
         /// <summary>
         /// Shows or hides the editor's Sub-note boxes (also when the template loads).
         /// </summary>
@@ -277,9 +304,10 @@ namespace NoteBuilder.ViewModels
                 _enableIndent = value;
                 OnPropertyChanged(nameof(EnableIndent));
                 _events.PublishOnUIThreadAsync(new EnableDisableIndent(value));
+                SettingChanged();
             }
         }
-        public bool ContinueSequence { get; set; }
+        public bool ContinueSequence { get { return GetSetting<bool>(); } set { SetSetting(value); } }
         /// <summary>
         /// Shows or hides the editor's Flag boxes (also when the template loads).
         /// </summary>
@@ -291,6 +319,7 @@ namespace NoteBuilder.ViewModels
                 _enableFlagNotes = value;
                 OnPropertyChanged(nameof(EnableFlagNotes));
                 _events.PublishOnUIThreadAsync(new EnableDisableFlagNotes(value));
+                SettingChanged();
             }
         }
         public FlagNoteStyleModel[] FlagNoteStyles { get; } =
@@ -300,23 +329,23 @@ namespace NoteBuilder.ViewModels
             new FlagNoteStyleModel() { FlagType = "Square" },
             new FlagNoteStyleModel() { FlagType = "Triangle" }
         };
-        public FlagNoteStyleModel SelectedFlagNoteStyle { get; set; }
-        public bool AllowRemoveFlag { get; set; }
-        public bool LinkedAnns { get; set; }
-        public string DefaultPrefixText { get; set; }
-        public string DefaultSuffixText { get; set; }
-        public bool LaunchOnDwgCreation { get; set; }
-        public bool ForceNoteInsertion { get; set; }
-        public bool LockColumnWidths { get; set; }
-        public bool AllowTableEdit { get; set; }
-        public bool AllowMultiCategory { get; set; }
-        public bool LockRowHeights { get; set; }
-        public FieldItemModel SelectedVersionProp { get; set; }
-        public bool EnableSheetFormatUpdates { get; set; }
-        public bool MandatoryUpdate { get; set; }
-        public bool CheckUpdates { get; set; }
-        public bool UsageStats { get; set; }
-        public bool DisableToast { get; set; }
+        public FlagNoteStyleModel SelectedFlagNoteStyle { get { return GetSetting<FlagNoteStyleModel>(); } set { SetSetting(value); } }
+        public bool AllowRemoveFlag { get { return GetSetting<bool>(); } set { SetSetting(value); } }
+        public bool LinkedAnns { get { return GetSetting<bool>(); } set { SetSetting(value); } }
+        public string DefaultPrefixText { get { return GetSetting<string>(); } set { SetSetting(value); } }
+        public string DefaultSuffixText { get { return GetSetting<string>(); } set { SetSetting(value); } }
+        public bool LaunchOnDwgCreation { get { return GetSetting<bool>(); } set { SetSetting(value); } }
+        public bool ForceNoteInsertion { get { return GetSetting<bool>(); } set { SetSetting(value); } }
+        public bool LockColumnWidths { get { return GetSetting<bool>(); } set { SetSetting(value); } }
+        public bool AllowTableEdit { get { return GetSetting<bool>(); } set { SetSetting(value); } }
+        public bool AllowMultiCategory { get { return GetSetting<bool>(); } set { SetSetting(value); } }
+        public bool LockRowHeights { get { return GetSetting<bool>(); } set { SetSetting(value); } }
+        public FieldItemModel SelectedVersionProp { get { return GetSetting<FieldItemModel>(); } set { SetSetting(value); } }
+        public bool EnableSheetFormatUpdates { get { return GetSetting<bool>(); } set { SetSetting(value); } }
+        public bool MandatoryUpdate { get { return GetSetting<bool>(); } set { SetSetting(value); } }
+        public bool CheckUpdates { get { return GetSetting<bool>(); } set { SetSetting(value); } }
+        public bool UsageStats { get { return GetSetting<bool>(); } set { SetSetting(value); } }
+        public bool DisableToast { get { return GetSetting<bool>(); } set { SetSetting(value); } }
 
         public BindableCollection<FieldItemModel> SwCustomProps
         {
