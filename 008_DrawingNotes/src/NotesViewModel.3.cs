@@ -130,7 +130,8 @@ namespace DrawingNotes
             string annotationViewName = "";
             if ((NoteSheetList.Count > 0) && (!isDwg))
             {
-                annotationViewName = NoteSheetList[SelectedNoteSheetIndex].SheetName;
+                // The view loaded last, which after a move or copy is the destination.
+                annotationViewName = _annotationViewNotesLoaded ?? NoteSheetList[SelectedNoteSheetIndex].SheetName;
             }
             int sheetNum = 0;
             if (isDwg)
@@ -188,7 +189,7 @@ namespace DrawingNotes
                     newNoteNums = IncrementContinuedSequenceNotes(ref existingDwgNotes, ref noteTableSourceDataAllSheets, curSheetIndex, numNewNotes, lockedNotes);
                 }
                 // Clear mode always resets the annotation view index numbers.
-                SetAnnViewIndexNums(true);
+                SetAnnViewIndexNums();
             }
             var dwgPageTemplateParms = DrawingNotesXML.NoteDeserializer.ReadXMLTemplate(_templatePath, false);
 
@@ -199,7 +200,7 @@ namespace DrawingNotes
             var tableRowSpacing = GetTableRowSpacing(existingDwgNotes);
 
             //update tables on sheet
-            AddorUpdateNoteTables(swModel, curSheetIndex, NoteSheetList[SelectedNoteSheetIndex].SheetName, existingTableInfo, tableRowSpacing, noteTableSourceDataAllSheets, existingDwgNotes, _docHandler, false);
+            AddorUpdateNoteTables(swModel, curSheetIndex, isDwg ? NoteSheetList[SelectedNoteSheetIndex].SheetName : annotationViewName, existingTableInfo, tableRowSpacing, noteTableSourceDataAllSheets, existingDwgNotes, _docHandler, false);
 
             // Standardized info and pending standalone data are stripped before serializing, so
             // neither is written into the stored XML.
@@ -237,7 +238,7 @@ namespace DrawingNotes
             if (NoteSheetList.Count > 0)
             {
                 var NotesData = DrawingNotes.SWxMethods.ThirdPartyStorage.ReadXMLDwgNotes(swModel, ref _xmlNotes, null, true, _swDmDoc);
-                _unusedNoteFlagIDs = DrawingNotes.SWxMethods.LinkedFlagAnns.UpdateLinkedFlagAnnotations(swModel, NoteSheetList[SelectedNoteSheetIndex].SheetName, sheetNum,
+                _unusedNoteFlagIDs = DrawingNotes.SWxMethods.LinkedFlagAnns.UpdateLinkedFlagAnnotations(swModel, isDwg ? NoteSheetList[SelectedNoteSheetIndex].SheetName : annotationViewName, sheetNum,
                     NotesData, linkedAnns, enableFlagNotes, newNoteNums, annViewIndicies);
             }
             if (isDwg)
@@ -410,21 +411,21 @@ namespace DrawingNotes
                                 gtolData.GTolxOffset = note.GTolxOffset;
                                 gtolData.GTolyOffset = note.GTolyOffset;
                             }
-                            else if (note.NoteType == DrawingNotesXML.NoteTypes_e.Macro)
+                            else if (note.NoteType == DrawingNotesXML.NoteTypes_e.Standard)
                             {
                                 // The link lists are rebuilt from scratch on every apply, so links
                                 // removed from segments do not linger.
                                 note.BomLinks = new List<DrawingNotesXML.LinkItem>();
                                 note.ChildPropLinks = new List<DrawingNotesXML.LinkItem>();
 
-                                if (note.Seg2Value != null)
+                                if (note.Seg2Value != null || note.Seg2Optional)
                                 {
                                     seg[1] = new DrawingNotesXML.TextSegment() { Editable = note.Seg2UserEdit, Optional = note.Seg2Optional, SegmentType = DrawingNotesXML.SegmentTypes_e.Field.ToString() };
                                     string segVal = note.Seg2Value;
                                     string dwgSegVal = note.Seg2Value;
                                     // The stored segment value is trimmed, but the drawing text is
                                     // resolved from the untrimmed value and its link info.
-                                    segVal = note.Seg2Value.Trim();
+                                    segVal = note.Seg2Value?.Trim();
                                     dwgSegVal = DrawingNotes.Notes.LinkMethods.GetDwgTextFromLinkInfo(note.Seg2Value, note.Seg2BomLink, note.Seg2ChildPropLink);
                                     note.BomLinks.Add(note.Seg2BomLink);
                                     note.ChildPropLinks.Add(note.Seg2ChildPropLink);
@@ -436,12 +437,12 @@ namespace DrawingNotes
                                     seg[2] = new DrawingNotesXML.TextSegment() { SegmentValue = note.Seg3Value.Trim(), SegmentType = DrawingNotesXML.SegmentTypes_e.Static.ToString() };
                                     table.Text += " " + note.Seg3Value;
                                 }
-                                if (note.Seg4Value != null)
+                                if (note.Seg4Value != null || note.Seg4Optional)
                                 {
                                     seg[3] = new DrawingNotesXML.TextSegment() { Editable = note.Seg4UserEdit, Optional = note.Seg4Optional, SegmentType = DrawingNotesXML.SegmentTypes_e.Field.ToString() };
                                     string segVal = note.Seg4Value;
                                     string dwgSegVal = note.Seg4Value;
-                                    segVal = note.Seg4Value.Trim();
+                                    segVal = note.Seg4Value?.Trim();
                                     dwgSegVal = DrawingNotes.Notes.LinkMethods.GetDwgTextFromLinkInfo(note.Seg4Value, note.Seg4BomLink, note.Seg4ChildPropLink);
                                     note.BomLinks.Add(note.Seg4BomLink);
                                     note.ChildPropLinks.Add(note.Seg4ChildPropLink);
@@ -459,12 +460,12 @@ namespace DrawingNotes
                                     seg[4] = new DrawingNotesXML.TextSegment() { SegmentValue = note.Seg5Value.Trim(), SegmentType = DrawingNotesXML.SegmentTypes_e.Static.ToString() };
                                     table.Text += " " + note.Seg5Value;
                                 }
-                                if (note.Seg6Value != null)
+                                if (note.Seg6Value != null || note.Seg6Optional)
                                 {
                                     seg[5] = new DrawingNotesXML.TextSegment() { Editable = note.Seg6UserEdit, Optional = note.Seg6Optional, SegmentType = DrawingNotesXML.SegmentTypes_e.Field.ToString() };
                                     string segVal = note.Seg6Value;
                                     string dwgSegVal = note.Seg6Value;
-                                    segVal = note.Seg6Value.Trim();
+                                    segVal = note.Seg6Value?.Trim();
                                     dwgSegVal = DrawingNotes.Notes.LinkMethods.GetDwgTextFromLinkInfo(note.Seg6Value, note.Seg6BomLink, note.Seg6ChildPropLink);
                                     note.BomLinks.Add(note.Seg6BomLink);
                                     note.ChildPropLinks.Add(note.Seg6ChildPropLink);
@@ -480,12 +481,12 @@ namespace DrawingNotes
                                     seg[6] = new DrawingNotesXML.TextSegment() { SegmentValue = note.Seg7Value.Trim(), SegmentType = DrawingNotesXML.SegmentTypes_e.Static.ToString() };
                                     table.Text += " " + note.Seg7Value;
                                 }
-                                if (note.Seg8Value != null)
+                                if (note.Seg8Value != null || note.Seg8Optional)
                                 {
                                     seg[7] = new DrawingNotesXML.TextSegment() { Editable = note.Seg8UserEdit, Optional = note.Seg8Optional, SegmentType = DrawingNotesXML.SegmentTypes_e.Field.ToString() };
                                     string segVal = note.Seg8Value;
                                     string dwgSegVal = note.Seg8Value;
-                                    segVal = note.Seg8Value.Trim();
+                                    segVal = note.Seg8Value?.Trim();
                                     dwgSegVal = DrawingNotes.Notes.LinkMethods.GetDwgTextFromLinkInfo(note.Seg8Value, note.Seg8BomLink, note.Seg8ChildPropLink);
                                     note.BomLinks.Add(note.Seg8BomLink);
                                     note.ChildPropLinks.Add(note.Seg8ChildPropLink);

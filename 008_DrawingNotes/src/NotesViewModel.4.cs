@@ -478,8 +478,8 @@ namespace DrawingNotes
 
         /// <summary>
         /// Rebuilds categories and notes for the selected sheet from the template and the stored
-        /// notes. backgroundMode skips what only the window shows (property, tolerance and symbol
-        /// menus); clearNotes hides text notes (see SetNoteVisibilityForSelectedCategories); a
+        /// notes. backgroundMode skips what only the window shows (tolerance and symbol menus, sheet
+        /// warnings); clearNotes hides text notes (see SetNoteVisibilityForSelectedCategories); a
         /// template passed in replaces the one read from disk; resetCategories ignores the
         /// categories stored on the sheet.
         /// </summary>
@@ -578,6 +578,16 @@ namespace DrawingNotes
                 }
             }
 
+            // The property list is filled before the notes, whose property links are checked
+            // against it. The link entries open dialogs that need a CAD document.
+            SWCustomProps.Clear();
+            foreach (ContextMenuModel option in HelperMethods.ReturnAssyLinkOptions(!_allowLinks || _swDoc == null, !_allowLinks || _swDoc == null))
+            {
+                SWCustomProps.Add(option);
+            }
+            ReadCustomProps();
+            HelperMethods.ReturnSystemProperties(SWCustomProps);
+
             Notes.Clear();
             _newDefaultNoteIDs.Clear();
             _removedDefaultNoteCount = 0;
@@ -594,13 +604,6 @@ namespace DrawingNotes
 
             if (!backgroundMode)
             {
-                SWCustomProps.Clear();
-                foreach (ContextMenuModel option in HelperMethods.ReturnAssyLinkOptions(!_allowLinks, !_allowLinks))
-                {
-                    SWCustomProps.Add(option);
-                }
-                ReadCustomProps();
-                HelperMethods.ReturnSystemProperties(SWCustomProps);
                 GTolItems = HelperMethods.ReturnGTolItems();
                 SymbolItems = HelperMethods.ReturnSymbolItems();
                 SymbolLibrary = SymbolMethods.ReturnSymbolLibrary(_template);
@@ -714,7 +717,7 @@ namespace DrawingNotes
                     int sheetIndex = General.GetCurrentSheetIndex(_swDoc);
                     return allDwgNotes.SheetNotes.FirstOrDefault(x => x.NoteHeader.SheetIndex == sheetIndex);
                 }
-                return allDwgNotes.SheetNotes.FirstOrDefault(x => x.NoteHeader.AnnotationViewName == sheetName);
+                return allDwgNotes.SheetNotes.FirstOrDefault(x => x.NoteHeader.AnnotationViewName == (_annotationViewNotesLoaded ?? sheetName));
             }
 
             if (sheetName == STANDALONE_NEW)
@@ -757,23 +760,13 @@ namespace DrawingNotes
         }
 
         /// <summary>
-        /// Annotation view name to its position in the model's view list; drawings have no
-        /// entries. Resetting empties the map, so every view counts as index 0: stored model notes
-        /// are matched by view name only when their index is 0 (NoteSerializer), and the clear
-        /// pass that precedes every apply resets it.
+        /// Empties the map of annotation view names to indexes, so every view counts as index 0:
+        /// stored model notes are matched by view name only when their index is 0
+        /// (NoteSerializer). The clear pass that precedes every apply calls it.
         /// </summary>
-        public void SetAnnViewIndexNums(bool resetIndices)
+        public void SetAnnViewIndexNums()
         {
             annViewIndicies = new Dictionary<string, int>();
-            if (resetIndices || _swDoc == null || General.ActiveDocIsDwg(_swDoc))
-            {
-                return;
-            }
-
-            foreach (string annView in General.GetAnnotationViewList(_swDoc))
-            {
-                annViewIndicies[annView] = General.GetAnnotationViewIndex(_swDoc, annView);
-            }
         }
 
         #endregion

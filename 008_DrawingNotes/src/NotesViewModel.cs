@@ -606,10 +606,11 @@ namespace DrawingNotes
                             continue;
                         }
 
-                        if (savedDwgNote.NoteType == DrawingNotesXML.NoteTypes_e.StandardText.ToString())
+                        if (savedDwgNote.NoteType == DrawingNotesXML.NoteTypes_e.StandardText.ToString()
+                            || savedDwgNote.NoteType == DrawingNotesXML.NoteTypes_e.Custom.ToString())
                         {
-                            // A saved standard-text note is rebuilt entirely from drawing data. A
-                            // note that was deleted as custom comes back unchecked.
+                            // A saved standard-text or custom note is rebuilt entirely from drawing
+                            // data. A note that was deleted as custom comes back unchecked.
                             NoteModel newNote = new NoteModel(iSwApp, _keepDeletedNotes, this)
                             {
                                 InitNoteOrder = initNoteOrder,
@@ -617,7 +618,7 @@ namespace DrawingNotes
                                 Seg1Value = savedDwgNote.TextSegment[0].SegmentValue,
                                 Seg1Vis = Visibility.Visible,
                                 IsDeletedCustom = savedDwgNote.IsDeletedCustom,
-                                NoteType = DrawingNotesXML.NoteTypes_e.StandardText,
+                                NoteType = (DrawingNotesXML.NoteTypes_e)Enum.Parse(typeof(DrawingNotesXML.NoteTypes_e), savedDwgNote.NoteType),
                                 Checked = !savedDwgNote.IsDeletedCustom,
                                 FlagNote = savedDwgNote.FlagNote,
                                 LinkNote = savedDwgNote.LinkNote,
@@ -696,36 +697,21 @@ namespace DrawingNotes
                             //Set up the note preview tooltip
                             newNote.NotePreviewTip = DrawingNotes.Notes.LinkMethods.GetResolvedNoteText(iSwApp, newNote.Seg1Value, newNote.BomLinks, newNote.ChildPropLinks, _swDmDoc);
 
-                            this.Notes.Add(newNote);
-                            insertedNoteIDList.Add(newNote);
-                            initNoteOrder++;
-                        }
-
-                        else if (savedDwgNote.NoteType == DrawingNotesXML.NoteTypes_e.Custom.ToString())
-                        {
-                            NoteModel newCustomNote = new NoteModel(iSwApp, _keepDeletedNotes, this)
+                            // Continuation-table fields of a custom note are copied only when the
+                            // sheet header has non-empty header text.
+                            if (newNote.NoteType == DrawingNotesXML.NoteTypes_e.Custom && sheetNotes.NoteHeader.TableHeaderText != null && sheetNotes.NoteHeader.TableHeaderText != "")
                             {
-                                InitNoteOrder = initNoteOrder,
-                                NoteId = savedDwgNote.NoteID,
-                                NoteType = DrawingNotesXML.NoteTypes_e.Custom,
-                                Seg1Value = savedDwgNote.TextSegment[0].SegmentValue
-                            };
-
-                            // Continuation-table fields are copied only when the sheet header has
-                            // non-empty header text.
-                            if (sheetNotes.NoteHeader.TableHeaderText != null && sheetNotes.NoteHeader.TableHeaderText != "")
-                            {
-                                newCustomNote.ContTableHeaderText = savedDwgNote.ContTableHeaderText;
-                                newCustomNote.ContTableBorders = savedDwgNote.ContTableBorder;
-                                newCustomNote.ContTableHideNumColumn = savedDwgNote.ContTableHideNumColumn;
+                                newNote.ContTableHeaderText = savedDwgNote.ContTableHeaderText;
+                                newNote.ContTableBorders = savedDwgNote.ContTableBorder;
+                                newNote.ContTableHideNumColumn = savedDwgNote.ContTableHideNumColumn;
                                 if (_allowModifyTableHeader)
                                 {
-                                    newCustomNote.ContTableHeaderTextVis = Visibility.Visible;
+                                    newNote.ContTableHeaderTextVis = Visibility.Visible;
                                 }
                             }
 
-                            this.Notes.Add(newCustomNote);
-                            insertedNoteIDList.Add(newCustomNote);
+                            this.Notes.Add(newNote);
+                            insertedNoteIDList.Add(newNote);
                             initNoteOrder++;
                         }
                     }
@@ -838,8 +824,7 @@ namespace DrawingNotes
                     {
                         if (!noteIDlist.Contains(note.NoteID))
                         {
-                            // Custom text notes are not restored in the non-ordered branch.
-                            if (note.NoteType != DrawingNotesXML.NoteTypes_e.Custom.ToString())
+                            // Custom notes are restored here as standard-text notes are.
                             {
                                 NoteModel newDwgNote = new NoteModel(iSwApp, _keepDeletedNotes, this)
                                 {
@@ -864,9 +849,10 @@ namespace DrawingNotes
                                 {
                                     newDwgNote.NoteType = DrawingNotesXML.NoteTypes_e.Standard;
                                 }
-                                else if (note.NoteType == DrawingNotesXML.NoteTypes_e.StandardText.ToString())
+                                else if (note.NoteType == DrawingNotesXML.NoteTypes_e.StandardText.ToString()
+                                    || note.NoteType == DrawingNotesXML.NoteTypes_e.Custom.ToString())
                                 {
-                                    newDwgNote.NoteType = DrawingNotesXML.NoteTypes_e.StandardText;
+                                    newDwgNote.NoteType = (DrawingNotesXML.NoteTypes_e)Enum.Parse(typeof(DrawingNotesXML.NoteTypes_e), note.NoteType);
 
                                     if (note.BomLinkItems != null)
                                     {
@@ -930,12 +916,13 @@ namespace DrawingNotes
                                 // The note goes just before the existing note with the same
                                 // number, dots removed. For example, "1.2" and "12" both become 12
                                 // and count as equal. The -1 means a match at index 0 falls
-                                // through to append, and a number over 32767 or one that is not
+                                // through to append, as does a note stored without a number (a
+                                // deleted custom note); a number over 32767 or one that is not
                                 // numeric throws.
                                 int targetIndex = -1;
                                 foreach (var note2 in this.Notes)
                                 {
-                                    if (note2.NoteNum != null && note2.NoteNum != "")
+                                    if (note2.NoteNum != null && note2.NoteNum != "" && note.NoteNum != null && note.NoteNum != "")
                                     {
                                         if (Convert.ToInt16(note2.NoteNum.Replace(".", "")) == Convert.ToInt16(note.NoteNum.Replace(".", "")))
                                         {

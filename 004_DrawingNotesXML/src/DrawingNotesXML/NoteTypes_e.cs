@@ -23,7 +23,6 @@ namespace DrawingNotesXML
     PropLinked = 10,
     Table = 11,
     BOM_TABLE_ITEMS = 12,
-    Macro = 13,
     StandardText = 14
   }
 }

@@ -22,7 +22,6 @@ namespace VersaNote.Interop
         PropLinked = 10,
         Table = 11,
         BOM_TABLE_ITEMS = 12,
-        Macro = 13,
         StandardText = 14
     }
 
