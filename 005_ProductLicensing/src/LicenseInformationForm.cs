@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Action = WordPressLicenseManagerNETClient.Consts.Action;
 
@@ -21,40 +22,23 @@ namespace ProductLicensing
 
         private async void checkButton_Click(object sender, EventArgs e)
         {
-            if (!LicenseKeyEntered())
-            {
-                return;
-            }
-
-            try
-            {
-                ShowResponse(await _productLicense.CheckLicenseAsync(licenseServerURLTextBox.Text, activationKeyTextBox.Text, productReferenceTextBox.Text, licenseKeyTextBox.Text));
-            }
-            catch (Exception ex)
-            {
-                StandardMessages.ErrorMessage(applicationNameTextBox.Text, ex);
-            }
+            await LicenseActionAndShowStatusAsync(null);
         }
 
         private async void activateButton_Click(object sender, EventArgs e)
         {
-            if (!LicenseKeyEntered())
-            {
-                return;
-            }
-
-            try
-            {
-                await _productLicense.LicenseActionAsync(Action.Activate, licenseServerURLTextBox.Text, activationKeyTextBox.Text, licenseKeyTextBox.Text);
-                ShowResponse(await _productLicense.CheckLicenseAsync(licenseServerURLTextBox.Text, activationKeyTextBox.Text, productReferenceTextBox.Text, licenseKeyTextBox.Text));
-            }
-            catch (Exception ex)
-            {
-                StandardMessages.ErrorMessage(applicationNameTextBox.Text, ex);
-            }
+            await LicenseActionAndShowStatusAsync(Action.Activate);
         }
 
         private async void deactivateButton_Click(object sender, EventArgs e)
+        {
+            await LicenseActionAndShowStatusAsync(Action.Deactivate);
+        }
+
+        /// <summary>
+        /// Runs the action (none for a plain check) on the entered key, then shows its status.
+        /// </summary>
+        private async Task LicenseActionAndShowStatusAsync(Action? action)
         {
             if (!LicenseKeyEntered())
             {
@@ -63,8 +47,11 @@ namespace ProductLicensing
 
             try
             {
-                await _productLicense.LicenseActionAsync(Action.Deactivate, licenseServerURLTextBox.Text, activationKeyTextBox.Text, licenseKeyTextBox.Text);
-                ShowResponse(await _productLicense.CheckLicenseAsync(licenseServerURLTextBox.Text, activationKeyTextBox.Text, productReferenceTextBox.Text, licenseKeyTextBox.Text, true));
+                if (action != null)
+                {
+                    await _productLicense.LicenseActionAsync(action.Value, licenseServerURLTextBox.Text, activationKeyTextBox.Text, licenseKeyTextBox.Text);
+                }
+                ShowResponse(await _productLicense.CheckLicenseAsync(licenseServerURLTextBox.Text, activationKeyTextBox.Text, productReferenceTextBox.Text, licenseKeyTextBox.Text, action == Action.Deactivate));
             }
             catch (Exception ex)
             {
