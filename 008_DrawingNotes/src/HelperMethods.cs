@@ -176,6 +176,12 @@ namespace DrawingNotes
                         // NoteType must hold a name from NoteTypes_e, or Enum.Parse throws and no
                         // list is returned.
                         tableSource.NoteType = (DrawingNotesXML.NoteTypes_e)Enum.Parse(typeof(DrawingNotesXML.NoteTypes_e), dwgNote.NoteType);
+                        // A column break is stored without a number and passes through unnumbered.
+                        if (tableSource.NoteType == DrawingNotesXML.NoteTypes_e.NewColumn)
+                        {
+                            returnValue.Add(tableSource);
+                            continue;
+                        }
 
                         if (firstNote)
                         {

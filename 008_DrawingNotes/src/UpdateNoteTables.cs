@@ -654,7 +654,7 @@ namespace DrawingNotes
 
         /// <summary>
         /// Builds the display text and table fields for one note. Segment 0 is always used. For
-        /// flag notes, odd segments 1, 3, 5 and 7 are link-resolved using link items 0, 1, 2 and 3,
+        /// standard notes, odd segments 1, 3, 5 and 7 are link-resolved using link items 0, 1, 2 and 3,
         /// and even segments 2, 4, 6 and 8 are appended as plain text with a single space between
         /// segments.
         /// </summary>
@@ -676,7 +676,7 @@ namespace DrawingNotes
 
             source.Text += LinkMethods.GetDwgTextFromLinkInfo(note.TextSegment[0].SegmentValue, bomLinkItems, propLinkItems);
 
-            if (note.NoteType == NoteTypes_e.Flag.ToString())
+            if (note.NoteType == NoteTypes_e.Standard.ToString())
             {
                 if (note.TextSegment.Length > 1)
                 {

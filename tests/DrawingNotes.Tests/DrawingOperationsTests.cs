@@ -71,11 +71,11 @@ namespace DrawingNotes.Tests
         {
             DwgNote bom = Note("3.", "Standard", "<BOM_ITEM_1:QTY> PLACES");
             bom.BomLinkItems = new[] { new LinkItem { DisplayText = "<BOM_ITEM_1:QTY>" } };
-            AllDwgNotes notes = Sheet(1, Note("1.", "GTol", "PROFILE"), Note("2.", "Standard", "TORQUE"), bom, Note("4.", "Standard", "PAINT"));
+            AllDwgNotes notes = Sheet(1, Note("1.", "GTol", "PROFILE"), Note("2.", "Standard", "TORQUE"), bom, Note(null, "NewColumn", ""), Note("4.", "Standard", "PAINT"));
 
             var rows = HelperMethods.BuildTableNotes(ref notes, null, 1, true);
 
-            Assert.Equal(new[] { "1. TORQUE", "2. PAINT" }, rows.Select(r => r.NoteNum + " " + r.Text));
+            Assert.Equal(new[] { "1. TORQUE", " ", "2. PAINT" }, rows.Select(r => r.NoteNum + " " + r.Text));
         }
 
         // Flag and indent codes
@@ -187,6 +187,18 @@ namespace DrawingNotes.Tests
             Assert.Equal(ThirdPartyStorage.THIRDPARTYSTREAMNAME, doc.OpenedStream);
             Assert.Equal(1, doc.Releases);
             Assert.Equal("", xmlNotes[doc.Path.ToLower()]);
+        }
+
+        [Fact]
+        public void RemoveSheetNotes_OnAModel_KeepsTheOtherViewsNotes()
+        {
+            var doc = new TestDrawing(TempDrawingPath(), true);
+            AllDwgNotes stored = new AllDwgNotes { SheetNotes = new[] { "*Front", "*Top" }.Select(v => new SheetNotes { NoteHeader = new DwgNoteHeader { AnnotationViewName = v }, DwgNote = new[] { Note("1.", "Standard", v) } }).ToArray() };
+            var xmlNotes = new Dictionary<string, string> { { doc.Path.ToLower(), NoteSerializer.SerializeXMLDwgNotes(stored) } };
+
+            ThirdPartyStorage.RemoveSheetNotes(doc, 0, "*Front", ref xmlNotes, false);
+
+            Assert.Equal("*Top", ThirdPartyStorage.ReadXMLDwgNotes(doc, ref xmlNotes).SheetNotes.Single().NoteHeader.AnnotationViewName);
         }
 
         [Fact]

@@ -50,6 +50,15 @@ namespace Libraries.Tests
         }
 
         [Fact]
+        public void SheetStoredWithNoNotesReadsBackWithNoNotes()
+        {
+            AllDwgNotes read = NoteDeserializer.DeSerializeXMLDrawingNotes(NoteSerializer.SerializeXMLDwgNotes(
+                TwoSheets(), 1, "", 1, false, "", "", "", newDwgNotes: new DwgNote[0]));
+
+            Assert.Empty(read.SheetNotes[0].DwgNote);
+        }
+
+        [Fact]
         public void SheetNotesAreReplacedOrAdded()
         {
             Template template = new Template { TemplateID = "t1", NoteSettings = new NoteSettings { HeaderText = "GENERAL NOTES", ReverseOrder = true } };

@@ -77,6 +77,9 @@ namespace DrawingNotesXML
                 XmlSerializer xmlSerializer = new XmlSerializer(typeof(AllDwgNotes));
                 StringReader stringReader = new StringReader(xmlDwgNotes);
                 var dwgNotes = (AllDwgNotes)xmlSerializer.Deserialize(stringReader);
+                // A sheet stored with no notes has no DwgNote element; it reads back with none.
+                foreach (var sheetNotes in dwgNotes.SheetNotes ?? new SheetNotes[0])
+                    sheetNotes.DwgNote = sheetNotes.DwgNote ?? new DwgNote[0];
                 return dwgNotes;
             }
             catch (Exception)

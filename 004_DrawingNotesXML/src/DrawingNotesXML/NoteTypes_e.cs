@@ -17,7 +17,6 @@ namespace DrawingNotesXML
     Blank = 0,
     // Types the add-in names that have no other member here.
     DATUM = 6,
-    Flag = 7,
     Revision = 8,
     Note = 9,
     PropLinked = 10,

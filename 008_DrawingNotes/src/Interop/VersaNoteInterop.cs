@@ -16,7 +16,6 @@ namespace VersaNote.Interop
         Standard = 4,
         Unknown = 5,
         DATUM = 6,
-        Flag = 7,
         Revision = 8,
         Note = 9,
         PropLinked = 10,

@@ -652,11 +652,11 @@ namespace DrawingNotes.SWxMethods
             // e.g. in mutli column, the first balloon will be zero, therefore add one to get 1st column
             int tableColumnIndexCorrected = 1;
 
-            // The counter starts at 1 and goes up only on Flag notes. Any note after the n-th Flag
-            // is taken as being in column n+1.
+            // The counter starts at 1 and goes up on each column break. Any note after the n-th
+            // break is taken as being in column n+1.
             foreach (var note in sheetNotes.DwgNote)
             {
-                if (note.NoteType == DrawingNotesXML.NoteTypes_e.Flag.ToString())
+                if (note.NoteType == DrawingNotesXML.NoteTypes_e.NewColumn.ToString())
                 {
                     tableColumnIndexCorrected += 1;
                 }

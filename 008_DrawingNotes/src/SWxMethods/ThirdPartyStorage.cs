@@ -73,11 +73,9 @@ namespace DrawingNotes.SWxMethods
                 (
                     x => (sheetIndex != 0 && x.NoteHeader.SheetIndex == sheetIndex) || (sheetIndex == 0 && x.NoteHeader.AnnotationViewName == annotationViewName)
                 );
-            // Removal matches on SheetIndex. Any note sharing an index with a matched note is
-            // dropped too, including when the match was made by view name.
             workingSheetNotes.RemoveAll
                 (
-                   item => sheetNotesToRemoveList.FirstOrDefault(x => x.NoteHeader.SheetIndex == item.NoteHeader.SheetIndex) != null
+                   item => sheetNotesToRemoveList.Contains(item)
                 );
 
             currentDwgNotes.SheetNotes = workingSheetNotes.ToArray();
