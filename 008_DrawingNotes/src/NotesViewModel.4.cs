@@ -435,8 +435,10 @@ namespace DrawingNotes
 
         /// <summary>
         /// Drawings list their sheets and models their annotation views, with the active one
-        /// selected. The standalone program lists the stored sheets, then its pending notes, then
-        /// an entry for new pending notes, which is selected.
+        /// selected. The standalone program lists sheets 1 to the highest stored sheet number (sheet
+        /// n at position n-1, the number ApplyNotesFromUI and SetNoteVisibilityForSelectedCategories
+        /// take from the position), then stored view names, then its pending notes, then an entry
+        /// for new pending notes, which is selected.
         /// </summary>
         private void PopulateNoteSheetList()
         {
@@ -463,7 +465,9 @@ namespace DrawingNotes
             }
             else if (_swDmDoc != null)
             {
-                foreach (string sheet in CheckSheetsForNotes(false).Keys)
+                var storedSheets = CheckSheetsForNotes(false).Keys.ToList();
+                int lastSheet = storedSheets.Select(x => int.TryParse(x, out int n) ? n : 0).DefaultIfEmpty(0).Max();
+                foreach (string sheet in Enumerable.Range(1, lastSheet).Select(x => x.ToString()).Concat(storedSheets.Where(x => !int.TryParse(x, out _))))
                 {
                     NoteSheetList.Add(new NoteSheetModel { SheetName = sheet });
                 }
