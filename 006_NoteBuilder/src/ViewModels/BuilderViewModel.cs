@@ -355,6 +355,7 @@ namespace NoteBuilder.ViewModels
 
             _settingsViewModel = new SettingsViewModel(_events, _windowManager, _template, _selectedTheme, _versaNoteLicenseInfo, _swCustomProps);
             _categoriesViewModel = new CategoriesViewModel(_events, _windowManager, _template.Category, _swCustomProps, _settingsViewModel.AutoCapitalize, _template.LinkedCategorySettings, _versaNoteLicenseInfo);
+            EditorViewModel.UpdateNoteCategories(_categoriesViewModel.Categories);
             NotesColumns noteCols = null;
 
             // noteCols is passed by ref and shared between the import and restore parses, so the
@@ -1541,7 +1542,7 @@ namespace NoteBuilder.ViewModels
                             toolTip = "Model Custom Property";
                         }
 
-                        _swCustomProps.Add(new FieldItemModel { ItemText = prop.PropName, ItemType = Enums.FieldItemType_e.Custom, ModelProp = prop.ModelProp, ImagePath = imagePath, IconToolTipText = toolTip });
+                        _swCustomProps.Add(new FieldItemModel { ItemText = prop.PropName, ItemType = Enums.FieldItemType_e.Custom, ModelProp = prop.ModelProp, IncludePropertyName = prop.IncludePropertyName, ImagePath = imagePath, IconToolTipText = toolTip });
                     }
                 }
 

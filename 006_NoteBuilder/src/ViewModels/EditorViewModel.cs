@@ -329,6 +329,7 @@ namespace NoteBuilder.ViewModels
             if (gTolNote)
             {
                 note.GTolVis = Visibility.Visible;
+                note.Tolerance = "";
             }
             Notes.Add(note);
             UpdateNoteCategories(_categories);

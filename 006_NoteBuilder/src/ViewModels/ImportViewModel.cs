@@ -39,6 +39,10 @@ namespace NoteBuilder.ViewModels
             _existingCategories = existingCategories;
             _versaNoteLicenseInfo = versaNoteLicenseInfo;
             _templatePath = templatePath;
+            if (template?.NoteSettings != null && !template.NoteSettings.AutoCapitalize)
+            {
+                _characterCasing = CharacterCasing.Normal;
+            }
             if (template?.Category != null)
             {
                 _importedCategories = HelperMethods.PopulateCategoryModel(template.Category);
