@@ -105,9 +105,12 @@ namespace DrawingNotes
             // spacing instead of the source sheet's spacing.
             DrawingNotes.SWxMethods.SheetFormatTableParameters parms = HelperMethods.GetSheetFormatTableParametersFromTemplate(_swDoc, _template.NoteSettings);
             var newTableInfo = DrawingNotes.SWxMethods.General.MoveOrCopyNotesToSheet(swDoc, NoteSheetList[SelectedNoteSheetIndex].SheetName, SelectedMoveSheet, parms.tableRowSpacing, _templatePath, childLinkDrawingView, _docHandler, ref _xmlNotes, _logger, _focusOnNotes, copyNotes, _template);
-            // Points the loaded view at the destination, so the repopulate below fills the panel
-            // from the sheet the notes went to.
+            // Points the loaded view and the selected entry at the destination, so the repopulate
+            // below fills the panel from the sheet the notes went to and the next Apply clears and
+            // writes the destination only.
             _annotationViewNotesLoaded = SelectedMoveSheet;
+            _selectedNoteSheetIndex = NoteSheetList.ToList().FindIndex(x => x.SheetName == SelectedMoveSheet);
+            OnPropertyChanged("SelectedNoteSheetIndex");
             PopulateUIMethods(false, false);
             var numNotes = CountSelectedNotes(true);
             // Re-applies the panel state against the tables just created on the destination, which

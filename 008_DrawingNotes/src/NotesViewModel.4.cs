@@ -345,7 +345,18 @@ namespace DrawingNotes
         public bool ContinueSequence
         {
             get { return _continueSequence; }
-            set { _continueSequence = value && (_continueSequenceSetting || !NotesLoaded); OnPropertyChanged(); }
+            set
+            {
+                _continueSequence = value && (_continueSequenceSetting || !NotesLoaded);
+                OnPropertyChanged();
+                // Ticked or unticked in the list (not while loading), the rows are renumbered.
+                if (NotesLoaded)
+                {
+                    AllDwgNotes allDwgNotes = ThirdPartyStorage.ReadXMLDwgNotes(_swDoc, ref _xmlNotes, _logger, true, _swDmDoc);
+                    SetStartNoteNum(allDwgNotes, GetSelectedSheetNotes(allDwgNotes));
+                    UpdateNoteNums();
+                }
+            }
         }
         public string ContinueFromAnnView { get; set; } = "";
 
@@ -527,7 +538,6 @@ namespace DrawingNotes
 
             Categories.Clear();
             PopulateCategoryModel(_template);
-            _startNoteNum = 1;
             _initLastNoteNum = 0;
             if (sheetNotes != null)
             {
@@ -568,15 +578,7 @@ namespace DrawingNotes
             }
             SelectPrimaryCategory();
 
-            // A sheet continuing the sequence starts after the last number of the sheet before.
-            if (ContinueSequence && sheetNotes != null && sheetNotes.NoteHeader.SheetIndex > 1 && allDwgNotes.SheetNotes != null)
-            {
-                SheetNotes previousSheet = allDwgNotes.SheetNotes.FirstOrDefault(x => x.NoteHeader.SheetIndex == sheetNotes.NoteHeader.SheetIndex - 1);
-                if (previousSheet != null)
-                {
-                    _startNoteNum = GetLastNoteNum(previousSheet) + 1;
-                }
-            }
+            SetStartNoteNum(allDwgNotes, sheetNotes);
 
             // The property list is filled before the notes, whose property links are checked
             // against it. The link entries open dialogs that need a CAD document.
@@ -747,6 +749,17 @@ namespace DrawingNotes
                 return 0;
             }
             return Convert.ToInt16(lastNote.NoteNum.Replace(".", ""));
+        }
+
+        /// <summary>
+        /// A sheet continuing the sequence starts after the last number of the sheet before, also
+        /// when it has no stored notes yet (then the active drawing sheet counts); else at 1.
+        /// </summary>
+        private void SetStartNoteNum(AllDwgNotes allDwgNotes, SheetNotes sheetNotes)
+        {
+            int sheetIndex = sheetNotes?.NoteHeader.SheetIndex ?? General.GetCurrentSheetIndex(_swDoc);
+            SheetNotes previousSheet = ContinueSequence && sheetIndex > 1 ? allDwgNotes.SheetNotes?.FirstOrDefault(x => x.NoteHeader.SheetIndex == sheetIndex - 1) : null;
+            _startNoteNum = previousSheet != null ? GetLastNoteNum(previousSheet) + 1 : 1;
         }
 
         private void SwitchSheet(int sheetIndex)

@@ -985,7 +985,7 @@ namespace DrawingNotes
             //We must handle the deleted notes that come from both the template and the drawing.  The Template data 
             //first removes the note, if remove notes is active.  Preserved notes are either substituted from the drawing
             //version, or the Note Lock setting will simply mark this note (which appears on the drawing from a prior session) as unchecked.
-            if (_removeDeletedNotes == true)
+            if (_removeDeletedNotes == true && (!requireMatchID || dwgNote.NoteID == templateNote.NoteID))
             {
                 // Without preserved numbering or note lock, notes removed or recycled in the
                 // template are dropped outright. Their ID is still recorded so later passes will
@@ -1002,8 +1002,8 @@ namespace DrawingNotes
                         return true;
                     }
 
-                    // When removal is active, this path does not compare IDs, so the caller must
-                    // pair the two notes correctly. The ordered branch does that before calling.
+                    // The caller paired the two notes (the ordered branch) or, with
+                    // requireMatchID, their IDs match (checked above).
                     noteIDlist.Add(dwgNote.NoteID);
                     newNote = PopulateNoteModel(templateNote, dwgNote, true, templateNote.DefaultNote, characterCasing);
                     newNote.InitNoteOrder = initNoteOrder;

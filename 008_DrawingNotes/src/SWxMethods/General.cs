@@ -719,8 +719,8 @@ namespace DrawingNotes.SWxMethods
             //Moving only: delete the note table and GTols on the source sheet
             if (!copyNotes)
             {
-                //Delete notes table on source sheet
-                NoteTables.DeleteNoteTable(swDoc, docHandler);
+                //Delete notes table on source sheet (on a model, of the source view only)
+                NoteTables.DeleteNoteTable(swDoc, docHandler, sourceSheetName);
 
                 //Get all GTol IDs from source sheet
                 List<string> gtolNoteIds = GTol.GetGTolNoteIDs(swDoc, allDwgNotes, GetCurrentSheetIndex(swDoc));
@@ -752,15 +752,18 @@ namespace DrawingNotes.SWxMethods
             DwgNote[] allNotes = null;
             Dictionary<string, int> customDrgProps = null;
 
-            //Check if sheet has notes
-            if (ActiveDocIsDwg(swDoc))
+            //Get current sheet xml notes for drawing, or the source view's for a model
+            bool isDwg = ActiveDocIsDwg(swDoc);
+            var currSheetNotes = allDwgNotes.SheetNotes?.FirstOrDefault(x => isDwg ? x.NoteHeader.SheetIndex == sourceSheetIndex : x.NoteHeader.AnnotationViewName == sourceSheetName);
+
+            //Check if sheet has notes; a copy on a model stores the source view's notes for the destination view
+            if (isDwg || (copyNotes && currSheetNotes != null))
             {
-                //Get destination sheet index
-                destSheetIndex = GetSheetIndexByName(swDoc, destSheetName);
+                //Get destination sheet index (a model's view keeps 0)
+                if (isDwg)
+                    destSheetIndex = GetSheetIndexByName(swDoc, destSheetName);
 
                 //Update header for source sheet 
-                //Get current sheet xml notes for drawing
-                var currSheetNotes = allDwgNotes.SheetNotes.FirstOrDefault(x => x.NoteHeader.SheetIndex == sourceSheetIndex);
                 // A move only re-points the existing header to the destination index and stops
                 // sequence continuation. A copy builds new category and note arrays that are
                 // serialized for the destination index, leaving the source entry in place.
@@ -807,20 +810,10 @@ namespace DrawingNotes.SWxMethods
                     allNotes = currSheetNotes.DwgNote;
                 }
             }//end if active doc is drawing
-            else
+            else if (!copyNotes && currSheetNotes != null)
             {
-                //Update sheet name for model (no notes to delete on destination)
-                if (allDwgNotes.SheetNotes != null)
-                {
-                    foreach (var sheetNotes in allDwgNotes.SheetNotes)
-                    {
-                        if (sheetNotes.NoteHeader.AnnotationViewName == sourceSheetName)
-                        {
-                            sheetNotes.NoteHeader.AnnotationViewName = destSheetName;
-                            break;
-                        }
-                    }
-                }
+                //Moving on a model: the source view's block is renamed to the destination view
+                currSheetNotes.NoteHeader.AnnotationViewName = destSheetName;
             }//end if active doc is drawing
 
             //Serialize the updated notes
@@ -834,7 +827,7 @@ namespace DrawingNotes.SWxMethods
                 drgXMLString = DrawingNotesXML.NoteSerializer.SerializeXMLDwgNotes(
                                                                                    existingDwgNotes: allDwgNotes,
                                                                                    sheetNum: destSheetIndex,
-                                                                                   annViewName: "",
+                                                                                   annViewName: isDwg ? "" : destSheetName,
                                                                                    columnCount: 0,
                                                                                    continueSequence: false,
                                                                                    continueFromAnnView: "",
