@@ -745,6 +745,9 @@ namespace DrawingNotes.SWxMethods
             //Return to the source sheet
             ActivateSheet(swDoc, sourceSheetName, false);
 
+            //Read the notes again, without the destination's cleared block
+            allDwgNotes = ThirdPartyStorage.ReadXMLDwgNotes(swDoc, ref xmlNotes, logger);
+
             //Move/Copy xml properties by intercepting xml string after reading to save to file
             int sourceSheetIndex = GetCurrentSheetIndex(swDoc);
             int destSheetIndex = 0;
@@ -810,10 +813,20 @@ namespace DrawingNotes.SWxMethods
                     allNotes = currSheetNotes.DwgNote;
                 }
             }//end if active doc is drawing
-            else if (!copyNotes && currSheetNotes != null)
+            else if (!copyNotes)
             {
-                //Moving on a model: the source view's block is renamed to the destination view
-                currSheetNotes.NoteHeader.AnnotationViewName = destSheetName;
+                //Update sheet name for model (no notes to delete on destination)
+                if (allDwgNotes.SheetNotes != null)
+                {
+                    foreach (var sheetNotes in allDwgNotes.SheetNotes)
+                    {
+                        if (sheetNotes.NoteHeader.AnnotationViewName == sourceSheetName)
+                        {
+                            sheetNotes.NoteHeader.AnnotationViewName = destSheetName;
+                            break;
+                        }
+                    }
+                }
             }//end if active doc is drawing
 
             //Serialize the updated notes
