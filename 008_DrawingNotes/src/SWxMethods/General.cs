@@ -719,8 +719,8 @@ namespace DrawingNotes.SWxMethods
             //Moving only: delete the note table and GTols on the source sheet
             if (!copyNotes)
             {
-                //Delete notes table on source sheet
-                NoteTables.DeleteNoteTable(swDoc, docHandler);
+                //Delete notes table on source sheet (on a model, of the source view only)
+                NoteTables.DeleteNoteTable(swDoc, docHandler, sourceSheetName);
 
                 //Get all GTol IDs from source sheet
                 List<string> gtolNoteIds = GTol.GetGTolNoteIDs(swDoc, allDwgNotes, GetCurrentSheetIndex(swDoc));
@@ -745,6 +745,9 @@ namespace DrawingNotes.SWxMethods
             //Return to the source sheet
             ActivateSheet(swDoc, sourceSheetName, false);
 
+            //Read the notes again, without the destination's cleared block
+            allDwgNotes = ThirdPartyStorage.ReadXMLDwgNotes(swDoc, ref xmlNotes, logger);
+
             //Move/Copy xml properties by intercepting xml string after reading to save to file
             int sourceSheetIndex = GetCurrentSheetIndex(swDoc);
             int destSheetIndex = 0;
@@ -752,15 +755,18 @@ namespace DrawingNotes.SWxMethods
             DwgNote[] allNotes = null;
             Dictionary<string, int> customDrgProps = null;
 
-            //Check if sheet has notes
-            if (ActiveDocIsDwg(swDoc))
+            //Get current sheet xml notes for drawing, or the source view's for a model
+            bool isDwg = ActiveDocIsDwg(swDoc);
+            var currSheetNotes = allDwgNotes.SheetNotes?.FirstOrDefault(x => isDwg ? x.NoteHeader.SheetIndex == sourceSheetIndex : x.NoteHeader.AnnotationViewName == sourceSheetName);
+
+            //Check if sheet has notes; a copy on a model stores the source view's notes for the destination view
+            if (isDwg || (copyNotes && currSheetNotes != null))
             {
-                //Get destination sheet index
-                destSheetIndex = GetSheetIndexByName(swDoc, destSheetName);
+                //Get destination sheet index (a model's view keeps 0)
+                if (isDwg)
+                    destSheetIndex = GetSheetIndexByName(swDoc, destSheetName);
 
                 //Update header for source sheet 
-                //Get current sheet xml notes for drawing
-                var currSheetNotes = allDwgNotes.SheetNotes.FirstOrDefault(x => x.NoteHeader.SheetIndex == sourceSheetIndex);
                 // A move only re-points the existing header to the destination index and stops
                 // sequence continuation. A copy builds new category and note arrays that are
                 // serialized for the destination index, leaving the source entry in place.
@@ -807,7 +813,7 @@ namespace DrawingNotes.SWxMethods
                     allNotes = currSheetNotes.DwgNote;
                 }
             }//end if active doc is drawing
-            else
+            else if (!copyNotes)
             {
                 //Update sheet name for model (no notes to delete on destination)
                 if (allDwgNotes.SheetNotes != null)
@@ -834,7 +840,7 @@ namespace DrawingNotes.SWxMethods
                 drgXMLString = DrawingNotesXML.NoteSerializer.SerializeXMLDwgNotes(
                                                                                    existingDwgNotes: allDwgNotes,
                                                                                    sheetNum: destSheetIndex,
-                                                                                   annViewName: "",
+                                                                                   annViewName: isDwg ? "" : destSheetName,
                                                                                    columnCount: 0,
                                                                                    continueSequence: false,
                                                                                    continueFromAnnView: "",
