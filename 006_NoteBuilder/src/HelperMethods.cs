@@ -529,6 +529,7 @@ namespace NoteBuilder
                     if (noteTypeString == NoteTypes_e.GTol.ToString())
                     {
                         newNote.GTolVis = Visibility.Visible;
+                        newNote.Tolerance = "";
                     }
 
                     ExcelTemplate.NoteImportData noteImportData = ExcelTemplate.GetTextSegmentListFromDataRow(row, newCategories);

@@ -173,6 +173,9 @@ namespace DrawingNotes
                         tableSource.Preserved = dwgNote.Preserved;
                         tableSource.SheetNum = sheetNum;
                         tableSource.NoteID = dwgNote.NoteID;
+                        tableSource.ContTableHeaderText = dwgNote.ContTableHeaderText;
+                        tableSource.ContTableBorder = dwgNote.ContTableBorder;
+                        tableSource.ContTableHideNumColumn = dwgNote.ContTableHideNumColumn;
                         // NoteType must hold a name from NoteTypes_e, or Enum.Parse throws and no
                         // list is returned.
                         tableSource.NoteType = (DrawingNotesXML.NoteTypes_e)Enum.Parse(typeof(DrawingNotesXML.NoteTypes_e), dwgNote.NoteType);

@@ -361,8 +361,9 @@ namespace DrawingNotes
                 else
                 {
                     // Non-pending standalone sheets are numbered from their 1-based position in
-                    // the list.
-                    sheetNum = SelectedNoteSheetIndex + 1;
+                    // the list. A model's stored view is written as the add-in writes it: index 0
+                    // under its view name.
+                    sheetNum = int.TryParse(thisSheetName, out _) ? SelectedNoteSheetIndex + 1 : 0;
                 }
             }
 
@@ -606,11 +607,11 @@ namespace DrawingNotes
             //Is this an SolidWorks drawings instance?
             if (_swDmDoc != null)
             {
-                string placeholder = "";
+                string placeholder = sheetNum == 0 ? NoteSheetList[SelectedNoteSheetIndex].SheetName : "";
                 List<DrawingNotesXML.DwgCategory> categories = GetSelectedCategories();
                 var tableRowSpacing = GetTableRowSpacing(existingDwgNote);
-                // When _swDmDoc is set, nothing is drawn: the XML is serialized without a view
-                // name and returned for the caller to store.
+                // When _swDmDoc is set, nothing is drawn: the XML is serialized (a view name only
+                // for a model's stored view) and returned for the caller to store.
                 var serializedXML = DrawingNotesXML.NoteSerializer.SerializeXMLDwgNotes(existingDwgNote, sheetNum, placeholder,
                     _columnCount, ContinueSequence, ContinueFromAnnView, _templatePath, childLinkDrawingView, tableRowSpacing, _template,
                     categories.ToArray(), newDwgNotes.ToArray(), annViewIndicies);

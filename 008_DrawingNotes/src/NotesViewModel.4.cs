@@ -447,9 +447,9 @@ namespace DrawingNotes
         /// <summary>
         /// Drawings list their sheets and models their annotation views, with the active one
         /// selected. The standalone program lists sheets 1 to the highest stored sheet number (sheet
-        /// n at position n-1, the number ApplyNotesFromUI and SetNoteVisibilityForSelectedCategories
-        /// take from the position), then stored view names, then its pending notes, then an entry
-        /// for new pending notes, which is selected.
+        /// n at position n-1, the number ApplyNotesFromUI takes from the position), then stored
+        /// view names, then its pending notes, then an entry for new pending notes, which is
+        /// selected.
         /// </summary>
         private void PopulateNoteSheetList()
         {

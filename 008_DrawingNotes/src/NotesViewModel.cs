@@ -25,8 +25,8 @@ namespace DrawingNotes
             // does the decision on whether this sheet already carries saved notes.
             var allDwgNotes = DrawingNotes.SWxMethods.ThirdPartyStorage.ReadXMLDwgNotes(_swDoc,ref _xmlNotes,null, true,_swDmDoc);
             // SelectedNoteSheetIndex is zero-based, but saved headers are matched on a one-based
-            // index. For example, selection 0 is looked up as sheet 1. This fallback is used only
-            // when no open document is available.
+            // index. For example, selection 0 is looked up as sheet 1. Without an open document
+            // the selected entry's block is the one the load takes (GetSelectedSheetNotes).
             int activeSheetIndex = SelectedNoteSheetIndex + 1;
 
             if (_swDoc != null)
@@ -45,11 +45,11 @@ namespace DrawingNotes
             {
                 // The first saved block for the active sheet supplies the per-note override used
                 // further down. It stays null when nothing has been saved for this sheet.
-                sheetNotes = allDwgNotes.SheetNotes.FirstOrDefault(x => x.NoteHeader.SheetIndex == activeSheetIndex);
+                sheetNotes = _swDoc == null ? GetSelectedSheetNotes(allDwgNotes) : allDwgNotes.SheetNotes.FirstOrDefault(x => x.NoteHeader.SheetIndex == activeSheetIndex);
 
                 // This is true exactly when the lookup above finds a block. It decides whether
                 // saved check states may stand in for a category match.
-                drawingContains3rdPartyNotes = allDwgNotes.SheetNotes.Any(x => x.NoteHeader.SheetIndex == activeSheetIndex);
+                drawingContains3rdPartyNotes = sheetNotes != null;
             }
 
   

@@ -557,14 +557,22 @@ namespace DrawingNotes
                 var currentAnnotationView = General.GetCurrentAnnotationView(swDwg);
 
                 // Update Tables on Selected Sheets
-                foreach (var aus in allDwgNotes.AutoUpdateSheetNames)
+                foreach (var autoUpdateSheetName in allDwgNotes.AutoUpdateSheetNames)
                 {
+                    var aus = autoUpdateSheetName;
                     // For non-drawing documents the index stays 0 and the notes are matched by
                     // annotation view name.
                     var sheetIndex = 0;
                     if (swDwg.GetType() == (int)swDocumentTypes_e.swDocDRAWING)
                     {
                         sheetIndex = General.GetSheetIndexByName(swDwg, aus);
+                        // The standalone program has no sheet names and lists a drawing's sheet by
+                        // its stored number ("2"); a number that names no sheet is the sheet at it.
+                        if (sheetIndex > General.GetSheetCount(swDwg) && int.TryParse(aus, out int sheetNum))
+                        {
+                            sheetIndex = sheetNum;
+                            aus = General.GetSheetNameByIndex(swDwg, sheetNum);
+                        }
                     }
 
 
@@ -792,6 +800,9 @@ namespace DrawingNotes
             }
 
             source.NoteID = note.NoteID;
+            source.ContTableHeaderText = note.ContTableHeaderText;
+            source.ContTableBorder = note.ContTableBorder;
+            source.ContTableHideNumColumn = note.ContTableHideNumColumn;
             source.Flag = note.FlagNote;
             source.NoteNum = note.NoteNum;
             source.SubNote = note.SubNote;

@@ -71,11 +71,14 @@ namespace DrawingNotes.Tests
         {
             DwgNote bom = Note("3.", "Standard", "<BOM_ITEM_1:QTY> PLACES");
             bom.BomLinkItems = new[] { new LinkItem { DisplayText = "<BOM_ITEM_1:QTY>" } };
-            AllDwgNotes notes = Sheet(1, Note("1.", "GTol", "PROFILE"), Note("2.", "Standard", "TORQUE"), bom, Note(null, "NewColumn", ""), Note("4.", "Standard", "PAINT"));
+            DwgNote columnBreak = Note(null, "NewColumn", "");
+            columnBreak.ContTableHeaderText = "NOTES (CONT.)";
+            AllDwgNotes notes = Sheet(1, Note("1.", "GTol", "PROFILE"), Note("2.", "Standard", "TORQUE"), bom, columnBreak, Note("4.", "Standard", "PAINT"));
 
             var rows = HelperMethods.BuildTableNotes(ref notes, null, 1, true);
 
             Assert.Equal(new[] { "1. TORQUE", " ", "2. PAINT" }, rows.Select(r => r.NoteNum + " " + r.Text));
+            Assert.Equal("NOTES (CONT.)", rows[1].ContTableHeaderText);
         }
 
         // Flag and indent codes
