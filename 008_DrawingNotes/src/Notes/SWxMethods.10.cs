@@ -26,12 +26,15 @@ namespace DrawingNotes.Notes
         public string ColumnTitle;
         public string ComponentName;
     }
+}
 
+namespace DrawingNotes.SWxMethods
+{
     /// <summary>
-    /// A value type, so each copy is separate; changes made to a copy must be assigned back to take
-    /// effect.
+    /// Placement of one inserted note table column, handed on to the next column. A value type,
+    /// so each copy is separate; changes made to a copy must be assigned back to take effect.
     /// </summary>
-    public struct NoteTableInfo
+    public struct InsertedNoteTableProperties
     {
         /// <summary>
         /// Unset numbers stay zero and unset flags false.
@@ -49,5 +52,6 @@ namespace DrawingNotes.Notes
         public bool anchored;
         public bool continueNumFromPreviousColumn;
         public int lastNoteIndex;
+        public bool indented;
     }
 }
