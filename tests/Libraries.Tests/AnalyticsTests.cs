@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -58,6 +59,13 @@ namespace Libraries.Tests
             bool appExisted = Registry.CurrentUser.OpenSubKey(appKey) != null;
             object lastReport = Registry.CurrentUser.OpenSubKey(diagKey)?.GetValue("LastUsageReport");
             using (RegistryKey diag = Registry.CurrentUser.CreateSubKey(diagKey)) diag.DeleteValue("LastUsageReport", false);
+            // The error log: one compact JSON object a line, braces inside the text and
+            // nested objects included.
+            string logPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\Larkspur Labs", VersaNoteAnalytics.APPNAME, "log.json");
+            string oldLog = File.Exists(logPath) ? File.ReadAllText(logPath) : null;
+            Directory.CreateDirectory(Path.GetDirectoryName(logPath));
+            File.WriteAllText(logPath, "{\"@t\":\"2026-12-14T10:00:00Z\",\"@mt\":\"Loaded {Count} notes\",\"Count\":3}\n" +
+                              "{\"@t\":\"2026-12-14T10:00:01Z\",\"@mt\":\"Failed\",\"@x\":\"System.Exception: x\",\"Note\":{\"Id\":1}}\n");
             try
             {
                 HttpResponseMessage response = await VersaNoteAnalytics.LogEventAsync(LogType_e.Usage, "user@example.com", "2.1.0");
@@ -69,6 +77,7 @@ namespace Libraries.Tests
                 Assert.Equal("2.1.0", (string)body["versa_note_version"]);
                 Assert.Equal("127.0.0.1", (string)body["ip_address"]);
                 Assert.NotNull(body["trial_usage"]);
+                Assert.Equal(new[] { "Loaded {Count} notes", "Failed" }, body["error_log"].Select(e => (string)e["@mt"]));
 
                 // As the add-in does after a successful report: the next one is due in 14 days.
                 UsageInfo.StoreLastUsageReportDate(VersaNoteAnalytics.APPNAME);
@@ -84,6 +93,7 @@ namespace Libraries.Tests
             }
             finally
             {
+                if (oldLog == null) File.Delete(logPath); else File.WriteAllText(logPath, oldLog);
                 if (!appExisted) Registry.CurrentUser.DeleteSubKeyTree(appKey, false);
                 else using (RegistryKey diag = Registry.CurrentUser.CreateSubKey(diagKey))
                     if (lastReport == null) diag.DeleteValue("LastUsageReport", false); else diag.SetValue("LastUsageReport", lastReport);

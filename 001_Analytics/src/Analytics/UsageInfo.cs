@@ -4,6 +4,7 @@ using System.Net.Http;
 using System.IO;
 using System.Net.Mail;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace Analytics
 {
@@ -141,12 +142,20 @@ namespace Analytics
                 StreamReader sreader = new StreamReader(newLogPath);
 
                 errorLogText = sreader.ReadToEnd();
-                // Adding a comma after each "}" and wrapping the text in brackets turns the logged
-                // objects into one array. For example, "{a}{b}" becomes "[{a},{b},]".
-                errorLogText = "[" + errorLogText.Replace("}", "},") + "]";
-
                 sreader.Close();
                 File.Delete(newLogPath);
+
+                // Each logged object is read in turn and the objects are collected into one
+                // array. For example, "{a}{b}" becomes "[{a},{b}]".
+                JArray entries = new JArray();
+                using (JsonTextReader jreader = new JsonTextReader(new StringReader(errorLogText)) { SupportMultipleContent = true, DateParseHandling = DateParseHandling.None })
+                {
+                    while (jreader.Read())
+                    {
+                        entries.Add(JToken.ReadFrom(jreader));
+                    }
+                }
+                errorLogText = entries.ToString(Formatting.None);
             }
             
             return errorLogText;
