@@ -171,8 +171,10 @@ namespace VersaNoteAPI
 
                 // write the bytes to the stream
                 IntPtr pwcsWritenPtr = IntPtr.Zero;
-                // The bytes are written at the stream's current position, and the stream is not
-                // truncated first. A shorter payload can therefore leave older bytes after it.
+                // The stream is rewound and sized to the payload before the bytes are written,
+                // so no older bytes remain after it.
+                stream.Seek(0, 0, IntPtr.Zero);
+                stream.SetSize(bytes.Length);
                 stream.Write(bytes, bytes.Length, pwcsWritenPtr);
                 _swDoc.Release3rdPartyStorage(THIRDPARTYSTREAMNAME);
 
@@ -202,15 +204,14 @@ namespace VersaNoteAPI
         public string GetSelectedCategoryID(int sheetNum)
         {
 
-            // Validity is checked by SheetIndex, but the lookup below uses the array position
-            // sheetNum - 1. Both only agree when sheets are stored in order starting at 1. For
-            // example, with sheets indexed 1, 2, 3, sheet 2 is read from position 1.
+            // Validity and the lookup below both use SheetIndex, so the sheets may be stored
+            // in any order.
             if (!SheetNumIsValid(sheetNum))
             {
                 return "";
             }
 
-            return AllDwgNotes.SheetNotes[sheetNum - 1].NoteHeader.CategoryID;
+            return AllDwgNotes.SheetNotes.First(x => x.NoteHeader.SheetIndex == sheetNum).NoteHeader.CategoryID;
         }
 
         /// <summary>
@@ -225,7 +226,7 @@ namespace VersaNoteAPI
                 return "";
             }
 
-            return AllDwgNotes.SheetNotes[sheetNum - 1].NoteHeader.CategoryName;
+            return AllDwgNotes.SheetNotes.First(x => x.NoteHeader.SheetIndex == sheetNum).NoteHeader.CategoryName;
         }
 
         /// <summary>
@@ -242,7 +243,7 @@ namespace VersaNoteAPI
             }
 
             List<string> noteIDs = new List<string>();
-            foreach (var dwgNote in AllDwgNotes.SheetNotes[sheetNum - 1].DwgNote)
+            foreach (var dwgNote in AllDwgNotes.SheetNotes.First(x => x.NoteHeader.SheetIndex == sheetNum).DwgNote)
             {
                 noteIDs.Add(dwgNote.NoteID);
             }
@@ -260,7 +261,7 @@ namespace VersaNoteAPI
             {
                 return 0;
             }
-            return AllDwgNotes.SheetNotes[sheetNum - 1].NoteHeader.ColumnCount;
+            return AllDwgNotes.SheetNotes.First(x => x.NoteHeader.SheetIndex == sheetNum).NoteHeader.ColumnCount;
         }
 
         /// <summary>
@@ -548,7 +549,7 @@ namespace VersaNoteAPI
                             Category = new Category()
                             {
                                 CategoryName = curSheetNoteList.DrawingHeader.CategoryName,
-                                CategoryID = drawingSheetNotesList[0].DrawingHeader.CategoryID
+                                CategoryID = curSheetNoteList.DrawingHeader.CategoryID
                             },
                             NoteID = curDrawingNote.NoteID,
                             NoteNum = i.ToString() + ".",
@@ -593,7 +594,7 @@ namespace VersaNoteAPI
         }
 
         /// <summary>
-        /// Writing an empty payload does not shrink the stream, so earlier bytes may remain in it.
+        /// Writing an empty payload shrinks the stream to zero length, so no earlier bytes remain.
         /// </summary>
         public void ClearDwgXmlNoteData()
         {
@@ -660,13 +661,13 @@ namespace VersaNoteAPI
         }
 
         /// <summary>
-        /// Looks up the sheet by position sheetNum - 1 and does an exact, case-sensitive ID match.
+        /// Looks up the sheet by its SheetIndex and does an exact, case-sensitive ID match.
         /// segmentIndex must be 0 to 2 for notes built here.
         /// </summary>
         public void UpdateSegmentText(string noteID, int sheetNum, int segmentIndex, string newSegmentText)
         {
             GetNoteIDs(sheetNum);
-            var noteToEdit = AllDwgNotes.SheetNotes[sheetNum - 1].DwgNote.Where(n => n.NoteID == noteID).FirstOrDefault();
+            var noteToEdit = AllDwgNotes.SheetNotes.First(x => x.NoteHeader.SheetIndex == sheetNum).DwgNote.Where(n => n.NoteID == noteID).FirstOrDefault();
 
             GetNoteTextSegmentValues(noteToEdit.NoteID);
 
