@@ -547,7 +547,7 @@ namespace NoteBuilder
                                 i++;
                             }
 
-                            PopulateCategories(noteImportData.categoryList.ToArray(), newIds, ref newNote, CharacterCasing.Upper);
+                            PopulateCategories(newCategories, newIds, ref newNote, CharacterCasing.Upper);
                         }
                         // Rows that produce no text segments are dropped instead of becoming empty
                         // notes.

@@ -134,6 +134,7 @@ namespace DrawingNotes.Tests
         [InlineData(null, "weld all", "WELD ALL")]
         [InlineData("$PRP:\"Material\" ", "$PRP:\"Material\" per spec", "$PRP:\"Material\" PER SPEC")]
         [InlineData("PAINT Red", "PAINT ed", "PAINT ed")]
+        [InlineData("ADD X HERE", "ADD yyy HERE", "ADD YYY HERE")]
         public void TypedText_IsUpperCased_WithoutTouchingTheTextAlreadyThere(string oldValue, string newValue, string expected)
         {
             Assert.Equal(expected, HelperMethods.ReturnUpperCaseDeltaText(oldValue, newValue));
