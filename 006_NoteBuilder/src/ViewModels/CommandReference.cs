@@ -9,8 +9,11 @@ namespace NoteBuilder.ViewModels
     /// </summary>
     public class CommandReference : Freezable, ICommand
     {
+        private readonly EventHandler commandCanExecuteChanged;
+
         public CommandReference()
         {
+            commandCanExecuteChanged = OnCommandCanExecuteChanged;
         }
 
         public ICommand Command
@@ -47,14 +50,21 @@ namespace NoteBuilder.ViewModels
 
             if (oldCommand != null)
             {
-                // This passes the handlers on the wrapper at the moment the command changes;
-                // handlers added to CanExecuteChanged later are not forwarded.
-                oldCommand.CanExecuteChanged -= commandReference.CanExecuteChanged;
+                // This forwards the command's changes to whatever handlers are on the wrapper
+                // when the change is raised, including handlers added later.
+                oldCommand.CanExecuteChanged -= commandReference.commandCanExecuteChanged;
             }
             if (newCommand != null)
             {
-                newCommand.CanExecuteChanged += commandReference.CanExecuteChanged;
+                newCommand.CanExecuteChanged += commandReference.commandCanExecuteChanged;
             }
+        }
+
+        private void OnCommandCanExecuteChanged(object sender, EventArgs e)
+        {
+            EventHandler handler = CanExecuteChanged;
+            if (handler != null)
+                handler(this, e);
         }
 
         /// <summary>
