@@ -25,7 +25,7 @@ namespace NoteBuilder.ViewModels
         private bool _includeActiveNoteData;
         private bool _pleaseContact = true;
         private bool _excludeTemplate = true;
-        private bool _includeTemplate = true;
+        private bool _includeTemplate = false;
         private bool _enableIncludeActiveNoteData = true;
 
         public DiagnosticInfoViewModel(Caliburn.Micro.IEventAggregator events, string templatePath)
@@ -145,9 +145,20 @@ namespace NoteBuilder.ViewModels
             // templateData stays "".
             if (templ != "")
             {
-                System.IO.StreamReader sr = new System.IO.StreamReader(templ);
-                templateData = sr.ReadToEnd();
-                sr.Close();
+                try
+                {
+                    System.IO.StreamReader sr = new System.IO.StreamReader(templ);
+                    templateData = sr.ReadToEnd();
+                    sr.Close();
+                }
+                catch (Exception ex)
+                {
+                    await _events.PublishOnUIThreadAsync(new ShowToastEvent(
+                        "Failed",
+                        Notification.Wpf.NotificationType.Error,
+                        "Unable to send Diagnostic report (" + ex.Message + ")"));
+                    return;
+                }
             }
             var response = await Analytics.VersaNoteAnalytics.LogEventAsync(
                 Analytics.LogType_e.Diagnostics,
