@@ -324,7 +324,9 @@ namespace NoteBuilder.ViewModels
             // Straight-line extrapolation through the last two (Tolerance, To) points, solved for
             // To at newTol. Example: rows (tol 0.1, to 100) and (tol 0.2, to 200) with newTol 0.3
             // give 200 + (0.3-0.2)/(0.1-0.2)*(100-200) = 300. Equal tolerances in the last two
-            // rows make the divisor zero.
+            // rows make the divisor zero, so the step between their To values is repeated instead.
+            if (existingVals[1, 0] - existingVals[0, 0] == 0)
+                return existingVals[0, 1] + (existingVals[0, 1] - existingVals[1, 1]);
             return existingVals[0, 1] + (newTol - existingVals[0, 0]) / (existingVals[1, 0] - existingVals[0, 0]) * (existingVals[1, 1] - existingVals[0, 1]);
         }
 
