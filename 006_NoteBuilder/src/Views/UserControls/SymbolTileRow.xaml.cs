@@ -28,7 +28,7 @@ namespace NoteBuilder.Views.UserControls
         /// symbol.
         /// </summary>
         public static readonly DependencyProperty SymbolSegNumProperty =
-            DependencyProperty.Register("SymbolSegNum", typeof(int), typeof(EditButtonComboBox),
+            DependencyProperty.Register("SymbolSegNum", typeof(int), typeof(SymbolTileRow),
             new PropertyMetadata(0));
         #endregion
 
