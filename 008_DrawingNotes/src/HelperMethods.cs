@@ -917,12 +917,6 @@ namespace DrawingNotes
                 {
                     EventLogger.LogError(logger, ex, $"Failed to set VN_{label} property");
                 }
-                finally
-                {
-                    // Runs for every label, even on success, so the static Serilog logger is
-                    // closed after the first pass.
-                    Log.CloseAndFlush();
-                }
             }
         }
         public static bool IsLocalToastDisabled()
@@ -1012,8 +1006,8 @@ namespace DrawingNotes
                 return ReturnUpperCaseText(newValue);
             }
 
-            // Handles a single contiguous insertion only. The prefix scan finds where new text
-            // starts, and only that text is upper-cased. Example: "AB" to "AxB" gives "AXB".
+            // Handles a single contiguous insertion or replacement. Prefix and suffix scans find
+            // the new text, and only that text is upper-cased. Example: "AB" to "AxB" gives "AXB".
             if (newValue.Length > oldValue.Length)
             {
                 // Find where the text has been added
@@ -1024,11 +1018,16 @@ namespace DrawingNotes
                 }
 
                 // Extract the part of newValue that has been inserted
-                int insertedLength = newValue.Length - oldValue.Length;
+                int suffixLength = 0;
+                while (suffixLength < oldValue.Length - indexOfInsertion && oldValue[oldValue.Length - 1 - suffixLength] == newValue[newValue.Length - 1 - suffixLength])
+                {
+                    suffixLength++;
+                }
+                int insertedLength = newValue.Length - indexOfInsertion - suffixLength;
                 string insertedText = newValue.Substring(indexOfInsertion, insertedLength);
 
-                // Insert modified version into the original text
-                return oldValue.Insert(indexOfInsertion, ReturnUpperCaseText(insertedText));
+                // Rebuild the text with the modified inserted part
+                return newValue.Substring(0, indexOfInsertion) + ReturnUpperCaseText(insertedText) + newValue.Substring(indexOfInsertion + insertedLength);
             }
 
             // If no addition is detected (such as deletion), return the new value as is
