@@ -29,6 +29,7 @@ namespace DrawingNotes.Notes
         Template _template;
         bool isChanging = true;
         bool _disableToast;
+        System.Windows.Threading.Dispatcher _dispatcher;
 
         public FileWatcher(UpdateParams updateParams, Template template, bool disableToast)
         {
@@ -36,6 +37,7 @@ namespace DrawingNotes.Notes
             _updateParams = updateParams;
             _template = template;
             _disableToast = disableToast;
+            _dispatcher = System.Windows.Threading.Dispatcher.CurrentDispatcher;
         }
         public void AddFile(string activeFilePath, Hashtable openDocs, ILogger logger, Dictionary<string, string> xmlNotes)
         {
@@ -88,15 +90,14 @@ namespace DrawingNotes.Notes
                 UpdateNoteTables.CheckInProgress = true;
                 try
                 {
-                    // The dispatcher taken here belongs to the watcher's event thread, not
-                    // necessarily the UI thread.
-                    System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() =>
+                    // The dispatcher used here is the one captured when this watcher was created.
+                    _dispatcher.BeginInvoke(new Action(() =>
                     {
                         UpdateNoteTables.CheckCurrentDrawingForUpdates(_updateParams,
                                 _xmlNotes, _openDocs[_updateParams.iSwApp.ActiveDoc], _activeFilePath, _template);
                     }));
 
-                    System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() =>
+                    _dispatcher.BeginInvoke(new Action(() =>
                     {
                         SWxMethods.General.CheckAndUpdateSheetFormat(swFile, _template, _disableToast);
                     }));
