@@ -122,9 +122,14 @@ namespace DrawingNotes.Notes
                     {
                         // A given noteIndex counts from the parent, not from the top of the sheet.
                         // Example: parent at 3 and noteIndex 2 gives an insert at 5, numbered
-                        // after the note at 4. The range check above does not cover this sum, so
-                        // the total can run past the list.
+                        // after the note at 4. A sum past the end of the list is out of range.
                         noteIndex += parNoteIndex;
+                        if (noteIndex > dwgNotes.Count)
+                        {
+                            result.Message = "Note index out of range";
+                            result.Success = false;
+                            return result;
+                        }
                         noteNums = HelperMethods.GetNextNoteNum(dwgNotes[noteIndex - 1], true);
                     }
                 }
@@ -228,10 +233,10 @@ namespace DrawingNotes.Notes
             }
 
             var allNotes = ThirdPartyStorage.ReadXMLDwgNotes(swDwg, ref xmlNotes, logger, true, null);
-            // Unlike AddCustomNote, a sheet with no stored notes has no null check here.
-            var sheetNotes = allNotes.SheetNotes.FirstOrDefault(x => x.NoteHeader.SheetIndex == sheetIndex);
+            // A sheet with no stored notes has no such note ID.
+            var sheetNotes = allNotes.SheetNotes?.FirstOrDefault(x => x.NoteHeader.SheetIndex == sheetIndex);
 
-            var note = sheetNotes.DwgNote.FirstOrDefault(x => x.NoteID == noteId);
+            var note = sheetNotes?.DwgNote.FirstOrDefault(x => x.NoteID == noteId);
             if (note == null)
             {
                 result.Message = "Custom note ID " + noteId + " not found";
@@ -252,15 +257,17 @@ namespace DrawingNotes.Notes
 
             //Refresh all subsequent note tables
             RefreshNoteTablesResult refreshResult = new RefreshNoteTablesResult();
+            result.Success = true;
+            result.Message = "Custom note successfully deleted";
             if (!suppressTableRefresh)
             {
                 refreshResult = RefreshNoteTables(iSwApp, sheetIndex, updateParams, ref xmlNotes, resetTablePosition);
+                if (!refreshResult.Success && notes.Count > 0)
+                {
+                    result.Success = refreshResult.Success;
+                    result.Message = refreshResult.Message;
+                }
             }
-
-            // When the refresh is suppressed, the result is a default RefreshNoteTablesResult,
-            // even though the delete was saved.
-            result.Success = refreshResult.Success;
-            result.Message = refreshResult.Message;
 
             return result;
         }
@@ -299,7 +306,13 @@ namespace DrawingNotes.Notes
 
             // Annotations are read from SheetAnnotations, not SheetNotes; the null check above
             // covers only SheetNotes.
-            var sheetAnnotations = allNotes.SheetAnnotations.FirstOrDefault(x => x.SheetIndex == sheetIndex).AnnotationInfo;
+            var sheetAnnotations = allNotes.SheetAnnotations?.FirstOrDefault(x => x.SheetIndex == sheetIndex)?.AnnotationInfo;
+            if (sheetAnnotations == null)
+            {
+                result.Success = true;
+                result.LinkedAnnotations = new LinkedAnnotation[0];
+                return result;
+            }
 
             //Find all notes that have linked annotations
             var linkedNotes = sheetAnnotations.Where(x => x.LinkedVersaNote);
@@ -349,6 +362,12 @@ namespace DrawingNotes.Notes
             }
 
             var sheetNotes = allNotes.SheetNotes.FirstOrDefault(x => x.NoteHeader.SheetIndex == sheetIndex);
+            if (sheetNotes == null)
+            {
+                result.Message = "Sheet does not contain any notes";
+                result.Success = false;
+                return result;
+            }
 
             var notes = new List<Note>();
             foreach (var note in sheetNotes.DwgNote)
@@ -474,9 +493,9 @@ namespace DrawingNotes.Notes
             }
 
             var allNotes = ThirdPartyStorage.ReadXMLDwgNotes(swDwg, ref xmlNotes, logger, true, null);
-            var sheetNotes = allNotes.SheetNotes.FirstOrDefault(x => x.NoteHeader.SheetIndex == sheetIndex);
+            var sheetNotes = allNotes.SheetNotes?.FirstOrDefault(x => x.NoteHeader.SheetIndex == sheetIndex);
 
-            var note = sheetNotes.DwgNote.FirstOrDefault(x => x.NoteID == noteId);
+            var note = sheetNotes?.DwgNote.FirstOrDefault(x => x.NoteID == noteId);
             if (note == null)
             {
                 result.Message = "Custom note ID " + noteId + " not found";
@@ -503,13 +522,17 @@ namespace DrawingNotes.Notes
 
             //Refresh all subsequent note tables
             RefreshNoteTablesResult refreshResult = new RefreshNoteTablesResult();
+            result.Success = true;
+            result.Message = "Custom note successfully updated";
             if (!suppressTableRefresh)
             {
                 refreshResult = RefreshNoteTables(iSwApp, sheetIndex, updateParams, ref xmlNotes, resetTablePosition);
+                if (!refreshResult.Success)
+                {
+                    result.Success = refreshResult.Success;
+                    result.Message = refreshResult.Message;
+                }
             }
-
-            result.Success = refreshResult.Success;
-            result.Message = refreshResult.Message;
 
             return result;
         }
