@@ -154,6 +154,8 @@ namespace DrawingNotes.Tests
             string updated = LinkMethods.UpdateNoteTextBomItemNum("<BOM_ITEM_1:QTY> X <BOM_ITEM_2:PART NUMBER>", bom, "7", 1);
 
             Assert.Equal("<BOM_ITEM_1:QTY> X <BOM_ITEM_7:PART NUMBER>", updated);
+            // Item numbers of two digits count as links too.
+            Assert.Equal("<BOM_ITEM_12:QTY> X <BOM_ITEM_7:PART NUMBER>", LinkMethods.UpdateNoteTextBomItemNum("<BOM_ITEM_12:QTY> X <BOM_ITEM_2:PART NUMBER>", bom, "7", 1));
         }
 
         // Note XML through the document's third-party storage

@@ -577,15 +577,14 @@ namespace DrawingNotes.Notes
 
         /// <summary>
         /// Rewrites the link at position linkIndexToUpdate to the new item number and the
-        /// upper-cased column title. The pattern allows only a single digit or "?", so links with
-        /// multi-digit numbers are not counted.
+        /// upper-cased column title. The pattern allows an item number of one or more digits, or "?".
         /// </summary>
         public static string UpdateNoteTextBomItemNum(string displayText, List<LinkItem>bomLinkItems, string newItemNum, int linkIndexToUpdate)
         {
             //Get all the links in the string
 
             //Pull out link text
-            string formattedPath = "<BOM_ITEM_(\\d)?(\\?)?:(.*?)>";
+            string formattedPath = "<BOM_ITEM_(\\d+)?(\\?)?:(.*?)>";
 
             //Parse any links from the text
             MatchCollection mtchs = Regex.Matches(displayText, formattedPath);
