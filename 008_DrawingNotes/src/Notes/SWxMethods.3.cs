@@ -256,15 +256,15 @@ namespace DrawingNotes.Notes
       if (ActiveDocIsDwg(swDoc))
       {
         // Despite the variable name, this selects the notes of the source sheet.
-        var destSheetNotes = allDwgNotes.SheetNotes.FirstOrDefault(x => x.NoteHeader.SheetIndex == sourceSheetIndex);
-        if (!copyNotes)
+        var destSheetNotes = allDwgNotes.SheetNotes?.FirstOrDefault(x => x.NoteHeader.SheetIndex == sourceSheetIndex);
+        if (destSheetNotes != null && !copyNotes)
         {
           // A move re-indexes the source notes onto the destination sheet in place. A copy instead
           // hands their category and notes to the serializer as new content.
           destSheetNotes.NoteHeader.ContinueSequence = false;
           destSheetNotes.NoteHeader.SheetIndex = destSheetIndex;
         }
-        else
+        else if (destSheetNotes != null)
         {
           if (destSheetNotes.NoteHeader.CategoryID != "" && destSheetNotes.NoteHeader.CategoryID != null)
           {
