@@ -291,7 +291,7 @@ namespace DrawingNotes.Notes
                 var sheetNames = swDrawing.GetSheetNames();
                 var exportPDFData = (ExportPdfData)swApp.GetExportFileData((int)swExportDataFileType_e.swExportPdfData);
                 // All sheet names are passed so every sheet is exported, not only the active one.
-                exportPDFData.SetSheets(1, sheetNames);
+                exportPDFData.SetSheets((int)swExportDataSheetsToExport_e.swExportData_ExportSpecifiedSheets, sheetNames);
                 int errors = 0;
                 int warnings = 0;
                 bool status = false;
