@@ -364,7 +364,7 @@ namespace DrawingNotes.Notes
 
                             if (lastActiveSheet > 0)
                             {
-                                ActivateSheet(swDoc, lastActiveSheet);
+                                ActivateSheet(swDoc, origSheetNum);
                             }
                         }
                     }
@@ -374,7 +374,7 @@ namespace DrawingNotes.Notes
                         // means the view named currentSheetName. Any other number is mapped back
                         // to a view name through annViewIndicies, and no match gives null.
                         string viewName = "";
-                        if (origSheetNum == 0)
+                        if (sheetNum == 0)
                         {
                             viewName = currentSheetName;
                             if (dwgNote.NoteHeader.AnnotationViewName != currentSheetName)
