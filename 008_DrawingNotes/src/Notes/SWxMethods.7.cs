@@ -105,6 +105,7 @@ namespace DrawingNotes.Notes
             try
             {
                 DrawingDoc swDrw = (DrawingDoc)swDwg; //create drawing object from imported model
+                int initialRowCount = dataTable.Rows.Count;
 
                 Component2 swCompInBomTable;
                 View swView;
@@ -221,9 +222,9 @@ namespace DrawingNotes.Notes
                             }
 
                             //Break loop if we've found our table (not one from a different drawing view)
-                            if (dataTable.Rows.Count > 0)
+                            if (dataTable.Rows.Count > initialRowCount)
                             {
-                                // A non-empty DataTable is taken to mean the requested table has
+                                // Rows added to the DataTable are taken to mean the requested table has
                                 // been copied, so scanning stops here; a matching table with no
                                 // data rows lets the scan carry on through later views.
                                 return;
