@@ -149,6 +149,7 @@ namespace DrawingNotes.Notes
             if (sheetNotesToEdit == null) { return null; }
 
             // Matches on the enum name as a string, because the XML model stores NoteType as text.
+            if (sheetNotesToEdit.DwgNote == null) { return new List<string>(); }
             var gTolNotes = sheetNotesToEdit.DwgNote.Where(y => y.NoteType == DrawingNotesXML.NoteTypes_e.GTOL.ToString()).ToList();
             var gtolNoteIDs = gTolNotes.Select(x => x.NoteID).ToList();
 
@@ -165,10 +166,9 @@ namespace DrawingNotes.Notes
             if (existingDwgNotes == null) { return null; }
             if (swDoc.GetType() == (int)swDocumentTypes_e.swDocDRAWING)
             {
-                // Picks the list whose first note on this sheet has this SheetNum. A list holding
-                // no note for the sheet makes FirstOrDefault return null, and reading SheetNum
-                // then throws.
-                sheetNotesToEdit = existingDwgNotes.FirstOrDefault(x => x.FirstOrDefault(y => y.SheetNum == sheetIndex).SheetNum == sheetIndex);
+                // Picks the first list holding a note with this SheetNum. Lists holding no note
+                // for the sheet are skipped.
+                sheetNotesToEdit = existingDwgNotes.FirstOrDefault(x => x.Any(y => y.SheetNum == sheetIndex));
             }
 
             if (sheetNotesToEdit == null) { return null; }
