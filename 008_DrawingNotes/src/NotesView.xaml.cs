@@ -363,9 +363,10 @@ namespace DrawingNotes
                 return;
             }
             TextBox a = (TextBox)sender;
-            // Assigning SelectedText inserts the upper-cased text itself. The paste command still
-            // goes on, so whether the text appears twice depends on the default paste handling.
+            // Assigning SelectedText inserts the upper-cased text itself. The paste command is
+            // then cancelled so the original text is not inserted as well.
             a.SelectedText = HelperMethods.ReturnUpperCaseText(text);
+            e.CancelCommand();
         }
 
         private void CustomNoteTextBox_GotFocus(object sender, RoutedEventArgs e)
