@@ -86,6 +86,7 @@ namespace DrawingNotes.SWxMethods
                 return null;
             }
 
+            if (sheetNotes.DwgNote == null) { return new List<string>(); }
             var GTolDwgNoteList = sheetNotes.DwgNote.Where(y => y.NoteType == DrawingNotesXML.NoteTypes_e.GTol.ToString()).ToList();
 
             var GTolNoteIDList = GTolDwgNoteList.Select(x => x.NoteID).ToList();
@@ -104,10 +105,9 @@ namespace DrawingNotes.SWxMethods
 
             if (swDoc.GetType() == (int)swDocumentTypes_e.swDocDRAWING)
             {
-                // The inner FirstOrDefault yields null for a sheet list with no entry on this
-                // sheet, so reading SheetNum then throws. Each inner list is expected to hold
-                // notes of a single sheet.
-                sheetNotes = existingDwgNotes.FirstOrDefault(x => x.FirstOrDefault(y => y.SheetNum == sheetIndex).SheetNum== sheetIndex);
+                // The first inner list holding an entry on this sheet is taken. Each inner list
+                // is expected to hold notes of a single sheet.
+                sheetNotes = existingDwgNotes.FirstOrDefault(x => x.Any(y => y.SheetNum == sheetIndex));
             }
 
             if (sheetNotes == null)
@@ -461,7 +461,7 @@ namespace DrawingNotes.SWxMethods
                 try
                 {
                     dynamic dynamicSwAnnotations = swDoc.Extension.GetAnnotations();
-                    swAnnotations = (Annotation[])dynamicSwAnnotations;
+                    swAnnotations = ((object[])dynamicSwAnnotations).Cast<Annotation>().ToArray();
                 }
                 catch (Exception ex)
                 {
