@@ -355,7 +355,7 @@ namespace DrawingNotes.SWxMethods
         private static void TraverseComponents(Component2 swComp, string filePath, string propName, ref string propVal, ref bool componentFound, ref List<bool> suppressedInstances)
         {
             // This walks depth-first through every child. When a file appears more than once,
-            // propVal ends up holding the value from the last matching instance visited.
+            // propVal ends up holding the value from the last matching instance visited that has a loaded document.
             foreach (Component2 childComp in (object[])swComp.GetChildren())
             {
                 //Check if filepath exists
@@ -378,7 +378,8 @@ namespace DrawingNotes.SWxMethods
                     var swCompDoc = (ModelDoc2)childComp.GetModelDoc2();
 
                     //Get custom property value
-                    propVal = GetCustomPropertyValue(swCompDoc, propName);
+                    if (swCompDoc != null)
+                        propVal = GetCustomPropertyValue(swCompDoc, propName);
 
                     //Set bool when first component found
                     if (swCompDoc != null)
@@ -470,7 +471,7 @@ namespace DrawingNotes.SWxMethods
         public static string GetAnnViewNameByIndex(ModelDoc2 swDoc, int annViewIndex, AllDwgNotes allDwgNotes)
         {
             //Check if drawing has notes
-            if (allDwgNotes != null)
+            if (allDwgNotes != null && allDwgNotes.SheetNotes != null)
             {
                 //Find the annotation view using the index
                 foreach (var sheetNotes in allDwgNotes.SheetNotes)
@@ -770,13 +771,13 @@ namespace DrawingNotes.SWxMethods
                 // A move only re-points the existing header to the destination index and stops
                 // sequence continuation. A copy builds new category and note arrays that are
                 // serialized for the destination index, leaving the source entry in place.
-                if (!copyNotes)
+                if (currSheetNotes != null && !copyNotes)
                 {
                     //Moving notes - Update only the header
                     currSheetNotes.NoteHeader.ContinueSequence = false;
                     currSheetNotes.NoteHeader.SheetIndex = destSheetIndex;
                 }
-                else
+                else if (currSheetNotes != null)
                 {
                     //Copying
                     //Copy all the note header variables except the sheet index
