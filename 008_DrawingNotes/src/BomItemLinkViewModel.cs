@@ -143,7 +143,7 @@ namespace DrawingNotes
             // Rows without a model are found again only through the id link column.
             if (!System.IO.Path.IsPathRooted(componentPath) && !LinkBomItems.IsLinkCellValid(swTable, rowIndex, SelectedIdLinkColumn))
             {
-                return "The ID link column '" + SelectedIdLinkColumn + "' has empty cells. Choose another ID link column.";
+                return "The ID link column '" + SelectedIdLinkColumn + "' is empty in this row. Choose another ID link column.";
             }
             NewBomLinkItem = CreateBomLinkItem(row, _selectedBomTableID, SelectedColumnTitle, SelectedIdLinkColumn, rowIndex);
             OnRequestClose(this, new EventArgs());

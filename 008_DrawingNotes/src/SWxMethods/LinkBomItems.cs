@@ -89,7 +89,7 @@ namespace DrawingNotes.SWxMethods
             // Work out the zero based index of the link column
             int idColumn = -1;
             // Only visible columns are searched. If no title matches, idColumn stays -1 and the
-            // cell reads below use -1 as the column index.
+            // link is treated as invalid.
             for (int i = 0; i < swTable.ColumnCount; i++)
             {
                 if (swTable.GetColumnTitle(i) == linkColumn)
@@ -98,14 +98,10 @@ namespace DrawingNotes.SWxMethods
                 }
             }
 
-            // The scan covers every row, including header rows. A single empty cell anywhere in
-            // the column makes the link invalid, and selectedRow is not used.
-            for (int i = 0; i < swTable.RowCount; i++)
+            // Only the selected row's cell in the link column is checked.
+            if (idColumn == -1 || swTable[selectedRow, idColumn] == "")
             {
-                if (swTable[i, idColumn] == "")
-                {
-                    CellIsEmpty = true;
-                }
+                CellIsEmpty = true;
             }
 
             return !CellIsEmpty;
@@ -634,12 +630,12 @@ namespace DrawingNotes.SWxMethods
                                                 // Loop through the row cells and find item number
                                                 for (int i = 0; i < swTable.TotalColumnCount; i++)
                                                 {
-                                                    string currentColumnTitle = RemoveIllegalCharsFromBomColumnTitle(swTable.GetColumnTitle(i));
+                                                    string currentColumnTitle = RemoveIllegalCharsFromBomColumnTitle(swTable.GetColumnTitle2(i, true));
                                                     // Both titles go through the same character cleanup,
                                                     // and are then compared ignoring case.
                                                     if (currentColumnTitle.ToLower() == columnTitle.ToLower())
                                                     {
-                                                        newValue = swTable[j, i];
+                                                        newValue = swTable.get_Text2(j, i, true);
                                                         return newValue;
                                                     }
                                                 }
