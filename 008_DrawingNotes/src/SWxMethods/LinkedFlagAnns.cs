@@ -81,7 +81,7 @@ namespace DrawingNotes.SWxMethods
                         int sheetNumToReturn = 0;
                         if (sheetNum != activeSheetNum)
                         {
-                            sheetNumToReturn = sheetNum;
+                            sheetNumToReturn = activeSheetNum;
                             General.ActivateSheet(swDoc, sheetNum);
                         }
 
@@ -120,7 +120,7 @@ namespace DrawingNotes.SWxMethods
                         string annotationViewName = "";
                         // Index 0 in a model means the current annotation view only, and groups
                         // that belong to another view are skipped.
-                        if (activeSheetNum == 0)
+                        if (sheetNum == 0)
                         {
                             annotationViewName = currentSheetName;
                             if (dwgNote.NoteHeader.AnnotationViewName != currentSheetName)
@@ -244,6 +244,10 @@ namespace DrawingNotes.SWxMethods
                                 LinkedAnnInfo linkedAnnInfo = GetLinkedAnnInfoFromTag(newName, swNote.GetText(), swNote.TagName);
                                 string newText = GetLinkedAnnText(newNoteNum, linkedAnnInfo.prefix, linkedAnnInfo.suffix);
                                 swNote.SetText(newText);
+                                if (swNote.TagName != "")
+                                {
+                                    swNote.TagName = GetLinkedAnnTagName(newNoteNum, linkedAnnInfo.prefix, linkedAnnInfo.suffix);
+                                }
                             }
 
                             swNote = swNote.GetNext();
@@ -292,7 +296,7 @@ namespace DrawingNotes.SWxMethods
 
                                 // After a delete the current note is gone, so the next note is the
                                 // one fetched before deleting; otherwise GetNext is called, and
-                                // any failure there is swallowed.
+                                // a failure there ends the walk of this view.
                                 if (swNextNote == null)
                                 {
                                     try
@@ -301,6 +305,7 @@ namespace DrawingNotes.SWxMethods
                                     }
                                     catch
                                     {
+                                        swNote = null;
                                     }
                                 }
                                 else
