@@ -96,6 +96,7 @@ namespace DrawingNotes.SWxMethods
       // Don't do anything if this column has no datat to add
       if(numOfRows == 0)
       {
+        swModelView.EnableGraphicsUpdate = true;
         return returnTableProps;
       }
 
@@ -308,7 +309,7 @@ namespace DrawingNotes.SWxMethods
       }
 
       // Do we show the numbers?
-      if (!contTableHideNumColumn)
+      if (!contTableHideNumColumn && useMainHeader)
       {
         swTableAnn.MergeCells(rowIndex, 0, rowIndex, 1);
         swTableAnn.set_CellTextVerticalJustification(rowIndex, 0, (int)swVerticalTextJustification_e.swVerticalTextJustificationMiddle);
@@ -1300,8 +1301,19 @@ namespace DrawingNotes.SWxMethods
           rowIndex = notesTable.RowCount;
         }
 
+        int noteColumnCount = 0;
         foreach (NoteTableSourceData theNote in noteTable)
         {
+          if (theNote.NoteType is NoteTypes_e.NewColumn)
+          {
+            noteColumnCount++;
+            continue;
+          }
+          if (noteColumnCount != columnIndex - 1)
+          {
+            continue;
+          }
+
           // Go in reverse if needed
           if (reverseOrder)
           {
