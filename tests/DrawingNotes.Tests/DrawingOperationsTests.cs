@@ -195,6 +195,38 @@ namespace DrawingNotes.Tests
         }
 
         [Fact]
+        public void ReadXMLDwgNotes_AfterAFailedStorageRead_LeavesNoEmptyNotesCached()
+        {
+            var doc = new TestDrawing(TempDrawingPath(), true);
+            var xmlNotes = new Dictionary<string, string>();
+            doc.Stream.Data.Dispose();
+
+            Assert.Throws<ObjectDisposedException>(() => ThirdPartyStorage.ReadXMLDwgNotes(doc, ref xmlNotes));
+
+            // The next read goes to the storage again; an empty entry here would be saved over
+            // the stored notes.
+            Assert.False(xmlNotes.ContainsKey(doc.Path.ToLower()));
+        }
+
+        [Theory]
+        [InlineData("A,C,D,B")]
+        [InlineData("A,D,B,C")]
+        public void SwapStoredSheetIndicies_NotesFollowTheMovedSheet(string sheetOrder)
+        {
+            string[] newOrder = sheetOrder.Split(',');
+            var doc = new TestSheetedDrawing(TempDrawingPath(), newOrder);
+            var prevOrder = new List<string> { "A", "B", "C", "D" };
+            AllDwgNotes stored = new AllDwgNotes { SheetNotes = prevOrder.Select((name, i) => new SheetNotes { NoteHeader = new DwgNoteHeader { SheetIndex = i + 1 }, DwgNote = new[] { Note("1.", "Standard", name) } }).ToArray() };
+            var xmlNotes = new Dictionary<string, string> { { doc.Path.ToLower(), NoteSerializer.SerializeXMLDwgNotes(stored) } };
+            var sheetTemplates = new Dictionary<string, string>();
+
+            ThirdPartyStorage.SwapStoredSheetIndicies(doc, prevOrder, newOrder.ToList(), ref sheetTemplates, ref xmlNotes);
+
+            AllDwgNotes read = ThirdPartyStorage.ReadXMLDwgNotes(doc, ref xmlNotes);
+            Assert.Equal(newOrder, read.SheetNotes.OrderBy(s => s.NoteHeader.SheetIndex).Select(s => s.DwgNote[0].TextSegment[0].SegmentValue));
+        }
+
+        [Fact]
         public void RemoveSheetNotes_OnAModel_KeepsTheOtherViewsNotes()
         {
             var doc = new TestDrawing(TempDrawingPath(), true);
@@ -212,6 +244,10 @@ namespace DrawingNotes.Tests
             var doc = new TestDrawing(TempDrawingPath(), true);
             string xml = NoteSerializer.SerializeXMLDwgNotes(Sheet(1, Note("1.", "Standard", "DEBURR")));
             var xmlNotes = new Dictionary<string, string> { { doc.Path.ToLower(), xml } };
+            // Longer XML saved before is replaced whole, leaving none of its bytes behind.
+            byte[] older = Encoding.UTF8.GetBytes(xml + "<!-- saved before -->");
+            doc.Stream.Data.Write(older, 0, older.Length);
+            doc.Stream.Data.Position = 0;
 
             // The host hands a COM stream; Marshal.ReleaseComObject refuses this managed one only
             // after the write and the storage release, so that exception is set aside.

@@ -87,6 +87,35 @@ namespace DrawingNotes.Tests
     }
 
     /// <summary>
+    /// A drawing whose sheets the sheet-order code reads by name. Its other drawing members throw.
+    /// </summary>
+    public class TestSheetedDrawing : TestDrawing, DrawingDoc
+    {
+        public TestSheetedDrawing(string path, params string[] sheetNames) : base(path, true)
+        {
+            SheetNames = sheetNames;
+        }
+
+        public string[] SheetNames { get; }
+
+        public dynamic GetSheetNames() => SheetNames;
+        public int GetSheetCount() => SheetNames.Length;
+
+        public event DDrawingDocEvents_FileSaveNotifyEventHandler FileSaveNotify { add { } remove { } }
+        public event DDrawingDocEvents_FileSaveAsNotify2EventHandler FileSaveAsNotify2 { add { } remove { } }
+        public event DDrawingDocEvents_SaveToStorageNotifyEventHandler SaveToStorageNotify { add { } remove { } }
+        public event DDrawingDocEvents_DeleteSelectionPreNotifyEventHandler DeleteSelectionPreNotify { add { } remove { } }
+        public event DDrawingDocEvents_NewSelectionNotifyEventHandler NewSelectionNotify { add { } remove { } }
+        public event DDrawingDocEvents_DestroyNotify2EventHandler DestroyNotify2 { add { } remove { } }
+        public bool ActivateSheet(string name) => throw new NotSupportedException();
+        public void EditSheet() => throw new NotSupportedException();
+        public void EditTemplate() => throw new NotSupportedException();
+        public dynamic GetCurrentSheet() => throw new NotSupportedException();
+        public dynamic GetFirstView() => throw new NotSupportedException();
+        public TableAnnotation InsertTableAnnotation(double x, double y, int anchorType, int rows, int columns) => throw new NotSupportedException();
+    }
+
+    /// <summary>
     /// An IStream over a MemoryStream, for the Stat, Read and Write calls the storage code makes.
     /// </summary>
     public class MemoryIStream : IStream

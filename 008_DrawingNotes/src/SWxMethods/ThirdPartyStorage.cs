@@ -146,9 +146,9 @@ namespace DrawingNotes.SWxMethods
                 lowerDoc = swDoc.GetPathName();
             }
 
+            bool xmlNoteFromStore = false;
             try
             {
-                bool xmlNoteFromStore = false;
                 if (xmlNotes.ContainsKey(lowerDoc.ToLower()))
                 {
                     _xmlDrawing = xmlNotes[lowerDoc.ToLower()];
@@ -156,8 +156,8 @@ namespace DrawingNotes.SWxMethods
                 else
                 {
                     // An empty placeholder goes into the cache before storage is read. If the
-                    // storage read throws, the placeholder stays, and later calls return an empty
-                    // string without reading storage again.
+                    // storage read throws, the placeholder is removed again, so a later call
+                    // reads storage.
                     xmlNotes.Add(lowerDoc.ToLower(), _xmlDrawing);
                     xmlNoteFromStore = true;
                 }
@@ -173,6 +173,10 @@ namespace DrawingNotes.SWxMethods
             }
             catch (Exception ex)
             {
+                if (xmlNoteFromStore)
+                {
+                    xmlNotes.Remove(lowerDoc.ToLower());
+                }
                 throw;
             }
 
@@ -276,7 +280,7 @@ namespace DrawingNotes.SWxMethods
                 }
 
                 // Sheet indices are 1-based to match the displayed sheet order.
-                DrawingNotesXML.SheetNotes currentSheetNotes = currentDwgNotes.SheetNotes.FirstOrDefault(x => x.NoteHeader.SheetIndex == sheetIndex);
+                DrawingNotesXML.SheetNotes currentSheetNotes = currentDwgNotes.SheetNotes.Where(x => x.NoteHeader.SheetIndex == sheetIndex).OrderBy(x => x.NoteHeader.DeletedSheet).FirstOrDefault();
                 if (currentSheetNotes != null)
                 {
                     return currentSheetNotes;
@@ -350,6 +354,8 @@ namespace DrawingNotes.SWxMethods
                 byteArray = Encoding.UTF8.GetBytes(_xmlDrawing);
 
                 IntPtr ptr = new IntPtr(0);
+                cupCompStoreStream.Seek(0, 0, IntPtr.Zero);
+                cupCompStoreStream.SetSize(byteArray.Length);
                 cupCompStoreStream.Write(byteArray, byteArray.Length, ptr);
 
                 swDwg.IRelease3rdPartyStorage(THIRDPARTYSTREAMNAME);
@@ -403,7 +409,14 @@ namespace DrawingNotes.SWxMethods
 
                 // update stored sheet indicies
                 string sheetName = newSheetOrder[firstNonMatchIndex - 1];
-                // The moved sheet is taken to be the one now at the first differing position. In
+                bool movedLater = !string.Equals(sheetName, prevSheetOrder[lastNonMatchIndex - 1]);
+                if (movedLater)
+                {
+                    sheetName = prevSheetOrder[firstNonMatchIndex - 1];
+                }
+                int movedToIndex = movedLater ? lastNonMatchIndex : firstNonMatchIndex;
+                int rangeShift = movedLater ? -1 : 1;
+                // When moved earlier, the moved sheet is the one now at the first differing position. In
                 // the example, C: its old number 3 becomes 2, and B (2, inside 2..3) becomes 3.
                 var matchingPrevSheetIndex = prevSheetOrder.IndexOf(sheetName) + 1;
 
@@ -416,11 +429,11 @@ namespace DrawingNotes.SWxMethods
                         // rule below.
                         if (sheet.NoteHeader.SheetIndex == matchingPrevSheetIndex)
                         {
-                            sheet.NoteHeader.SheetIndex = firstNonMatchIndex;
+                            sheet.NoteHeader.SheetIndex = movedToIndex;
                         }
                         else if (sheet.NoteHeader.SheetIndex >= firstNonMatchIndex && sheet.NoteHeader.SheetIndex <= lastNonMatchIndex)
                         {
-                            sheet.NoteHeader.SheetIndex += 1;
+                            sheet.NoteHeader.SheetIndex += rangeShift;
                         }
                     }
                 }
