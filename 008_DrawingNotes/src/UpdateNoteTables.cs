@@ -177,7 +177,7 @@ namespace DrawingNotes
                 }
 
                 var toastMessage = "A Versa Note Desktop user has added notes";
-                if (General.GetSheetCount(swDwg) == 1 && multipleSheets == false)
+                if (General.GetSheetCount(swDwg) == 1 && multipleSheets == false && allDwgNotes.SheetNotes != null)
                 {
                     // With one sheet in the drawing, the stored notes are pinned to sheet index 1,
                     // whatever index they were saved with.
