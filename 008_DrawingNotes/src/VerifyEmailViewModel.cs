@@ -155,8 +155,8 @@ namespace DrawingNotes
                         Port = 587,
                         EnableSsl = true
                     };
-                    // The UI switches to code entry before sending, so it stays in that state even
-                    // if sending fails.
+                    // The UI switches to code entry before sending and is put back if sending
+                    // fails.
                     this.SendButtonEnabled = false;
                     this.FocusVerificationCode = true;
                     this.NoCodeButtonVisible = Visibility.Visible;
@@ -166,11 +166,18 @@ namespace DrawingNotes
                     }
                     catch (Exception ex)
                     {
-                        // Only an authentication failure shows a message; every other send error
-                        // returns without telling the user.
+                        this.SendButtonEnabled = true;
+                        this.FocusVerificationCode = false;
+                        this.NoCodeButtonVisible = Visibility.Hidden;
+                        // An authentication failure shows its own message; every other send error
+                        // shows the error text.
                         if (ex.Message.ToLower().Contains("authentication required"))
                         {
                             StandardMessages.ShowNewVersionCheckError("");
+                        }
+                        else
+                        {
+                            MessageBox.Show(ex.Message);
                         }
                         return;
                     }
