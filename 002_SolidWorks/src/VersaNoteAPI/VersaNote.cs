@@ -173,7 +173,7 @@ namespace VersaNoteAPI
                 IntPtr pwcsWritenPtr = IntPtr.Zero;
                 // The stream is rewound and sized to the payload before the bytes are written,
                 // so no older bytes remain after it.
-                stream.Seek(0, 0, IntPtr.Zero);
+                stream.Seek(0, (int)System.IO.SeekOrigin.Begin, IntPtr.Zero);
                 stream.SetSize(bytes.Length);
                 stream.Write(bytes, bytes.Length, pwcsWritenPtr);
                 _swDoc.Release3rdPartyStorage(THIRDPARTYSTREAMNAME);

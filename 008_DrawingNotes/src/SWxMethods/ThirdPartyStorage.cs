@@ -354,7 +354,7 @@ namespace DrawingNotes.SWxMethods
                 byteArray = Encoding.UTF8.GetBytes(_xmlDrawing);
 
                 IntPtr ptr = new IntPtr(0);
-                cupCompStoreStream.Seek(0, 0, IntPtr.Zero);
+                cupCompStoreStream.Seek(0, (int)System.IO.SeekOrigin.Begin, IntPtr.Zero);
                 cupCompStoreStream.SetSize(byteArray.Length);
                 cupCompStoreStream.Write(byteArray, byteArray.Length, ptr);
 
