@@ -233,8 +233,6 @@ namespace DrawingNotes.SWxMethods
                         do
                         {
                             string name = swNote.GetName();
-                            name.Contains(FLAGANNOTATIONNAME);
-                            name.Contains(prevNoteId);
 
                             if (name.Contains(FLAGANNOTATIONNAME) && name.Contains(prevNoteId))
                             {

@@ -491,8 +491,7 @@ namespace DrawingNotes.SWxMethods
             }
 
             // Place gTol objects needed in a list for post processing (need row heights)
-            GTolInfo emptyGtol = new GTolInfo();
-            emptyGtol = theNote.GTolInfo;
+            GTolInfo emptyGtol = theNote.GTolInfo;
             if (theNote.GTolInfo.Tolerance != null)
             {
               emptyGtol.AddGTol = true;
@@ -1327,8 +1326,7 @@ namespace DrawingNotes.SWxMethods
           if (theNote.NoteType is NoteTypes_e.GTol)
           {
             // Place gTol objects needed in a list for post processing (need row heights)
-            GTolInfo emptyGtol = new GTolInfo();
-            emptyGtol = theNote.GTolInfo;
+            GTolInfo emptyGtol = theNote.GTolInfo;
             if (theNote.GTolInfo.Tolerance != null)
             {
               emptyGtol.AddGTol = true;

@@ -350,8 +350,7 @@ namespace DrawingNotes.SWxMethods
                     return;
                 }
 
-                byte[] byteArray = null;
-                byteArray = Encoding.UTF8.GetBytes(_xmlDrawing);
+                byte[] byteArray = Encoding.UTF8.GetBytes(_xmlDrawing);
 
                 IntPtr ptr = new IntPtr(0);
                 cupCompStoreStream.Seek(0, (int)System.IO.SeekOrigin.Begin, IntPtr.Zero);

@@ -165,9 +165,8 @@ namespace VersaNoteAPI
                     return;
                 }
                 IStream stream = saveData as IStream;
-                byte[] bytes = null;
                 // convert the string to bytes
-                bytes = Encoding.UTF8.GetBytes(xmlDwgNotes);
+                byte[] bytes = Encoding.UTF8.GetBytes(xmlDwgNotes);
 
                 // write the bytes to the stream
                 IntPtr pwcsWritenPtr = IntPtr.Zero;
@@ -484,9 +483,8 @@ namespace VersaNoteAPI
                 }
 
                 int sheetIndex = 0;
-                foreach (var drawingSheetInfo in drawingSheetNotesList)//for each sheet
+                foreach (var curSheetNoteList in drawingSheetNotesList)//for each sheet
                 {
-                    var curSheetNoteList = drawingSheetInfo;
 
                     SheetNotes dwgSheetNote = new SheetNotes();
                     dwgSheetNote.NoteHeader = new DwgNoteHeader()
@@ -541,9 +539,8 @@ namespace VersaNoteAPI
                     int i = 1;
                     int count = curSheetNoteList.DrawingNotes.Count();//number of notes on sheet
                     dwgSheetNote.DwgNote = new DwgNote[count];
-                    foreach (var drawingNote in curSheetNoteList.DrawingNotes)//for each note
+                    foreach (var curDrawingNote in curSheetNoteList.DrawingNotes)//for each note
                     {
-                        var curDrawingNote = drawingNote;
                         DwgNote dwgNote = new DwgNote()
                         {
                             Category = new Category()
