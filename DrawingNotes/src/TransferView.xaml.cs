@@ -18,7 +18,7 @@ namespace DrawingNotes {
   public partial class TransferView : MetroWindow {
     public TransferView() {
       this.InitializeComponent();
-      var selectedTheme =(string)Settings.Default.SelectedTheme;
+      var selectedTheme =Settings.Default.SelectedTheme;
       // Theme names combine the saved base with the colour scheme, for example "Dark" becomes
       // "Dark.Steel".
       ThemeManager.Current.ChangeTheme(this,selectedTheme +".Steel");

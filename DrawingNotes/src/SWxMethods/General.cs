@@ -310,7 +310,7 @@ namespace DrawingNotes.SWxMethods
             string propVal = "";
 
             // Get the open assembly document
-            var swAssy = (IModelDoc2)swApp.GetOpenDocumentByName((string)assyPath);
+            var swAssy = (IModelDoc2)swApp.GetOpenDocumentByName(assyPath);
             if (swAssy == null)
                 return propVal;
 
@@ -1377,7 +1377,7 @@ namespace DrawingNotes.SWxMethods
             string templateName = swSheet.GetTemplateName();
 
             //Check if file has absolute path, instead of relative
-            if (!Path.IsPathRooted((string)templateName))
+            if (!Path.IsPathRooted(templateName))
                 return ""; // Leave this as isn't a template file - would require confirmation of template path
 
             //Get file name from complete path

@@ -402,7 +402,7 @@ namespace DrawingNotes.SWxMethods
         // In reverse order the first note fills the bottom row; rowStart is subtracted so a header
         // in row 0 is never overwritten. Example: 6 rows with a header gives cellIndex 4 down to
         // 0... the loop stops before touching the header only because numOfRows counts it.
-        cellIndex = numOfRows - (int)rowStart - 1;
+        cellIndex = numOfRows - rowStart - 1;
       }
 
       // Add the rows of information

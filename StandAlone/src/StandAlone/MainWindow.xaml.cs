@@ -27,7 +27,7 @@ namespace StandAlone
             InitializeComponent();
 
             //Set the accent appearance from saved settings
-            string st = StandAlone.Properties.Settings.Default.SelectedTheme as string;
+            string st = StandAlone.Properties.Settings.Default.SelectedTheme;
             ThemeManager.Current.ChangeTheme(this, st + ".Steel");
 
             IFeatureTourNavigator feat = FeatureTour.GetNavigator();

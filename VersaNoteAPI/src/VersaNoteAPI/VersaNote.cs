@@ -495,7 +495,7 @@ namespace VersaNoteAPI
                         CategoryID = curSheetNoteList.DrawingHeader.CategoryID,
                         ColumnCount = 1,
                         LastKnownTemplatePath = templatePath,
-                        RowSpacing = (double)(curSheetNoteList.DrawingHeader.RowSpacing / 1000.0),
+                        RowSpacing = curSheetNoteList.DrawingHeader.RowSpacing / 1000.0,
                         SheetIndex = curSheetNoteList.DrawingHeader.SheetNum,
                         TemplateID = templateID,
                         TableHeaderText = "NOTES:"
