@@ -19,33 +19,19 @@ namespace DrawingNotes.Tests
         /// <summary>
         /// A drawing whose active sheet was made from the named sheet template.
         /// </summary>
-        private class TemplateDrawing : TestDrawing, DrawingDoc, Sheet
+        private class TemplateDrawing : TestSheetedDrawing, Sheet
         {
             private readonly string _sheetTemplate;
 
-            public TemplateDrawing(string sheetTemplate) : base("/tmp/part.slddrw", false)
+            public TemplateDrawing(string sheetTemplate) : base("/tmp/part.slddrw", false, "Sheet1")
             {
                 _sheetTemplate = sheetTemplate;
             }
 
-            public dynamic GetCurrentSheet() => this;
+            public override dynamic GetCurrentSheet() => this;
             public string GetTemplateName() => _sheetTemplate;
             public string GetName() => "Sheet1";
             public void ReloadTemplate(bool keepModifications) => throw new NotSupportedException();
-
-            public event DDrawingDocEvents_FileSaveNotifyEventHandler FileSaveNotify { add { } remove { } }
-            public event DDrawingDocEvents_FileSaveAsNotify2EventHandler FileSaveAsNotify2 { add { } remove { } }
-            public event DDrawingDocEvents_SaveToStorageNotifyEventHandler SaveToStorageNotify { add { } remove { } }
-            public event DDrawingDocEvents_DeleteSelectionPreNotifyEventHandler DeleteSelectionPreNotify { add { } remove { } }
-            public event DDrawingDocEvents_NewSelectionNotifyEventHandler NewSelectionNotify { add { } remove { } }
-            public event DDrawingDocEvents_DestroyNotify2EventHandler DestroyNotify2 { add { } remove { } }
-            public bool ActivateSheet(string name) => throw new NotSupportedException();
-            public void EditSheet() => throw new NotSupportedException();
-            public void EditTemplate() => throw new NotSupportedException();
-            public dynamic GetFirstView() => throw new NotSupportedException();
-            public int GetSheetCount() => throw new NotSupportedException();
-            public dynamic GetSheetNames() => throw new NotSupportedException();
-            public TableAnnotation InsertTableAnnotation(double x, double y, int anchorType, int rows, int columns) => throw new NotSupportedException();
         }
 
         /// <summary>

@@ -214,7 +214,7 @@ namespace DrawingNotes.Tests
         public void SwapStoredSheetIndicies_NotesFollowTheMovedSheet(string sheetOrder)
         {
             string[] newOrder = sheetOrder.Split(',');
-            var doc = new TestSheetedDrawing(TempDrawingPath(), newOrder);
+            var doc = new TestSheetedDrawing(TempDrawingPath(), true, newOrder);
             var prevOrder = new List<string> { "A", "B", "C", "D" };
             AllDwgNotes stored = new AllDwgNotes { SheetNotes = prevOrder.Select((name, i) => new SheetNotes { NoteHeader = new DwgNoteHeader { SheetIndex = i + 1 }, DwgNote = new[] { Note("1.", "Standard", name) } }).ToArray() };
             var xmlNotes = new Dictionary<string, string> { { doc.Path.ToLower(), NoteSerializer.SerializeXMLDwgNotes(stored) } };

@@ -91,7 +91,7 @@ namespace DrawingNotes.Tests
     /// </summary>
     public class TestSheetedDrawing : TestDrawing, DrawingDoc
     {
-        public TestSheetedDrawing(string path, params string[] sheetNames) : base(path, true)
+        public TestSheetedDrawing(string path, bool hasStream, params string[] sheetNames) : base(path, hasStream)
         {
             SheetNames = sheetNames;
         }
@@ -110,7 +110,7 @@ namespace DrawingNotes.Tests
         public bool ActivateSheet(string name) => throw new NotSupportedException();
         public void EditSheet() => throw new NotSupportedException();
         public void EditTemplate() => throw new NotSupportedException();
-        public dynamic GetCurrentSheet() => throw new NotSupportedException();
+        public virtual dynamic GetCurrentSheet() => throw new NotSupportedException();
         public dynamic GetFirstView() => throw new NotSupportedException();
         public TableAnnotation InsertTableAnnotation(double x, double y, int anchorType, int rows, int columns) => throw new NotSupportedException();
     }
