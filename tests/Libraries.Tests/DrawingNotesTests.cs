@@ -37,10 +37,12 @@ namespace Libraries.Tests
             notes.SheetNotes[0].DwgNote[0].GTolInfo = new GTolInfo { Tolerance = "0.05", Datum1 = "A", GTolxOffset = 1.5 };
             // A control character cannot be stored in XML and is dropped.
             notes.SheetNotes[1].DwgNote[0].TextSegment[0].SegmentValue = "PAINT\u0001 RED & BLUE";
+            notes.AutoUpdateSheetNames = new[] { "Sheet 2" };
 
             AllDwgNotes read = NoteDeserializer.DeSerializeXMLDrawingNotes(NoteSerializer.SerializeXMLDwgNotes(notes));
 
             Assert.True(read.AutoUpdateTables);
+            Assert.Equal(new[] { "Sheet 2" }, read.AutoUpdateSheetNames);
             Assert.Equal(2, read.SheetNotes[0].NoteHeader.ColumnCount);
             Assert.Equal("0.05", read.SheetNotes[0].DwgNote[0].GTolInfo.Tolerance);
             Assert.Equal(1.5, read.SheetNotes[0].DwgNote[0].GTolInfo.GTolxOffset);

@@ -80,7 +80,7 @@ namespace DrawingNotesXML
         public bool AutoUpdateTables;
         [XmlAttribute]
         public bool AllowDeferredUpdate;
-        [XmlAttribute]
+        [XmlElement]
         public string[] AutoUpdateSheetNames;
 
         [XmlAttribute]
