@@ -252,8 +252,9 @@ namespace NoteBuilder.ViewModels
                 category.CategoryID = NoteSerializer.GenerateID();
                 category.CategoryName = SelectedCategoryText;
                 this.Categories.Add(category);
-                // Clearing the text while SelectedIndex is -1 touches no category; if a row were
-                // selected, its name would be set to "".
+                // Deselecting first means the text reset below does not rename a selected
+                // category to "".
+                SelectedIndex = -1;
                 this.SelectedCategoryText = "";
                 _events.PublishOnUIThreadAsync(new AddModifyCategoryEvent(category, CategoryEventType_e.Add));
             }
