@@ -327,14 +327,14 @@ namespace NoteBuilder.ViewModels
             ExecuteRemoveCategoryCommand(null);
         }
 
-        public void ExecuteEditPropList(object obj)
+        public async void ExecuteEditPropList(object obj)
         {
             // The dialog edits a copy of the property list; the result is assigned back to
-            // SWCustomProps once the dialog call returns.
+            // SWCustomProps once the dialog has closed.
             IFieldModel model = new QRFieldModel();
             model.FieldList.AddRange(this.SWCustomProps);
 
-            _windowManager.ShowDialogAsync(
+            await _windowManager.ShowDialogAsync(
                new FieldEditorViewModel(
                    model,
                    null,
@@ -348,7 +348,6 @@ namespace NoteBuilder.ViewModels
                    false,
                    false
                    ));
-            // These events are published without waiting for the dialog task to finish.
             _events.PublishOnUIThreadAsync(new AddModifyPropsEvent(AddModifyPropsEvent.SourceModel_e.Categories));
             _events.PublishOnUIThreadAsync(new uiDirtyEvent());
             this.SWCustomProps = model.FieldList;

@@ -392,11 +392,11 @@ namespace NoteBuilder.ViewModels
         /// <summary>
         /// Edits the template's symbol library; the recent symbols row stays on top.
         /// </summary>
-        private void ExecuteEditSymbols(object obj)
+        private async void ExecuteEditSymbols(object obj)
         {
             IFieldModel symbols = new NoteFieldModel();
             symbols.FieldList = HelperMethods.ConvertSymbolTileModelsToFieldItemModels(SymbolLibrary);
-            _windowManager.ShowDialogAsync(new FieldEditorViewModel(symbols, null, CharacterCasing.Normal, FieldEditorMode_e.Chars, _events, null));
+            await _windowManager.ShowDialogAsync(new FieldEditorViewModel(symbols, null, CharacterCasing.Normal, FieldEditorMode_e.Chars, _events, null));
             SymbolLibrary = SymbolMethods.ReturnSymbolLibrary(new Template() { SymbolLibrary = HelperMethods.GetSymbolList(symbols.FieldList) });
             NoteModified();
         }

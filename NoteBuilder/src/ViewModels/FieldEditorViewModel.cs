@@ -381,7 +381,7 @@ namespace NoteBuilder.ViewModels
                 ShowFlyout("Remove Item?", true, 3000);
             }
         }
-        private void ExecuteEditList(object obj)
+        private async void ExecuteEditList(object obj)
         {
             IFieldModel tmpFieldModel = new NoteFieldModel();
             // System properties are stripped before the nested editor sees the list. Link options
@@ -393,7 +393,7 @@ namespace NoteBuilder.ViewModels
             // as in every mode but Notes (ContextMenuVisibility).
             FieldEditorViewModel vm = new FieldEditorViewModel(tmpFieldModel, _editorViewModel,
                 CharacterCasing.Normal, Enums.FieldEditorMode_e.Properties, _events, _windowManager);
-            _windowManager.ShowDialogAsync(vm);
+            await _windowManager.ShowDialogAsync(vm);
             // The editor's custom property list becomes the edited list without link options,
             // while _swCustomProperties receives the version with link options.
             _editorViewModel.SWCustomProps = tmpFieldModel.FieldList;

@@ -601,13 +601,13 @@ The QR code will only be added to the first sheet, and the sheet must be active 
         /// afterwards, so edits to the shared FieldList keep the same choices where their text
         /// still exists.
         /// </summary>
-        public void ExecuteEditListCommand(object obj)
+        public async void ExecuteEditListCommand(object obj)
         {
             GetQRSelections();
             IFieldModel fieldModel = new QRFieldModel();
             fieldModel.FieldList = QRFields[0].FieldList;
 
-            _windowManager.ShowDialogAsync(new FieldEditorViewModel(fieldModel, null, CharacterCasing.Normal, FieldEditorMode_e.QR, _events, _windowManager));
+            await _windowManager.ShowDialogAsync(new FieldEditorViewModel(fieldModel, null, CharacterCasing.Normal, FieldEditorMode_e.QR, _events, _windowManager));
             _events.PublishOnUIThreadAsync(new AddModifyPropsEvent(AddModifyPropsEvent.SourceModel_e.QR));
             _events.PublishOnUIThreadAsync(new uiDirtyEvent());
             SetQRSelections();
