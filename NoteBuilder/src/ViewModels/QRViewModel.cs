@@ -160,7 +160,7 @@ The QR code will only be added to the first sheet, and the sheet must be active 
                     Image = GenerateQR();
                 }
                 OnPropertyChanged(nameof(QR1SelectedIndex));
-                _events.PublishOnUIThreadAsync(new uiDirtyEvent());
+                _events?.PublishOnUIThreadAsync(new uiDirtyEvent());
             }
         }
         private int _qr2SelectedIndex = -1;
@@ -178,7 +178,7 @@ The QR code will only be added to the first sheet, and the sheet must be active 
                     Image = GenerateQR();
                 }
                 OnPropertyChanged(nameof(QR2SelectedIndex));
-                _events.PublishOnUIThreadAsync(new uiDirtyEvent());
+                _events?.PublishOnUIThreadAsync(new uiDirtyEvent());
             }
         }
         private int _qr3SelectedIndex = -1;
@@ -196,7 +196,7 @@ The QR code will only be added to the first sheet, and the sheet must be active 
                     Image = GenerateQR();
                 }
                 OnPropertyChanged(nameof(QR3SelectedIndex));
-                _events.PublishOnUIThreadAsync(new uiDirtyEvent());
+                _events?.PublishOnUIThreadAsync(new uiDirtyEvent());
             }
         }
 
@@ -215,7 +215,7 @@ The QR code will only be added to the first sheet, and the sheet must be active 
                     Image = GenerateQR();
                 }
                 OnPropertyChanged(nameof(QR4SelectedIndex));
-                _events.PublishOnUIThreadAsync(new uiDirtyEvent());
+                _events?.PublishOnUIThreadAsync(new uiDirtyEvent());
             }
         }
         private int _qr5SelectedIndex = -1;
@@ -233,7 +233,7 @@ The QR code will only be added to the first sheet, and the sheet must be active 
                     Image = GenerateQR();
                 }
                 OnPropertyChanged(nameof(QR5SelectedIndex));
-                _events.PublishOnUIThreadAsync(new uiDirtyEvent());
+                _events?.PublishOnUIThreadAsync(new uiDirtyEvent());
             }
         }
         private bool _enableAddFieldButton;
@@ -296,7 +296,7 @@ The QR code will only be added to the first sheet, and the sheet must be active 
                 }
 
                 OnPropertyChanged(nameof(QRSeparator));
-                _events.PublishOnUIThreadAsync(new uiDirtyEvent());
+                _events?.PublishOnUIThreadAsync(new uiDirtyEvent());
             }
         }
         private string _qrSeparatorPos0;
@@ -411,7 +411,7 @@ The QR code will only be added to the first sheet, and the sheet must be active 
                     DwgTemplateHelpText = Visibility.Visible;
                 }
                 OnPropertyChanged(nameof(TemplateList));
-                _events.PublishOnUIThreadAsync(new uiDirtyEvent());
+                _events?.PublishOnUIThreadAsync(new uiDirtyEvent());
             }
         }
         TemplateInsertionInfo _selectedDwgTemplate;
@@ -484,7 +484,7 @@ The QR code will only be added to the first sheet, and the sheet must be active 
             set
             {
                 _qrEnabled = value;
-                _events.PublishOnUIThreadAsync(new uiDirtyEvent());
+                _events?.PublishOnUIThreadAsync(new uiDirtyEvent());
                 OnPropertyChanged(nameof(QREnabled));
             }
         }
@@ -496,7 +496,7 @@ The QR code will only be added to the first sheet, and the sheet must be active 
             {
                 _qrxCoord = value;
                 OnPropertyChanged(nameof(QRxCoord));
-                _events.PublishOnUIThreadAsync(new uiDirtyEvent());
+                _events?.PublishOnUIThreadAsync(new uiDirtyEvent());
             }
         }
         private double? _qryCoord;
@@ -507,7 +507,7 @@ The QR code will only be added to the first sheet, and the sheet must be active 
             {
                 _qryCoord = value;
                 OnPropertyChanged(nameof(QRyCoord));
-                _events.PublishOnUIThreadAsync(new uiDirtyEvent());
+                _events?.PublishOnUIThreadAsync(new uiDirtyEvent());
             }
         }
         /// <summary>
@@ -523,7 +523,7 @@ The QR code will only be added to the first sheet, and the sheet must be active 
                 _qrSize = value;
 
                 OnPropertyChanged(nameof(QRSize));
-                _events.PublishOnUIThreadAsync(new uiDirtyEvent());
+                _events?.PublishOnUIThreadAsync(new uiDirtyEvent());
             }
         }
         private bool _addQRToSheet;
@@ -534,7 +534,7 @@ The QR code will only be added to the first sheet, and the sheet must be active 
             {
                 _addQRToSheet = value;
                 OnPropertyChanged(nameof(AddQRToSheet));
-                _events.PublishOnUIThreadAsync(new uiDirtyEvent());
+                _events?.PublishOnUIThreadAsync(new uiDirtyEvent());
             }
         }
         private bool _addQRToSheetFormat;
@@ -545,7 +545,7 @@ The QR code will only be added to the first sheet, and the sheet must be active 
             {
                 _addQRToSheetFormat = value;
                 OnPropertyChanged(nameof(AddQRToSheetFormat));
-                _events.PublishOnUIThreadAsync(new uiDirtyEvent());
+                _events?.PublishOnUIThreadAsync(new uiDirtyEvent());
             }
         }
         byte[] _image;
@@ -608,8 +608,8 @@ The QR code will only be added to the first sheet, and the sheet must be active 
             fieldModel.FieldList = QRFields[0].FieldList;
 
             await _windowManager.ShowDialogAsync(new FieldEditorViewModel(fieldModel, null, CharacterCasing.Normal, FieldEditorMode_e.QR, _events, _windowManager));
-            _events.PublishOnUIThreadAsync(new AddModifyPropsEvent(AddModifyPropsEvent.SourceModel_e.QR));
-            _events.PublishOnUIThreadAsync(new uiDirtyEvent());
+            _events?.PublishOnUIThreadAsync(new AddModifyPropsEvent(AddModifyPropsEvent.SourceModel_e.QR));
+            _events?.PublishOnUIThreadAsync(new uiDirtyEvent());
             SetQRSelections();
         }
         /// <summary>
@@ -626,7 +626,7 @@ The QR code will only be added to the first sheet, and the sheet must be active 
                 // message.
                 if (QREnabled && GetQRString() == QR_BLANK_TEXT)
                 {
-                    _events.PublishOnUIThreadAsync(new SettingsAddDwgTemplateEvent("You must select at least one QR field value to enable QR codes"));
+                    _events?.PublishOnUIThreadAsync(new SettingsAddDwgTemplateEvent("You must select at least one QR field value to enable QR codes"));
                     return;
                 }
                 TemplateList[SelectedTemplateIndex].TemplatePath = DwgTemplatePath;
@@ -640,15 +640,15 @@ The QR code will only be added to the first sheet, and the sheet must be active 
                 SelectedTemplateIndex = -1;
 
                 TemplateList.Refresh();
-                _events.PublishOnUIThreadAsync(new QRUpdateTemplateEvent(true));
-                _events.PublishOnUIThreadAsync(new uiDirtyEvent());
+                _events?.PublishOnUIThreadAsync(new QRUpdateTemplateEvent(true));
+                _events?.PublishOnUIThreadAsync(new uiDirtyEvent());
             }
         }
 
 
         private void ExecuteNavigateTemplateCommand(object obj)
         {
-            _events.PublishOnUIThreadAsync(new NavigateTemplateEvent());
+            _events?.PublishOnUIThreadAsync(new NavigateTemplateEvent());
         }
         #endregion command methods
 
