@@ -882,8 +882,8 @@ namespace DrawingNotes.SWxMethods
                   docHandler.suppressEvent = false;
                   tableInfoList.Add(tableInfo);
                 }
-                // Restore user preferences
-                if (hideColBefore)
+                // Restore user preferences on a table that was not deleted
+                else if (hideColBefore)
                 {
                   tableAnn.set_ColumnHidden(0, true);
                   swDwg.ForceRebuild3(true);
