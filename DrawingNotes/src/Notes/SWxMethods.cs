@@ -753,8 +753,7 @@ namespace DrawingNotes.Notes
 
                                     infos.Add(existingTable);
                                 }
-
-                                if (column1hidden)
+                                else if (column1hidden)
                                 {
                                     swTable.set_ColumnHidden(0, true);
                                     swDwg.ForceRebuild3(true);
