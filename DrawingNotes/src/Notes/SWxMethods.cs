@@ -108,6 +108,7 @@ namespace DrawingNotes.Notes
             // caller gets no position data for it.
             if (noteCount == 0)
             {
+                swView.EnableGraphicsUpdate = true;
                 return tableInfo;
             }
 
@@ -460,10 +461,10 @@ namespace DrawingNotes.Notes
             col--; //note: this counter is used in the For loop below and needs to be reset.
 
             // Measure the height of the rows down to the row that has the GTol
-            currentRow = 1;
-            // Adds up row heights from row 1 down to the GTol row, which gives the symbol's
+            currentRow = 0;
+            // Adds up row heights from the top row down to the GTol row, which gives the symbol's
             // distance below the table's reference point. If no row matches, every row is summed.
-            for (; currentRow <= noteCount; currentRow++)
+            for (; currentRow < noteCount; currentRow++)
             {
                 string cellValue = swTable.get_DisplayedText(currentRow, 0);
                 if (cellValue != null)
@@ -629,10 +630,9 @@ namespace DrawingNotes.Notes
 
         private static string GetNoteNumFromFlagCode(string flagCode)
         {
-            // Regex.Split keeps captured groups, so a single digit between "-" and ">" lands at
-            // index 2. For example, "<C#P-3>" gives "3.". A number with two or more digits does
-            // not match, and the text comes back unchanged.
-            var pattern = "(-)(\\d)(>)";
+            // Regex.Split keeps captured groups, so the digits between "-" and ">" land at index
+            // 2. For example, "<C#P-3>" gives "3." and "<C#P-12>" gives "12.".
+            var pattern = "(-)(\\d+)(>)";
             string[] substrings = Regex.Split(flagCode, pattern);
             if (substrings.Length > 2)
             {
