@@ -227,6 +227,20 @@ namespace DrawingNotes.Tests
         }
 
         [Fact]
+        public void AddCustomNote_OnASheetWithoutNotes_AndAtTheTop_IsNumberedOne()
+        {
+            var doc = new TestSheetedDrawing(TempDrawingPath(), true, "Sheet1");
+            var xmlNotes = new Dictionary<string, string> { { doc.Path.ToLower(), NoteSerializer.SerializeXMLDwgNotes(new AllDwgNotes()) } };
+
+            var first = InteropApiMethods.AddCustomNote(new TestApp(doc), 1, "DEBURR", -1, false, "", false, null, ref xmlNotes, null, true, false);
+            var top = InteropApiMethods.AddCustomNote(new TestApp(doc), 1, "PAINT", 0, false, "", false, null, ref xmlNotes, null, true, false);
+
+            Assert.True(first.Success && top.Success, first.Message + " " + top.Message);
+            DwgNote[] notes = ThirdPartyStorage.ReadXMLDwgNotes(doc, ref xmlNotes).SheetNotes.Single().DwgNote;
+            Assert.Equal(new[] { "1. PAINT", "1. DEBURR" }, notes.Select(n => n.NoteNum + " " + n.TextSegment[0].SegmentValue));
+        }
+
+        [Fact]
         public void RemoveSheetNotes_OnAModel_KeepsTheOtherViewsNotes()
         {
             var doc = new TestDrawing(TempDrawingPath(), true);

@@ -137,15 +137,15 @@ namespace DrawingNotes.Notes
             //Determine note num and sub num if parent ID not specified
             else if (noteIndex == -1)
             {
-                // With no parent and no index, numbering follows the sheet's last note. Last()
-                // throws on a sheet with no notes, so that case needs an explicit index.
-                noteNums = HelperMethods.GetNextNoteNum(dwgNotes.Last(), false);
+                // With no parent and no index, numbering follows the sheet's last note; the
+                // first note on a sheet is 1.
+                noteNums = dwgNotes.Count > 0 ? HelperMethods.GetNextNoteNum(dwgNotes.Last(), false) : new[] { "1.", null };
             }
             else
             {
-                // noteIndex is treated as 1-based, and the new note takes the number after the
-                // note just before it. An index of 0 reads element -1 and throws.
-                noteNums = HelperMethods.GetNextNoteNum(dwgNotes[noteIndex - 1], false);
+                // noteIndex is the 0-based insert position, and the new note takes the number
+                // after the note just before it; a note at the top is 1.
+                noteNums = noteIndex > 0 ? HelperMethods.GetNextNoteNum(dwgNotes[noteIndex - 1], false) : new[] { "1.", null };
             }
 
             note = new DwgNote();
