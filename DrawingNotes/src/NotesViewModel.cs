@@ -571,9 +571,8 @@ namespace DrawingNotes
                         if (savedDwgNote.NoteType == DrawingNotesXML.NoteTypes_e.Table.ToString()
                             || savedDwgNote.NoteType == DrawingNotesXML.NoteTypes_e.Standard.ToString())
                         {
-                            // This loop reads templateNotes with no null check, so a template with
-                            // saved notes but no Note array would fail here.
-                            foreach (var tempNote in templateNotes)
+                            // Without a template or its Note array, no saved note matches here.
+                            foreach (var tempNote in templateNotes ?? Array.Empty<DrawingNotesXML.Note>())
                             {
                                 if (tempNote.NoteID == savedDwgNote.NoteID)
                                 {
@@ -915,10 +914,9 @@ namespace DrawingNotes
                                 int initVal = 0;
                                 // The note goes just before the existing note with the same
                                 // number, dots removed. For example, "1.2" and "12" both become 12
-                                // and count as equal. The -1 means a match at index 0 falls
-                                // through to append, as does a note stored without a number (a
-                                // deleted custom note); a number over 32767 or one that is not
-                                // numeric throws.
+                                // and count as equal. A note stored without a number (a deleted
+                                // custom note) or matching none is appended; a number over 32767
+                                // or one that is not numeric throws.
                                 int targetIndex = -1;
                                 foreach (var note2 in this.Notes)
                                 {
@@ -926,7 +924,7 @@ namespace DrawingNotes
                                     {
                                         if (Convert.ToInt16(note2.NoteNum.Replace(".", "")) == Convert.ToInt16(note.NoteNum.Replace(".", "")))
                                         {
-                                            targetIndex = initVal - 1;
+                                            targetIndex = initVal;
                                             break;
                                         }
                                     }
