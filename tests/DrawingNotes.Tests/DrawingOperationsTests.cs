@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Text;
 using DrawingNotes.Notes;
 using DrawingNotes.SWxMethods;
@@ -224,6 +225,21 @@ namespace DrawingNotes.Tests
 
             AllDwgNotes read = ThirdPartyStorage.ReadXMLDwgNotes(doc, ref xmlNotes);
             Assert.Equal(newOrder, read.SheetNotes.OrderBy(s => s.NoteHeader.SheetIndex).Select(s => s.DwgNote[0].TextSegment[0].SegmentValue));
+        }
+
+        [Fact]
+        public void DeleteNoteTable_WithAHiddenNumberColumn_ReturnsTheDeletedTablesLayout()
+        {
+            var table = new TestTable(NoteTables.DWGNOTETABLENAME + "1_2", true);
+            // The handler's constructor needs the add-in, which Mono cannot load; only its
+            // suppressEvent flag is used here.
+            var docHandler = (DocumentEventHandler)FormatterServices.GetUninitializedObject(typeof(DocumentEventHandler));
+
+            var layouts = NoteTables.DeleteNoteTable(new TestTableDrawing(table), docHandler);
+
+            Assert.True(table.Deleted);
+            var layout = layouts.Single();
+            Assert.Equal(new object[] { 2, 0.1, 0.2, true, 0.01, 0.02 }, new object[] { layout.tableColumnIndex, layout.tableXpos, layout.tableYpos, layout.column1hidden, layout.column1width, layout.column2width });
         }
 
         [Fact]

@@ -1,7 +1,9 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Runtime.InteropServices.ComTypes;
 using SolidWorks.Interop.sldworks;
+using SolidWorks.Interop.swconst;
 
 namespace DrawingNotes.Tests
 {
@@ -113,6 +115,107 @@ namespace DrawingNotes.Tests
         public virtual dynamic GetCurrentSheet() => throw new NotSupportedException();
         public dynamic GetFirstView() => throw new NotSupportedException();
         public TableAnnotation InsertTableAnnotation(double x, double y, int anchorType, int rows, int columns) => throw new NotSupportedException();
+    }
+
+    /// <summary>
+    /// A drawing whose one sheet and view hold the given tables. The selected table is deleted
+    /// by DeleteSelection.
+    /// </summary>
+    public class TestTableDrawing : TestSheetedDrawing, IModelDoc2, DrawingDoc, Sheet, View
+    {
+        public TestTableDrawing(params TestTable[] tables) : base("/tmp/part.slddrw", false, "Sheet1")
+        {
+            Tables = tables;
+        }
+
+        public TestTable[] Tables { get; }
+
+        int IModelDoc2.GetType() => (int)swDocumentTypes_e.swDocDRAWING;
+        public override dynamic GetCurrentSheet() => this;
+        dynamic DrawingDoc.GetFirstView() => this;
+        public dynamic GetTableAnnotations() => Tables.Where(t => !t.Deleted).ToArray<object>();
+        public dynamic GetNextView() => null;
+        bool IModelDoc2.DeleteSelection(bool confirmFlag) => Tables.Single(t => t.Selected).Deleted = true;
+        bool IModelDoc2.ForceRebuild3(bool topOnly) => true;
+        public string GetName() => "Sheet1";
+        public string GetTemplateName() => throw new NotSupportedException();
+        public void ReloadTemplate(bool keepModifications) => throw new NotSupportedException();
+        public string Name => "Drawing View1";
+        public dynamic ReferencedDocument => throw new NotSupportedException();
+        public int Type => throw new NotSupportedException();
+        public dynamic GetAnnotations() => throw new NotSupportedException();
+        public dynamic GetDatumTags() => throw new NotSupportedException();
+        public dynamic GetFirstNote() => throw new NotSupportedException();
+        public dynamic GetGTols() => throw new NotSupportedException();
+    }
+
+    /// <summary>
+    /// A general table with its feature and annotation. Like the host's, a deleted table answers
+    /// no more calls.
+    /// </summary>
+    public class TestTable : GeneralTableAnnotation, GeneralTableFeature, Feature, Annotation
+    {
+        private readonly bool[] _hidden = new bool[2];
+        private string _name;
+
+        public TestTable(string name, bool numberColumnHidden)
+        {
+            _name = name;
+            _hidden[0] = numberColumnHidden;
+        }
+
+        public bool Selected { get; private set; }
+        public bool Deleted { get; set; }
+        private T Live<T>(T value) => Deleted ? throw new InvalidOperationException("The table was deleted") : value;
+
+        public int Type => Live((int)swTableAnnotationType_e.swTableAnnotation_General);
+        public GeneralTableFeature GeneralTable => Live(this);
+        public Feature GetFeature() => Live(this);
+        public string Name { get => Live(_name); set => _name = value; }
+        public bool Select(bool append) => Selected = Live(true);
+        public Annotation GetAnnotation() => Live(this);
+        public dynamic GetPosition() => Live(new[] { 0.1, 0.2, 0.0 });
+        public bool Anchored { get => Live(false); set => throw new NotSupportedException(); }
+        public double GetColumnWidth(int index) => Live(0.01 * (index + 1));
+        public bool get_ColumnHidden(int index) => Live(_hidden[index]);
+        public void set_ColumnHidden(int index, bool hidden) => _hidden[index] = Live(hidden);
+
+        public string this[int row, int column] { get => throw new NotSupportedException(); set => throw new NotSupportedException(); }
+        public int AnchorType { get => throw new NotSupportedException(); set => throw new NotSupportedException(); }
+        public int BorderLineWeight { get => throw new NotSupportedException(); set => throw new NotSupportedException(); }
+        public int ColumnCount => throw new NotSupportedException();
+        public int GridLineWeight { get => throw new NotSupportedException(); set => throw new NotSupportedException(); }
+        public int RowCount => throw new NotSupportedException();
+        public int TextHorizontalJustification { get => throw new NotSupportedException(); set => throw new NotSupportedException(); }
+        public int TextVerticalJustification { get => throw new NotSupportedException(); set => throw new NotSupportedException(); }
+        public int TotalColumnCount => throw new NotSupportedException();
+        public string GetColumnTitle(int index) => throw new NotSupportedException();
+        public string GetColumnTitle2(int index, bool useTitle) => throw new NotSupportedException();
+        public int GetColumnType(int index) => throw new NotSupportedException();
+        public int GetColumnType2(int index, bool useTitle) => throw new NotSupportedException();
+        public int GetHeaderCount() => throw new NotSupportedException();
+        public double GetRowHeight(int index) => throw new NotSupportedException();
+        public TextFormat GetTextFormat() => throw new NotSupportedException();
+        public bool MergeCells(int topRow, int leftColumn, int bottomRow, int rightColumn) => throw new NotSupportedException();
+        public double SetColumnWidth(int index, double width, int options) => throw new NotSupportedException();
+        public bool SetLockColumnWidth(int index, bool locked) => throw new NotSupportedException();
+        public bool SetLockRowHeight(int index, bool locked) => throw new NotSupportedException();
+        public double SetRowHeight(int index, double height, int options) => throw new NotSupportedException();
+        public bool SetRowVerticalGap(int index, double gap) => throw new NotSupportedException();
+        public string get_DisplayedText(int row, int column) => throw new NotSupportedException();
+        public string get_Text2(int row, int column, bool evaluated) => throw new NotSupportedException();
+        public void set_CellTextHorizontalJustification(int row, int column, int justification) => throw new NotSupportedException();
+        public void set_CellTextVerticalJustification(int row, int column, int justification) => throw new NotSupportedException();
+        public dynamic AnnotationView => throw new NotSupportedException();
+        public int Visible { get => throw new NotSupportedException(); set => throw new NotSupportedException(); }
+        public int GetLeaderCount() => throw new NotSupportedException();
+        public string GetName() => throw new NotSupportedException();
+        int Annotation.GetType() => throw new NotSupportedException();
+        public dynamic GetSpecificAnnotation() => throw new NotSupportedException();
+        public int SetLeader3(int leaderStyle, int leaderSide, bool smartArrowHeadStyle, bool perpendicular, bool allAround, bool multiJog) => throw new NotSupportedException();
+        public bool SetName(string name) => throw new NotSupportedException();
+        public bool SetPosition(double x, double y, double z) => throw new NotSupportedException();
+        public bool SetPosition2(double x, double y, double z) => throw new NotSupportedException();
     }
 
     /// <summary>
